@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace QuestForBuds
+{
+	public class CdRandomHydroCardItem : CdRandomCardItem {
+
+		/// <summary>
+		/// Always picks from Hydro cards, whatever card type the draw table chose.
+		/// </summary>
+		protected override CardData PickUniqueCard (List<CardData> pickedCards, Rarety rarety, CardType? cardType) {
+			return CdGameManager.Instance.PickUniqueCard (pickedCards, rarety, CardType.Hydro);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using SoltaVex.GameDirector;
+using QuestForBuds.Cannabinoid;
+using TMPro;
+using UnityEngine;
+
+namespace QuestForBuds.Misc.UI
+{
+}

@@ -1,0 +1,8 @@
+using BillingPlugin;
+using SoltaVex.ThirdParty.uPromise;
+using UnityEngine;
+using SoltaVex.ThirdParty.LitJson;
+
+namespace QuestForBuds.Services
+{
+}

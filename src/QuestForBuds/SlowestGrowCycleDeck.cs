@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace QuestForBuds
+{
+    [CreateAssetMenu( menuName = "Quest For Buds/Decks/Slowest Grow Cycles Deck" )]
+    public class SlowestGrowCycleDeck : DeckRulesData
+    {
+        /// <summary>
+        /// Fills every slot, last enum value first, with the highest rarity strains, longest grow
+        /// duration first within a rarity.
+        /// </summary>
+        public override List<KeyValuePair<DeckSlot, CardData>> SelectCardsForDeck()
+        {
+            List<KeyValuePair<DeckSlot, CardData>> cardsForDeck = new List<KeyValuePair<DeckSlot, CardData>>();
+
+            var collection =
+                ElriNix.EtSingletonComponent<CdDatabaseDataProvider>.Instance.GetAllCards( CardType.Strain )
+                    .Values.Cast<StrainData>().Where( x => ElriNix.EtSingletonComponent<CdGameManager>.Instance.userData.ownedCards.GetData( x.name ).isUnlocked )
+                    .Select( card => new
+                        {
+                            card = card,
+                            growDuration = card.GetDurationPerLevel( ElriNix.EtSingletonComponent<CdGameManager>.Instance.userData.ownedCards.GetData( card.name ).level )
+                        } )
+                    .OrderByDescending( x => x.card.Rarety ).ThenByDescending( x => x.growDuration ).AsEnumerable();
+
+            // Reversing makes the highest slot take the first card in this order.
+            Array array = Enum.GetValues( typeof( DeckSlot ) );
+            Array.Reverse( array );
+            foreach( DeckSlot deckSlot in array )
+            {
+                // Throws once fewer unlocked strains remain than there are slots; each pass skips
+                // one more, so no card repeats.
+                cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( deckSlot, (CardData)collection.First().card ) );
+                collection = collection.Skip( 1 );
+            }
+            return cardsForDeck;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using SRF.Service;
+using UnityEngine;
+
+namespace SRDebugger.Services
+{
+    public interface IDockConsoleService
+    {
+        bool IsVisible { get; set; }
+
+        bool IsExpanded { get; set; }
+
+        /// <summary>
+        /// Top or Bottom, from ConsoleAlignment.
+        /// </summary>
+        ConsoleAlignment Alignment { get; set; }
+
+    }
+}

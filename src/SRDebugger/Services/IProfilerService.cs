@@ -1,0 +1,7 @@
+using SRDebugger.Internal;
+using SRF;
+using SRF.Service;
+
+namespace SRDebugger.Services
+{
+}

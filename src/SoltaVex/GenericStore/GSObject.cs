@@ -1,0 +1,391 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using SoltaVex.Core;
+using SoltaVex.ThirdParty.LitJson;
+namespace SoltaVex.GenericStore
+{
+	/// <summary>
+	/// Dictionary-backed property bag; list properties may get a HashSet index for fast membership
+	/// tests.
+	/// </summary>
+	public class GSObject
+	{
+		private Dictionary<string, object> _data;
+		private bool _evaluatedForSearch;
+		/// <summary>
+		/// Lookup sets are built lazily by ListPropertyContains and must be kept in step with the
+		/// lists.
+		/// </summary>
+		private Dictionary<string, HashSet<object>> _listPropertyLookup = new Dictionary<string, HashSet<object>>();
+		public Dictionary<string, object> data
+		{
+			get
+			{
+				return this._data;
+			}
+			set
+			{
+				this._data = value;
+			}
+		}
+		public GSObject()
+		{
+			this.data = new Dictionary<string, object>();
+		}
+		public GSObject(GSObject objectToClone)
+		{
+			if (objectToClone == null)
+			{
+				this.data = new Dictionary<string, object>();
+				return;
+			}
+			// Shallow copy: nested lists and objects are shared with the source.
+			this.data = new Dictionary<string, object>(objectToClone.data);
+		}
+		internal void SetListProperty(List<object> value, string listProperty)
+		{
+			this.data[listProperty] = value;
+			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
+			if (hashSetForProperty != null)
+			{
+				hashSetForProperty.Clear();
+				foreach (object current in value)
+				{
+					hashSetForProperty.Add(current);
+				}
+			}
+		}
+		public void ClearListProperty(string listProperty)
+		{
+			List<object> list;
+			if (this.data.ContainsKey(listProperty))
+			{
+				list = (this.data[listProperty] as List<object>);
+			}
+			else
+			{
+				object obj = new List<object>();
+				this.data[listProperty] = obj;
+				list = (obj as List<object>);
+			}
+			list.Clear();
+			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
+			if (hashSetForProperty != null)
+			{
+				hashSetForProperty.Clear();
+			}
+		}
+		public void AddItemToListProperty<T>(T item, string listProperty)
+		{
+			List<object> list;
+			if (this.data.ContainsKey(listProperty))
+			{
+				list = (this.data[listProperty] as List<object>);
+			}
+			else
+			{
+				object obj = new List<object>();
+				this.data[listProperty] = obj;
+				list = (obj as List<object>);
+			}
+			list.Add(item);
+			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
+			if (hashSetForProperty != null)
+			{
+				hashSetForProperty.Add(item);
+			}
+		}
+		public void RemoveItemFromListProperty<T>(T item, string listProperty)
+		{
+			List<object> list = this.data[listProperty] as List<object>;
+			list.Remove(item);
+			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
+			// The list may hold duplicates, so the lookup entry stays until the last copy is
+			// removed.
+			if (hashSetForProperty != null && !list.Contains(item))
+			{
+				hashSetForProperty.Remove(item);
+			}
+		}
+		public List<T> GetListProperty<T>(string listProperty)
+		{
+			return this.GetEnumerableForListProperty<T>(listProperty).Cast<T>().ToList<T>();
+		}
+		public void SetListProperty<T>(string listProperty, List<T> list)
+		{
+			this.data[listProperty] = list;
+			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
+			if (hashSetForProperty != null)
+			{
+				hashSetForProperty.Clear();
+				foreach (T current in list)
+				{
+					hashSetForProperty.Add(current);
+				}
+			}
+		}
+		public void SetListPropertyItem<T>(string listProperty, int index, T value)
+		{
+			// Works on a copied typed list, then replaces the stored list and rebuilds the lookup;
+			// index must be in range.
+			List<T> listProperty2 = this.GetListProperty<T>(listProperty);
+			listProperty2[index] = value;
+			this.SetListProperty<T>(listProperty, listProperty2);
+		}
+		public IEnumerable<T> GetEnumerableForListProperty<T>(string listProperty)
+		{
+			object obj;
+			// Reading a missing list property creates and stores an empty list.
+			if (this.data.ContainsKey(listProperty))
+			{
+				obj = this.data[listProperty];
+			}
+			else
+			{
+				object obj2 = new List<object>();
+				this.data[listProperty] = obj2;
+				obj = obj2;
+			}
+			object list = obj;
+			IEnumerator enumerator = ((IEnumerable)list).GetEnumerator();
+			try
+			{
+				while (enumerator.MoveNext())
+				{
+					object item = enumerator.Current;
+					// Value types are converted to T; reference items not assignable to T are
+					// skipped silently.
+					if (item.GetType().IsValueType)
+					{
+						yield return (T)((object)Convert.ChangeType(item, typeof(T)));
+					}
+					else
+					{
+						if (typeof(T).IsAssignableFrom(item.GetType()))
+						{
+							yield return (T)((object)item);
+						}
+					}
+				}
+			}
+			finally
+			{
+				IDisposable disposable = enumerator as IDisposable;
+				if (disposable != null)
+				{
+					disposable.Dispose();
+				}
+			}
+		}
+		/// <summary>
+		/// With create false, returns null unless a lookup already exists, so mutators only update
+		/// indexes already in use.
+		/// </summary>
+		private HashSet<object> GetHashSetForProperty(string listProperty, bool create)
+		{
+			if (!this._listPropertyLookup.ContainsKey(listProperty))
+			{
+				if (create)
+				{
+					object obj;
+					if (this.data.ContainsKey(listProperty))
+					{
+						obj = this.data[listProperty];
+					}
+					else
+					{
+						object obj2 = new List<object>();
+						this.data[listProperty] = obj2;
+						obj = obj2;
+					}
+					List<object> range = obj as List<object>;
+					this._listPropertyLookup.Add(listProperty, new HashSet<object>(range));
+				}
+				else
+				{
+					return null;
+				}
+			}
+			return this._listPropertyLookup[listProperty];
+		}
+		public bool ListPropertyContains<T>(T value, string listProperty)
+		{
+			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, true);
+			return hashSetForProperty.Contains(value);
+		}
+		public bool HasProperty(string key)
+		{
+			return this.data.ContainsKey(key);
+		}
+		public T GetProperty<T>(string key)
+		{
+			if (this.data.ContainsKey(key))
+			{
+				// Stored values are converted with Convert.ChangeType, so a stored long can be
+				// read as int.
+				return (T)((object)Convert.ChangeType(this.data[key], typeof(T)));
+			}
+			// A missing key is written back with the default, which also marks the store dirty.
+			this.SetProperty<T>(default(T), key);
+			return default(T);
+		}
+		public T GetProperty<T>(Func<T> defaultValueConstructor, string key)
+		{
+			if (this.data.ContainsKey(key))
+			{
+				return (T)((object)Convert.ChangeType(this.data[key], typeof(T)));
+			}
+			T t = defaultValueConstructor();
+			this.SetProperty<T>(t, key);
+			return t;
+		}
+		public T GetProperty<T>(T defaultValue, string key)
+		{
+			if (this.data.ContainsKey(key))
+			{
+				return (T)((object)Convert.ChangeType(this.data[key], typeof(T)));
+			}
+			this.SetProperty<T>(defaultValue, key);
+			return defaultValue;
+		}
+		public bool SetProperty<T>(T value, string key)
+		{
+			bool result = false;
+			// The store is marked dirty only when the key is new or the value actually changes.
+			if (!this.data.ContainsKey(key) || !EqualityComparer<T>.Default.Equals((T)((object)Convert.ChangeType(this.data[key], typeof(T))), value))
+			{
+				GenericStore.instance.SetDirty(this);
+				result = true;
+			}
+			this.data[key] = value;
+			return result;
+		}
+		public void RemoveProperty(string key)
+		{
+			if (this.data.ContainsKey(key))
+			{
+				this.data.Remove(key);
+			}
+		}
+		public IEnumerable<GSObject> GetAllGSObjects()
+		{
+			IEnumerable<GSObject> enumerable = Enumerable.Empty<GSObject>();
+			this.BuildGSObjectsList(ref enumerable);
+			// Resets the visited flags so the next search can walk the graph again.
+			foreach (GSObject current in enumerable)
+			{
+				current._evaluatedForSearch = false;
+			}
+			return enumerable;
+		}
+		private void BuildGSObjectsList(ref IEnumerable<GSObject> allGSObjects)
+		{
+			// Marks this node before recursing so cycles between objects do not loop forever.
+			this._evaluatedForSearch = true;
+			allGSObjects = allGSObjects.Concat(Enumerable.Repeat<GSObject>(this, 1));
+			// Direct values plus the items of list values are scanned; deeper nesting is reached
+			// through the recursion.
+			IEnumerable<object> source = this.data.Values.Select((object value) => value).Concat(from value in this.data.Values
+			where value is List<object>
+			select value as List<object> into list
+			from value in list
+			select value);
+			IEnumerable<GSObject> source2 = from value in source
+			where value is GSObject
+			select value as GSObject;
+			foreach (GSObject current in source2)
+			{
+				if (!current._evaluatedForSearch)
+				{
+					current.BuildGSObjectsList(ref allGSObjects);
+				}
+			}
+		}
+		public string ExportForStorage(bool useEncryption = true)
+		{
+			string json = JsonMapper.ToJson(new JSONParser().RootSerialize(this));
+			JsonData jsonData = JsonMapper.ToObject(json);
+			if (useEncryption)
+			{
+				// Only the userdata section is encrypted, keyed by the player ID, so another
+				// player's export does not decrypt.
+				string text = jsonData["userdata"].ToJson();
+				text = StringCipher.Encrypt(text, PlayerID.GetPlayerID());
+				jsonData["userdata"].SetString(text);
+				// The signature covers the encrypted text, so it is checked before decrypting on
+				// load.
+				string value = GSObject.ComputeHash(text);
+				jsonData["signature"] = new JsonData(value);
+			}
+			return jsonData.ToJson();
+		}
+		public static KeyValuePair<GSObject, GSError> BuildFromStorage(string storageContent)
+		{
+			GSObject key = null;
+			GSError value = null;
+			try
+			{
+				JsonData jsonData = JsonMapper.ToObject(storageContent);
+				if (jsonData.Keys.Contains("userdata"))
+				{
+					JsonData jsonData2 = jsonData["userdata"];
+					// A plain object userdata means an unencrypted export and loads without a
+					// signature check.
+					if (jsonData2.IsString)
+					{
+						string @string = jsonData2.GetString();
+						string value2 = GSObject.ComputeHash(@string);
+						string string2 = jsonData["signature"].GetString();
+						// A mismatched signature returns no object and a SaveTampered error.
+						if (value2.CompareTo(string2) != 0)
+						{
+							key = null;
+							value = new GSError(GSErrorType.SaveTampered, "Storage has been tampered with.");
+						}
+						else
+						{
+							string value3 = StringCipher.Decrypt(@string, PlayerID.GetPlayerID());
+							jsonData["userdata"] = JsonMapper.ToObject(value3);
+							key = new JSONParser().RootDeserialize<JsonData>(jsonData);
+						}
+					}
+					else
+					{
+						key = new JSONParser().RootDeserialize<JsonData>(jsonData);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				value = new GSError(GSErrorType.LoadFailed, "Could not load storage: " + ex.Message);
+			}
+			// A missing userdata key returns a null object and a null error.
+			return new KeyValuePair<GSObject, GSError>(key, value);
+		}
+		/// <summary>
+		/// HMAC-SHA1 over ASCII bytes, returned as Base64; non-ASCII characters become '?' before
+		/// hashing.
+		/// </summary>
+		private static string ComputeHash(string value)
+		{
+			ASCIIEncoding aSCIIEncoding = new ASCIIEncoding();
+			byte[] bytes = aSCIIEncoding.GetBytes("STORAGE_SIGNATURE_KEY_PLACEHOLDER");
+			byte[] bytes2 = aSCIIEncoding.GetBytes(value);
+			using (HMACSHA1 hMACSHA = new HMACSHA1(bytes))
+			{
+				byte[] inArray = hMACSHA.ComputeHash(bytes2);
+				return Convert.ToBase64String(inArray);
+			}
+		}
+		public virtual void AfterLoad()
+		{
+		}
+		public virtual void BeforeSave()
+		{
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace SoltaVex.Services.Localization
+{
+    using UnityEngine;
+
+    public class AssetLocalizationEditorInfo : ScriptableObject
+    {
+    }
+}

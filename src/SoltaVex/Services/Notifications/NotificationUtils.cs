@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace SoltaVex.Services.Notifications
+{
+	public class NotificationUtils
+	{
+		public NotificationUtils ()
+		{
+		}
+
+		/// <summary>
+		/// Always false here.
+		/// </summary>
+		public static bool IsRegisteredForRemoteNotifications()
+		{
+			return false;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace SoltaVex.ThirdParty.LitJson {
+    /// <summary>
+    /// Takes no arguments and returns an IJsonWrapper.
+    /// </summary>
+    public delegate IJsonWrapper WrapperFactory ();
+}

@@ -1,0 +1,17 @@
+using System;
+using Object = UnityEngine.Object;
+using SoltaVex.ThirdParty.LitJson;
+using SoltaVex.ThirdParty.uPromise.Interfaces;
+
+namespace SoltaVex.ThirdParty.uPromise
+{
+    /// <summary>
+    /// Pending is 0, so a default DeferredState reads as Pending.
+    /// </summary>
+    public enum DeferredState
+    {
+        Pending,
+        Resolved,
+        Rejected
+    }
+}
