@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using SoltaVex.Services.Time;
 using ElriNix;
 using TMPro;
-using SimpleUI;
 
 /// <summary>
 /// Gold crate offer; Initialize must run before Show, because Show scales back to the scale that

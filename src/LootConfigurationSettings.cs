@@ -2,7 +2,6 @@ using ElriNix;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Scripting;
 using SoltaVex.Core;
 using System.Collections.ObjectModel;
 

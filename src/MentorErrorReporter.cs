@@ -1,5 +1,4 @@
 using SoltaVex.Services.Mentor;
-using SoltaVex.Services.Web;
 using ElriNix;
 using System;
 using System.Collections.Generic;

@@ -2,10 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using SoltaVex.Services.Time;
 using ElriNix;
-using ElriNix.Autoload;
 using QuestForBuds;
-using QuestForBuds.Parse;
-using SoltaVex.Logging;
 using SoltaVex.PlotPoints;
 using System;
 

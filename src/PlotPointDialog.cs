@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using System.Text;
 using ElriNix;
 using SoltaVex;
-using SoltaVex.Audio;
 using SoltaVex.Core;
 using SoltaVex.PlotPoints;
 using SoltaVex.PlotPoints.Actions;
 using QuestForBuds;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Security;
-using UnityEngine.SocialPlatforms.Impl;
 using ElriNix;
 using SoltaVex.Services.Time;
 using SoltaVex.Services.Mentor;

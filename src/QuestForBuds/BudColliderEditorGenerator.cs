@@ -1,5 +1,4 @@
 using ElriNix;
-using ObjectPoolEngineV3;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using ElriNix;
 using SoltaVex.Services.Mentor;
-using SoltaVex.Services.VideoAds.Objects;
 
 namespace QuestForBuds
 {

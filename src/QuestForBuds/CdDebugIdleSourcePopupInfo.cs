@@ -1,6 +1,5 @@
 using ElriNix;
 using SoltaVex.Services.Time;
-using SimpleUI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ElriNix;
 using SoltaVex.Services.Mentor;
-using SoltaVex.Services.Store;
 using SoltaVex.Services.Time;
 
 using System;

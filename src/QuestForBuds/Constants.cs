@@ -1,9 +1,5 @@
 using System;
-using QuestForBuds.Cannabinoid;
 using QuestForBuds.Services;
-using QuestForBuds.Utils;
-using QuestForBuds.VideoAds;
-using BillingPlugin;
 using SoltaVex.ThirdParty.LitJson;
 using SoltaVex.ThirdParty.uPromise;
 using SoltaVex.Services.VideoAds;

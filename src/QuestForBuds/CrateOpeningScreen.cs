@@ -4,7 +4,6 @@ using TMPro;
 using ElriNix;
 using SoltaVex.Services.Time;
 using System;
-using SoltaVex.QuestForBuds;
 
 namespace QuestForBuds
 {

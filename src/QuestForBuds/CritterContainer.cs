@@ -1,10 +1,8 @@
 using ElriNix;
-using LootExplosion;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using SoltaVex.Services.Mentor;
-using SoltaVex.QuestForBuds;
 
 namespace QuestForBuds
 {

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using ElriNix;
-using AlsaTra.Card;
-using SoltaVex.QuestForBuds;
 
 namespace QuestForBuds
 {

@@ -3,10 +3,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ElriNix;
 using SoltaVex.PlotPoints;
-using Valteren.Util;
 using TMPro;
 using SoltaVex;
-using PlayFab.ClientModels;
 
 namespace QuestForBuds
 {

@@ -4,7 +4,6 @@ using ElriNix;
 
 using SoltaVex.Core;
 using SoltaVex.Services.Mentor;
-using SoltaVex.Utilities;
 
 namespace QuestForBuds {
 	/// <summary>

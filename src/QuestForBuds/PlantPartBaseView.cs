@@ -1,5 +1,4 @@
 using ElriNix;
-using SimpleUI;
 using UnityEngine;
 using UnityEngine.UI;
 

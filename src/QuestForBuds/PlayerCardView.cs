@@ -1,6 +1,5 @@
 using System;
 using ElriNix;
-using PlayFab.ClientModels;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -3,8 +3,6 @@ using ElriNix;
 using SoltaVex.Core;
 using SoltaVex.Services.Mentor;
 using SoltaVex.Services;
-using SoltaVex.Services.Facebook;
-using SoltaVex.Utilities;
 using Fabric.Crashlytics;
 
 namespace QuestForBuds {

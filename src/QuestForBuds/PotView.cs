@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using ElriNix;
-using SoltaVex.Logging;
 
 namespace QuestForBuds
 {

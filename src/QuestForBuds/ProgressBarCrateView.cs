@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using ElriNix;
-using QuestForBuds.Parse;
 using SoltaVex.Services.Time;
-using SoltaVex.Logging;
 
 namespace QuestForBuds
 {

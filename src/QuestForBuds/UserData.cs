@@ -2,7 +2,6 @@ namespace QuestForBuds
 {
     using SoltaVex.Core;
     using SoltaVex.GenericStore;
-    using SoltaVex.GenericStore.Serializers;
     using SoltaVex.PlotPoints;
     using SoltaVex.Services.Mentor;
     using ElriNix;
@@ -11,7 +10,6 @@ namespace QuestForBuds
     using System.Collections.Generic;
     using System.ComponentModel;
     using UnityEngine;
-    using PrivoTo = SoltaVex.Core.PrivoTo;
 
     /// <summary>
     /// Holds user data.

@@ -2,12 +2,10 @@ namespace QuestForBuds
 {
     using SoltaVex.Core;
     using SoltaVex.GenericStore;
-    using SoltaVex.GenericStore.Serializers;
     using SoltaVex.Services.Mentor;
     using ElriNix;
     using System;
     using UnityEngine;
-    using PrivoTo = SoltaVex.Core.PrivoTo;
 
     /// <summary>
     /// The user game data for a given character GrowOp.

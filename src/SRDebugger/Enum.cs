@@ -1,4 +1,3 @@
-using UI.Tabs;
 
 namespace SRDebugger
 {

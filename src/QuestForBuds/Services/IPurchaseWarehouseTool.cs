@@ -1,4 +1,3 @@
-using BillingPlugin;
 using SoltaVex.ThirdParty.uPromise;
 using UnityEngine;
 using SoltaVex.ThirdParty.LitJson;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using SRDebugger.Internal;
 using SRF.Service;
-using UI.Tabs;
 
 namespace SRDebugger.Services
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using SoltaVex.Core;
 using SoltaVex.ThirdParty.TaskManager;
 using UnityEngine;
-using UnityEngine.Profiling;
 
 namespace SoltaVex.Core
 {

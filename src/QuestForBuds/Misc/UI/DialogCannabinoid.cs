@@ -1,5 +1,3 @@
-using SoltaVex.GameDirector;
-using QuestForBuds.Cannabinoid;
 using TMPro;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using SoltaVex.PlotPoints;
 using SoltaVex.PlotPoints.Attributes;
 using SoltaVex.PlotPoints.Actions;
-using SoltaVex.PlotPoints.ActorAssets;
 
 namespace SoltaVex.PlotPoints.Actions
 {

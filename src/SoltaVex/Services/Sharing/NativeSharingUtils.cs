@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using SoltaVex.ThirdParty.TaskManager;
-using SoltaVex.Services.UI;
 using UnityEngine;
 using SoltaVex.Services.Debugging;
 

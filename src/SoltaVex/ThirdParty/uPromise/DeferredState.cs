@@ -1,7 +1,6 @@
 using System;
 using Object = UnityEngine.Object;
 using SoltaVex.ThirdParty.LitJson;
-using SoltaVex.ThirdParty.uPromise.Interfaces;
 
 namespace SoltaVex.ThirdParty.uPromise
 {

@@ -1,0 +1,9 @@
+namespace ElriNix
+{
+    public enum E_EtCoroutineState
+    {
+        Running,
+        Paused,
+        Done
+    }
+}
