@@ -121,7 +121,10 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        internal GameObject m_gameObject;
+        // Engine state lives in private fields, as Unity's does, so reflection over a script's fields
+        // (e.g. copying a component) doesn't see it; the ref properties keep the engine's access.
+        GameObject _gameObject;
+        internal ref GameObject m_gameObject => ref _gameObject;
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject?.transform; } }
         public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
@@ -158,8 +161,11 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        internal bool m_enabled = true;
-        internal bool m_awoken, m_live, m_started;
+        bool _enabled = true, _awoken, _live, _started;
+        internal ref bool m_enabled => ref _enabled;
+        internal ref bool m_awoken => ref _awoken;
+        internal ref bool m_live => ref _live;
+        internal ref bool m_started => ref _started;
         public bool enabled
         {
             get { return m_enabled; }
