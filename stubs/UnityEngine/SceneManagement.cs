@@ -1,0 +1,50 @@
+// Stand-in for Unity's UnityEngine.SceneManagement: SceneManager, Scene, LoadSceneMode. Scenes are not written
+// (no scene files): loading a scene only finishes the operation and makes that scene the active one; the host
+// creates a scene's objects. The load completes on the next frame, as Unity's async load at its quickest: in
+// Single mode the root objects of the scene left behind that aren't marked DontDestroyOnLoad are destroyed and
+// Time.timeSinceLevelLoad starts again from 0; Additive mode keeps everything.
+using System.Collections;
+using System.Linq;
+using UnityStandIn;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        internal string m_name;
+        internal bool m_loaded;
+        public string name { get { return m_name ?? ""; } }
+        public bool isLoaded { get { return m_loaded; } }
+    }
+
+    public static class SceneManager
+    {
+        static Scene s_active = new Scene { m_loaded = true };
+
+        public static Scene GetActiveScene() { return s_active; }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            var op = new AsyncOperation();
+            Coroutines.Start(null, Load(op, sceneName, mode), null);
+            return op;
+        }
+
+        static IEnumerator Load(AsyncOperation op, string sceneName, LoadSceneMode mode)
+        {
+            op.m_progress = 0.9f;
+            yield return null;
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (var go in Engine.AllGameObjects().Where(g => g.transform.parent == null && !g.m_dontDestroyOnLoad).ToArray())
+                    Object.Destroy(go);
+                Time.timeSinceLevelLoad = 0f;
+                s_active = new Scene { m_name = sceneName, m_loaded = true };
+            }
+            op.Complete();
+        }
+    }
+}
