@@ -220,7 +220,7 @@ public class GameLoader : MonoBehaviour
         {
             _childObjects[i].SetActive(true);
         }
-        _fadeController.FadeIn(instantly: false);
+        _fadeController.FadeIn(animate: true);
         _welcomeScreen.SetActive(false);
     }
 }
