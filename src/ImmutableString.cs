@@ -1,7 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using SoltaVex.Core;
-using LitJson;
+using SoltaVex.ThirdParty.LitJson;
 
 /// <summary>
 /// Serialized through the hidden field, but there is no setter, so the value comes only from

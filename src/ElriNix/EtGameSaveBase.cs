@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using LitJson;
+using SoltaVex.ThirdParty.LitJson;
 using UnityEngine;
 namespace ElriNix
 {

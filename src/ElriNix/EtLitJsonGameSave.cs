@@ -1,5 +1,5 @@
 using System.IO;
-using LitJson;
+using SoltaVex.ThirdParty.LitJson;
 using UnityEngine;
 namespace ElriNix
 {

@@ -1,0 +1,9 @@
+namespace SoltaVex.GenericStore
+{
+	public enum GSErrorType
+	{
+		LoadFailed,
+		SaveFailed,
+		SaveTampered
+	}
+}
