@@ -14,7 +14,8 @@ namespace SoltaVex.ThirdParty.LitJson
 
     public class JsonWriter
     {
-        internal readonly global::LitJson.JsonWriter writer = new global::LitJson.JsonWriter();
+        // Not validated, so a lone value (a string, a number) is written as the whole text too.
+        internal readonly global::LitJson.JsonWriter writer = new global::LitJson.JsonWriter { Validate = false };
 
         public bool TypeHinting { get; set; }
 
