@@ -1,6 +1,6 @@
 // Stand-in for Unity's scene-side rendering and 2D physics components the scripts use: Canvas, CanvasGroup, Camera
 // (screen/world conversion as math), Renderer, MeshRenderer, SpriteRenderer, TextMesh, Collider2D, BoxCollider2D,
-// Rigidbody2D, and the helpers LayerMask, RectTransformUtility, GUIUtility. They hold their values; nothing is drawn
+// Rigidbody2D, and the helpers LayerMask, RectTransformUtility. They hold their values; nothing is drawn
 // and no physics step runs.
 using UnityStandIn;
 
@@ -159,9 +159,4 @@ namespace UnityEngine
         }
     }
 
-    public class GUIUtility
-    {
-        /// <summary>Outside any GUI group the GUI space is the screen space.</summary>
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) { return guiPoint; }
-    }
 }
