@@ -107,7 +107,7 @@ public class PlantsScreen : ScreenBase
 
     private void HandleVideoAdComplete(VideoAdType videoAdType, SoltaVex.Services.VideoAds.CompletionStatus status)
     {
-        if (status == SoltaVex.Services.VideoAds.CompletionStatus.Successful)
+        if (status == SoltaVex.Services.VideoAds.CompletionStatus.FULL_PLAYBACK_COMPLETION)
             RefreshVideoAdMultiplierDisplay();
     }
 

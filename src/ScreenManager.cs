@@ -329,7 +329,7 @@ public class ScreenManager : ElriNix.EtSingletonComponent<ScreenManager>, IAnima
 		currentScreenID = screenId;
 
 		// set style based on new screen
-		QuestForBuds.HudStyle hudStyle = ( screenId == ScreenID.Plants ) ? QuestForBuds.HudStyle.SLIM : QuestForBuds.HudStyle.FULL;
+		QuestForBuds.HudStyle hudStyle = ( screenId == ScreenID.Plants ) ? QuestForBuds.HudStyle.MINI : QuestForBuds.HudStyle.EXTENDED;
 		_topHudView.SetHudStyle( hudStyle );
 
 		// set screen state

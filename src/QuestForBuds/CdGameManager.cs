@@ -1291,7 +1291,7 @@ namespace QuestForBuds
             if (cardType != null)
             {
                 alreadySelectedCards.RemoveAll(x => !(EnumHelper.GetCardTypeFromCardData(x) == cardType.Value));
-                if (cardType.Value == CardType.Plant)
+                if (cardType.Value == CardType.Strain)
                 {
                     if (strainType.HasValue && strainType.Value != StrainType.All && strainType.Value != StrainType.Undefined)
                     {

@@ -187,7 +187,7 @@ namespace QuestForBuds
     /// <summary>
     /// Product comes from BillingPlugin.
     /// </summary>
-    public delegate void PurchaseProductEvent(Product product, String transactionId, String error);
+    public delegate void PurchaseProductEvent(BillingPlugin.Product product, String transactionId, String error);
 
     public enum RollResult
     {

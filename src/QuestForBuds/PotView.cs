@@ -26,12 +26,12 @@ namespace QuestForBuds
             CharacterData pc = CdGameManager.instance.userData.growop.GetCharacter();
             if (pc != null)
             {
-                // For the Sasquatch character the swamp layer is always on and the Bronze slot
+                // For the Sasquatch character the swamp layer is always on and the first (bronze) slot
                 // hides its regular pot; other characters and no character use the regular pot
                 // alone.
                 if (pc.characterName == "Sasquatch")
                 {
-                    if (slot == DeckSlot.Bronze)
+                    if (slot == DeckSlot.Slot1)
                     {
                         _regularPot.SetActive(false);
                         _swampExtraLayer.SetActive(true);

@@ -29,7 +29,7 @@ namespace QuestForBuds
         {
             base.SetState(state);
 
-            if(state == State.NotReady || state == State.Running)
+            if(state == State.NoAd || state == State.Running)
             {
                 _TVImage.gameObject.SetActive(false);
             }

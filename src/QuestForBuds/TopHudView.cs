@@ -112,7 +112,7 @@ namespace QuestForBuds
         /// </summary>
         private void HandleVideoAdComplete(VideoAdType videoAdType, CompletionStatus status)
         {
-            if (status == CompletionStatus.Completed)
+            if (status == CompletionStatus.FULL_PLAYBACK_COMPLETION)
             {
                 RefreshVideoAdMultiplierDisplay();
             }

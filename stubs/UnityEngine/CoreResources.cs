@@ -184,6 +184,16 @@ namespace UnityStandIn
 
         sealed class UnityContractResolver : DefaultContractResolver
         {
+            // Unity serializes a class of its own by its fields even when it is a collection (e.g. a
+            // SerializableDictionary subclass, by its keys and values lists).
+            protected override JsonContract CreateContract(Type objectType)
+            {
+                if (!objectType.IsArray && !objectType.IsGenericType && !objectType.IsPrimitive && objectType != typeof(string)
+                    && typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType) && !typeof(Object).IsAssignableFrom(objectType)
+                    && objectType.Namespace?.StartsWith("System") != true)
+                    return CreateObjectContract(objectType);
+                return base.CreateContract(objectType);
+            }
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 return Serialized.Fields(objectType).Cast<MemberInfo>().ToList();

@@ -35,8 +35,8 @@ namespace SoltaVex.PlotPoints.Actions.Overlay {
             if (this._plotPoint != null)
                 this._plotPoint.ignoreTaps = false;
 
-            // The reward is granted for every status except NotAvailable.
-            if (status != CompletionStatus.NotAvailable)
+            // The reward is granted for every status except PLAYBACK_FAILED (no ad was shown).
+            if (status != CompletionStatus.PLAYBACK_FAILED)
                 EtSingletonComponent<QuestForBuds.VideoAdsManager>.instance.ActivateVideoAdReward();
 
             this._completed = true;
