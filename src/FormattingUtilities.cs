@@ -23,7 +23,7 @@ public static class FormattingUtilities
 		}
 		return text;
 	}
-	public static string GetFormattedNumber(double amount, bool isUserValue, bool includeSymbol = true, bool longForm = false, bool limitAmount = false, bool limitDigits = false, int maxDigits = 12)
+	public static string GetFormattedNumber(double amount, bool isUserValue = false, bool includeSymbol = true, bool longForm = false, bool limitAmount = false, bool limitDigits = false, int maxDigits = 12)
 	{
 		string text = string.Empty;
 		string text2 = string.Empty;

@@ -125,8 +125,8 @@ public class GameLoader : MonoBehaviour
             _welcomeScreen.SetActive(true);
 
             _timeAwayText.text = CalculateTimeAway();
-            _currencyEarnedText.text = FormattingUtilities.GetFormattedNumber(gainedGameCurrency, formatAsCurrency: true);
-            _currencyEarnedSymbol.text = FormattingUtilities.GetSymbol(gainedGameCurrency, lowerCaseSymbol: false, removeCurrencySymbol: true);
+            _currencyEarnedText.text = FormattingUtilities.GetFormattedNumber(gainedGameCurrency, true, false);
+            _currencyEarnedSymbol.text = FormattingUtilities.GetSymbol(gainedGameCurrency, false, true);
 
             _closeButton.onClick.AddListener(() =>
             {
