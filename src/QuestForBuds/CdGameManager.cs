@@ -554,12 +554,12 @@ namespace QuestForBuds
             userData.UpdateCrateGoalTracking();
             
             DeckSlot slot = DeckSlot.Slot1;
-            // Slots are given in enum order starting at Slot1. The loop stops when the enum runs
-            // out, even if controllers remain.
+            // Slots are given in enum order starting at Slot1, one controller each (Next wraps
+            // after the last slot, so the loop ends with the controllers).
             foreach (var plantController in plantControllers)
             {
                 plantController.Initialize(slot);
-                DeckSlot? nextSlot = EtEnumUtility.Next(slot);
+                DeckSlot? nextSlot = EtEnumUtility.Next<DeckSlot>(slot);
                 if (nextSlot != null)
                 {
                     slot = nextSlot.Value;

@@ -250,6 +250,7 @@ namespace QuestForBuds
 
 		public void GiveOverallThresholdReward(int amount)
 		{
+			EtSingletonComponent<CdGameManager>.Instance.userData.wallet.AddAmount(CurrencyType.Game, amount, null);
 			if(onPlantsOverallLevelRewardReady != null)
 			{
 				onPlantsOverallLevelRewardReady(this, amount);

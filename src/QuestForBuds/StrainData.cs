@@ -155,7 +155,7 @@ namespace QuestForBuds{
             }
 
             float managerCostMultiplier = 1f;
-            var pcs = CdGameManager.instance.plantControllers;
+            var pcs = System.Linq.Enumerable.ToList(CdGameManager.instance.plantControllers);
             for(int i=0; i<pcs.Count; i++)
             {
                 PlantController plantController = pcs[i];
