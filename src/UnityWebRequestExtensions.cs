@@ -8,7 +8,7 @@ using UnityEngine.Networking;
 public static class UnityWebRequestExtensions
 {
     /// <summary>Converts HTTP response codes into human-readable response categories.</summary>
-    public static WebRequestStatus GetResponseCategory(long response)
+    public static WebRequestStatus GetResponseCategory(this long response)
     {
         if (response == -1)
         {

@@ -37,7 +37,7 @@ namespace QuestForBuds
             return GetProperty<float>(0, currencyType.ToString());
         }
 
-        public void SetAmount(CurrencyType currencyType, float amount, SoltaVex.Services.Mentor.MentorInfo mentorInfo)
+        public void SetAmount(CurrencyType currencyType, float amount, SoltaVex.Services.Mentor.MentorInfo mentorInfo = null)
         {
             // The difference is taken before the write, so the mentor event gets the change rather
             // than the new total.
@@ -134,7 +134,7 @@ namespace QuestForBuds
         /// <summary>
         /// Amount may be negative to spend; there is no floor, so the balance can go below zero.
         /// </summary>
-        public void AddAmount(CurrencyType currencyType, float amount, SoltaVex.Services.Mentor.MentorInfo mentorInfo)
+        public void AddAmount(CurrencyType currencyType, float amount, SoltaVex.Services.Mentor.MentorInfo mentorInfo = null)
         {
             float newAmount = GetAmount(currencyType);
 

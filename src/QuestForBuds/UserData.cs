@@ -544,12 +544,12 @@ namespace QuestForBuds
             return wallet.GetAmount(currencyType);
         }
 
-        public void SetCurrencyAmount(CurrencyType currencyType, float amount, MentorInfo mentorInfo)
+        public void SetCurrencyAmount(CurrencyType currencyType, float amount, MentorInfo mentorInfo = null)
         {
             wallet.SetAmount(currencyType, amount, mentorInfo);
         }
 
-        public void UpdateCurrencyAmount(CurrencyType currencyType, float amount, MentorInfo mentorInfo)
+        public void UpdateCurrencyAmount(CurrencyType currencyType, float amount, MentorInfo mentorInfo = null)
         {
             wallet.AddAmount(currencyType, amount, mentorInfo);
         }

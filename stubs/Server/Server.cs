@@ -1,5 +1,7 @@
 // Stand-in for the game's servers: an HttpListener on 127.0.0.1 that answers form POSTs on the routes its
-// parts register (the backend's under /backend/). Start(port) and Stop() are for the start and the tests.
+// parts register (the backend's under /backend/, the analytics service's under /api/events/), and the plain GETs of
+// the connection tester (path "/") and the geolocation lookup (path "/json/"). Start(port) and Stop() are for the
+// start and the tests.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,9 +23,16 @@ namespace ServerStandIn
         {
             backend = new Backend();
             backend.AddRoutes(this);
+            analytics = new Analytics();
+            analytics.AddRoutes(this);
+            // Any answer counts as connected. The server listens on 127.0.0.1 only, so that is the caller's address,
+            // and no place is known for it.
+            Route("", form => new KeyValuePair<int, string>(200, ""));
+            Route("json", form => new KeyValuePair<int, string>(200, "{\"ip\":\"127.0.0.1\",\"city\":\"\",\"region_name\":\"\",\"country_code\":\"\"}"));
         }
 
         public Backend backend { get; private set; }
+        public Analytics analytics { get; private set; }
         public int port { get; private set; }
 
         /// <summary>Answers requests to /path with handler; the path has no leading slash.</summary>
