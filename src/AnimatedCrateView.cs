@@ -323,9 +323,9 @@ public class AnimatedCrateView : MonoBehaviour, IAnimatorStateCallback
 		_currentPremiumCurrency = initialGem;
 		_currentSoftCurrency = initialGuano;
 
-		_gameCurrencyText.SetText(FormattingUtilities.GetFormattedNumber(_currentGameCurrency).ToString(), false);
-		_premiumCurrencyText.SetText(FormattingUtilities.GetFormattedNumber(_currentPremiumCurrency).ToString(), false);
-		_softCurrencyText.SetText(FormattingUtilities.GetFormattedNumber(_currentSoftCurrency).ToString(), false);
+		_gameCurrencyText.SetText(FormattingUtilities.GetFormattedNumber(_currentGameCurrency, true).ToString(), false);
+		_premiumCurrencyText.SetText(FormattingUtilities.GetFormattedNumber(_currentPremiumCurrency, true).ToString(), false);
+		_softCurrencyText.SetText(FormattingUtilities.GetFormattedNumber(_currentSoftCurrency, true).ToString(), false);
 
 		// Important to not animate the fade transition since the object is not disabled and will cause flashes.
 		_gameCurrencyFade.FadeOut(false);

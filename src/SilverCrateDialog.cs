@@ -140,8 +140,8 @@ public class SilverCrateDialog : DialogBase
     {
       // The dialog closes before the crate opens, so the crate sequence is not shown over it.
       Close();
-      QuestForBuds.CrateManager.instance.StartOpenCrate(_silverCrate, "ascend");
-    }, managerKeys: "AscensionCrates", secondaryButtonName: "CloseButton");
+      QuestForBuds.CrateManager.instance.StartOpenCrate(_silverCrate, "ascend", true, false);
+    }, okBtnSfx: "AscensionCrates", cancelBtnSfx: "CloseButton");
     EtSingletonComponent<AudioManager>.instance.PlaySound("ButtonTapped");
   }
 
@@ -175,8 +175,8 @@ public class SilverCrateDialog : DialogBase
       EtSingletonComponent<QuestForBuds.CdGameManager>.Instance.userData.UpdateCurrencyAmount(QuestForBuds.CurrencyType.Premium, -_goldCrateCost, mInfo);
 
       Close();
-      QuestForBuds.CrateManager.instance.StartOpenCrate(_goldCrate, "ascend");
-    }, managerKeys: "AscensionCrates", secondaryButtonName: "CloseButton");
+      QuestForBuds.CrateManager.instance.StartOpenCrate(_goldCrate, "ascend", true, false);
+    }, okBtnSfx: "AscensionCrates", cancelBtnSfx: "CloseButton");
     EtSingletonComponent<AudioManager>.instance.PlaySound("ButtonTapped");
   }
 

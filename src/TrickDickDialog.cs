@@ -216,8 +216,8 @@ public class TrickDickDialog : DialogBase
     confirmationPopup.Initialize("Are you sure?", confirmationMessage, null, () =>
     {
       Close();
-      CrateManager.instance.StartOpenCrate(_freeCrateData, "ascend");
-    }, managerKeys: "ButtonTapped", secondaryButtonName: "CloseButton");
+      CrateManager.instance.StartOpenCrate(_freeCrateData, "ascend", true, false);
+    }, okBtnSfx: "ButtonTapped", cancelBtnSfx: "CloseButton");
   }
 
   private void OnTrickDickWithCardHandler()
@@ -228,7 +228,7 @@ public class TrickDickDialog : DialogBase
       if(_showConfirmationPopup)
       {
         BasicDialog confirmationPopup = ScreenManager.Instance.ShowDialogSync<BasicDialog>("Prefabs/PopUps/Confirmation Popup");
-        confirmationPopup.Initialize("Trick Dick?", "Are you sure you want to use " + _selectedCardData.name + "?", null, PerformTrickDickUsingCard, managerKeys: "ButtonTapped", secondaryButtonName: "CloseButton");
+        confirmationPopup.Initialize("Trick Dick?", "Are you sure you want to use " + _selectedCardData.name + "?", null, PerformTrickDickUsingCard, okBtnSfx: "ButtonTapped", cancelBtnSfx: "CloseButton");
       }
       else
       {
@@ -272,7 +272,7 @@ public class TrickDickDialog : DialogBase
         EtSingletonComponent<CdGameManager>.Instance.userData.TrickDick();
 
         Close();
-      }, managerKeys: "ButtonTapped", secondaryButtonName: "CloseButton");
+      }, okBtnSfx: "ButtonTapped", cancelBtnSfx: "CloseButton");
     }
   }
 

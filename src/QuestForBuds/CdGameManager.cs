@@ -559,7 +559,7 @@ namespace QuestForBuds
             foreach (var plantController in plantControllers)
             {
                 plantController.Initialize(slot);
-                DeckSlot? nextSlot = EtEnumUtility.Next(slot);
+                DeckSlot? nextSlot = EtEnumUtility.Next<DeckSlot>(slot);
                 if (nextSlot != null)
                 {
                     slot = nextSlot.Value;

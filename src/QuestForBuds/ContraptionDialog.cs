@@ -398,12 +398,12 @@ namespace QuestForBuds
                             if (item.Sprite != null)
                             {
                                 ImageDialog d = EtSingletonComponent<ScreenManager>.Instance.ShowDialogSync<ImageDialog>("Prefabs/PopUps/Confirmation Popup with Image", true);
-                                d.Initialize(title, msg, item.Sprite, null, null, true, false, true, onCloseClipName: "CloseButton");
+                                d.Initialize(title, msg, item.Sprite, null, null, true, false, true, okBtnSfx: "CloseButton");
                             }
                             else
                             {
                                 BasicDialog bd = EtSingletonComponent<ScreenManager>.Instance.ShowDialogSync<BasicDialog>("Prefabs/PopUps/Confirmation Popup", true);
-                                bd.Initialize(title, msg, onCloseClipName: "CloseButton");
+                                bd.Initialize(title, msg, null, null, okBtnSfx: "CloseButton");
                             }
                         }
                         

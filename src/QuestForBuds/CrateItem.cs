@@ -23,13 +23,13 @@ namespace QuestForBuds
 		public override Sprite Sprite { get { return _crate.Icon; } }
 
 		/// <summary>
-		/// Crate opening is delegated to CrateManager, and the crate is flagged as not earned. The
+		/// Crate opening is delegated to CrateManager, and the crate does not ascend. The
 		/// returned count is only reported; it does not change how many crates are opened.
 		/// </summary>
 		public override int GiveToPlayer (string itemSource = null, string itemSubSource = null, string itemName = null) {
 			int nbr = ComputeAmountGivenToPlayer();
 
-			CrateManager.instance.StartOpenCrate(_crate, itemSource, isEarned:false, isPurchased:_isPurchased);
+			CrateManager.instance.StartOpenCrate(_crate, itemSource, false, _isPurchased);
 			return nbr;
 		}
 	}

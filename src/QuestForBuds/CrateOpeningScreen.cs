@@ -171,7 +171,7 @@ namespace QuestForBuds
             _rewardQuantityLabel.text = "*" + pQuantity;
             _rarityLabel.text = string.Empty;
             _currencyNameLabel.text = (pRewardItem.Name + "!").ToUpper();
-            _currencyQuantityLabel.text = "*" + FormattingUtilities.GetFormattedNumber(pQuantity, showPositiveSign: true).ToString();
+            _currencyQuantityLabel.text = "*" + FormattingUtilities.GetFormattedNumber(pQuantity, true).ToString();
 
             switch (pRewardItem.ItemType)
             {

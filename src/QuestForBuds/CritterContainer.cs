@@ -159,8 +159,8 @@ namespace QuestForBuds
 
                     string currencyName = CurrencyType.Game.ToString();
 
-                    List<Loot> lootInfo = new List<Loot>();
-                    Loot loot = new Loot();
+                    List<LootExplosion.Loot> lootInfo = new List<LootExplosion.Loot>();
+                    LootExplosion.Loot loot = new LootExplosion.Loot();
                     loot.spawningWorldLocation = transform.position;
 					loot.size = new Vector2(_lootSize.width, _lootSize.height);
                     lootInfo.Add(loot);
@@ -170,7 +170,7 @@ namespace QuestForBuds
                     int groupId = CdGameManager.Instance.userData.wallet.AddCurrencyOffset(CurrencyType.Game, -rewardAmount);
                     CdGameManager.Instance.ForceDataRefreshForPlantViewers();
 
-                    LootExplosion.LootExplosion.Explode(currencyName, rewardAmount, lootInfo, "Loot", null, null, null, () =>
+                    LootExplosion.Explode(currencyName, rewardAmount, lootInfo, "Loot", null, null, null, () =>
                     {
                         CdGameManager.Instance.userData.wallet.ClearCurrencyOffset(CurrencyType.Game, groupId);
                         CdGameManager.Instance.ForceDataRefreshForPlantViewers();

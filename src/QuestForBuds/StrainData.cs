@@ -155,7 +155,7 @@ namespace QuestForBuds{
             }
 
             float managerCostMultiplier = 1f;
-            var pcs = CdGameManager.instance.plantControllers;
+            var pcs = new System.Collections.Generic.List<PlantController>(CdGameManager.instance.plantControllers);
             for(int i=0; i<pcs.Count; i++)
             {
                 PlantController plantController = pcs[i];

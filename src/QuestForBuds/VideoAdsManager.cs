@@ -116,7 +116,7 @@ namespace QuestForBuds
 					case CompletionStatus.PLAYBACK_SKIPPED:
 						if (!_disablePopups)
 						{
-							BasicDialog dialog = Singleton<ScreenManager>.Instance.ShowDialogSync<BasicDialog>("Prefabs/PopUps/Confirmation Popup");
+							BasicDialog dialog = ScreenManager.Instance.ShowDialogSync<BasicDialog>("Prefabs/PopUps/Confirmation Popup");
                             dialog.Initialize(_dialogTitle, _dialogMessage, null, null, true, false, null, null, "ButtonTapped", "CloseButton");
 						}
 						break;

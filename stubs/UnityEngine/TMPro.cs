@@ -21,6 +21,7 @@ namespace TMPro
 
         public string text { get { return m_text; } set { m_text = value; } }
         public void SetText(string text) { m_text = text; }
+        public void SetText(System.Text.StringBuilder text) { m_text = text.ToString(); }
         public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
         public TextAlignmentOptions alignment { get { return m_textAlignment; } set { m_textAlignment = value; } }
         /// <summary>The font asset's material, one shared by every text without a material of its own.</summary>

@@ -42,7 +42,7 @@ namespace SoltaVex.Core {
     /// target's world rect. With maintainAspectRatio both axes get one factor, which is the
     /// target/source width ratio when the source is relatively wider, else the height ratio.
     /// </summary>
-    public static Matrix4x4 GetRectTransformFitMatrix(RectTransform source, RectTransform target, bool maintainAspectRatio = false) {               
+    public static Matrix4x4 GetRectTransformFitMatrix(this RectTransform source, RectTransform target, bool maintainAspectRatio = false) {               
         Rect rect1 = source.GetWorldRect();
         Rect rect2 = target.GetWorldRect();      
         Vector2 scaleFactor;
