@@ -486,7 +486,7 @@ public class ScreenManager : ElriNix.EtSingletonComponent<ScreenManager>, IAnima
 	/// <summary>
 	/// Returns null when the prefab is not found or the spawned dialog lacks a T component.
 	/// </summary>
-	public T ShowDialogSync<T>( string dialogPrefabName, bool showOverlay, bool isFullScreen, Transform container = null ) where T : DialogBase
+	public T ShowDialogSync<T>( string dialogPrefabName, bool showOverlay = true, bool isFullScreen = false, Transform container = null ) where T : DialogBase
 	{
 		GameObject dialog = ShowDialogSync( dialogPrefabName, showOverlay, isFullScreen, container );
 		return ( dialog != null ? dialog.GetComponent<T>() : null );

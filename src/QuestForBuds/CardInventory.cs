@@ -56,7 +56,7 @@ namespace QuestForBuds
 				return -1;
 			return data.count;
 		}
-		public void AddCardCount(string cardName, int amount, SoltaVex.Services.Mentor.MentorInfo mentorInfo)
+		public void AddCardCount(string cardName, int amount, SoltaVex.Services.Mentor.MentorInfo mentorInfo = null)
 		{
 			UserCardRecord record = GetData(cardName);
 

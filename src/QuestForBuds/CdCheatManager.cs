@@ -116,7 +116,7 @@ namespace QuestForBuds
 		//------------------------------------------------------------
 		public void ForceAscensionReset()
 		{
-			CdGameManager.instance.Ascend();
+			CdGameManager.instance.Ascend(string.Empty);
 		} 
 	}
 }

@@ -549,7 +549,7 @@ namespace QuestForBuds
             wallet.SetAmount(currencyType, amount, mentorInfo);
         }
 
-        public void UpdateCurrencyAmount(CurrencyType currencyType, float amount, MentorInfo mentorInfo)
+        public void UpdateCurrencyAmount(CurrencyType currencyType, float amount, MentorInfo mentorInfo = null)
         {
             wallet.AddAmount(currencyType, amount, mentorInfo);
         }

@@ -1,5 +1,6 @@
 // Stand-in for the game's servers: an HttpListener on 127.0.0.1 that answers form POSTs on the routes its
-// parts register (the backend's under /backend/). Start(port) and Stop() are for the start and the tests.
+// parts register (the backend's under /backend/), and serves the content files (asset bundles, manifests, A/B
+// tests) from the folder contentFolder names, by URL path. Start(port) and Stop() are for the start and the tests.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,10 +22,15 @@ namespace ServerStandIn
         {
             backend = new Backend();
             backend.AddRoutes(this);
+            // The connectivity check's ping (an internet home page, redirected here) finds the network up.
+            Route("", form => new KeyValuePair<int, string>(200, "{}"));
         }
 
         public Backend backend { get; private set; }
         public int port { get; private set; }
+
+        /// <summary>Folder of the files a GET or HEAD of a path no route answers gets, e.g. /AssetBundles/Android/1.0.0/main/main.</summary>
+        public string contentFolder { get; set; }
 
         /// <summary>Answers requests to /path with handler; the path has no leading slash.</summary>
         public void Route(string path, Handler handler) { _routes[path] = handler; }
@@ -75,7 +81,9 @@ namespace ServerStandIn
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 Handler handler;
-                if (_routes.TryGetValue(context.Request.Url.AbsolutePath.Trim('/'), out handler)) answer = handler(ParseForm(body));
+                string path = context.Request.Url.AbsolutePath.Trim('/'), file = contentFolder == null ? null : Path.Combine(contentFolder, Uri.UnescapeDataString(path));
+                if (_routes.TryGetValue(path, out handler)) answer = handler(ParseForm(body));
+                else if (file != null && File.Exists(file)) { ServeFile(context, file); return; }
             }
             catch (Exception e)
             {
@@ -91,6 +99,16 @@ namespace ServerStandIn
                 context.Response.Close();
             }
             catch (Exception) { }
+        }
+
+        static void ServeFile(HttpListenerContext context, string file)
+        {
+            var bytes = File.ReadAllBytes(file);
+            context.Response.StatusCode = 200;
+            context.Response.ContentType = "application/octet-stream";
+            context.Response.ContentLength64 = bytes.Length;
+            if (context.Request.HttpMethod != "HEAD") context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
         }
 
         /// <summary>Reads an application/x-www-form-urlencoded body, as WWWForm sends its fields.</summary>

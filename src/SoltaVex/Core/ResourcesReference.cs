@@ -70,6 +70,58 @@ namespace SoltaVex.Core
     }
 
     /// <summary>
+    /// An asset that lives in an asset bundle, loaded through the AssetManager by its path only when
+    /// it is required.
+    /// </summary>
+    /// <typeparam name="T"></typeparam>
+    [Serializable]
+    public class AssetReference<T> : WeakReference<T> where T : UnityEngine.Object
+    {
+        /// <summary>
+        /// Synchronous load from the loaded bundles that does nothing once the asset is cached.
+        /// </summary>
+        public override void Load()
+        {
+            if (!IsAssetLoaded)
+                _cachedAsset = AssetManager.Instance.GetAsset<T>(_path, LogError);
+        }
+
+        /// <summary>
+        /// Waits while another load of this reference is running so two requests never issue
+        /// parallel loads.
+        /// </summary>
+        public override IEnumerator LoadAsyncCoroutine(Action<WeakReference<T>> onAssetLoaded)
+        {
+            while (_isLoading)
+                yield return null;
+
+            if (!IsAssetLoaded)
+            {
+                _isLoading = true;
+
+                T loaded = null;
+                yield return AssetManager.Instance.GetAssetAsyncCoroutine<T>(_path, (asset) => { loaded = asset; }, LogError);
+
+                // Rechecks the cache because a synchronous Load may have filled it during the
+                // await.
+                if (!IsAssetLoaded)
+                    _cachedAsset = loaded;
+
+                _isLoading = false;
+            }
+
+            // The callback runs even if the load failed, so callers check IsAssetLoaded.
+            if (onAssetLoaded != null)
+                onAssetLoaded(this);
+        }
+
+        void LogError(Exception error)
+        {
+            SoltaVex.Services.Debugging.Debug.LogWarning("[AssetReference] " + _path + " (" + _guid + "): " + error.Message);
+        }
+    }
+
+    /// <summary>
     /// Lazy reference to an asset by path; the asset is loaded only on first use.
     /// </summary>
     [Serializable]

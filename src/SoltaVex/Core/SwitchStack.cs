@@ -2,6 +2,11 @@ using System.Collections.Generic;
 
 namespace SoltaVex.Core
 {
+    /// <summary>
+    /// Raised by a SwitchStack when it switches; isOn tells which way.
+    /// </summary>
+    public delegate void SwitchStackSwitched(SwitchStack sender, bool isOn);
+
     public class SwitchStack
     {
         /// <summary>

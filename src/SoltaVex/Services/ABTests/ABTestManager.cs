@@ -80,7 +80,7 @@ namespace SoltaVex.Services.ABTests
                 using (var headerRequest = new RALROVOWebRequest(
                     new RALROVOWebRequestParams(string.Empty, UnityWebRequest.kHttpVerbHEAD, requestRetries, requestRetryDelay, requestTimeout)))
                 {
-                    foreach (var args in _requiredDownloads.Keys.Where(key => (_requiredDownloads[key] == 0L)))
+                    foreach (var args in _requiredDownloads.Keys.Where(key => (_requiredDownloads[key] == 0L)).ToArray())
                     {
                         headerRequest.url = args._url;
                         yield return headerRequest.Send(

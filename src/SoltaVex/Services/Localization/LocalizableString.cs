@@ -1,6 +1,7 @@
 namespace SoltaVex.Services.Localization
 {
     using System;
+    using System.Linq;
     using UnityEngine;
 
     [Serializable]
@@ -70,6 +71,75 @@ namespace SoltaVex.Services.Localization
             string value = this;
             value = value.Replace("\\n", "\n");
             return string.Format(value, args);
+        }
+
+        #endregion
+    }
+
+    public class LocalizationManager
+    {
+        #region Vars
+
+        /// <summary>
+        /// Resources folder that holds one LocalizationLibrary per language.
+        /// </summary>
+        public const string LIBRARIES_PATH = "Localization";
+
+        private static LocalizationManager _instance;
+        private LocalizationLibrary _library;
+
+        #endregion
+
+        #region Constructors
+
+        private LocalizationManager()
+        {
+        }
+
+        #endregion
+
+        #region Public Properties
+
+        public static LocalizationManager Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new LocalizationManager();
+                }
+
+                return _instance;
+            }
+        }
+
+        /// <summary>
+        /// The library of the device's language, else the English one, else the first one in
+        /// LIBRARIES_PATH; looked up on first use.
+        /// </summary>
+        public LocalizationLibrary library
+        {
+            get
+            {
+                if (_library == null)
+                {
+                    LocalizationLibrary[] libraries = Resources.LoadAll<LocalizationLibrary>(LIBRARIES_PATH).Where(x => x.language != null).ToArray();
+                    _library = libraries.FirstOrDefault(x => x.language.systemLanguage == Application.systemLanguage)
+                        ?? libraries.FirstOrDefault(x => x.language.systemLanguage == SystemLanguage.English)
+                        ?? libraries.FirstOrDefault();
+                }
+
+                return _library;
+            }
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        public string GetLocalized(string guid)
+        {
+            return library == null ? LocalizableString.DEFAULT_VALUE_IF_LOCALIZATION_IS_MISSING : library[guid];
         }
 
         #endregion
