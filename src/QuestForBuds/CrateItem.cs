@@ -29,7 +29,7 @@ namespace QuestForBuds
 		public override int GiveToPlayer (string itemSource = null, string itemSubSource = null, string itemName = null) {
 			int nbr = ComputeAmountGivenToPlayer();
 
-			CrateManager.instance.StartOpenCrate(_crate, itemSource, isEarned:false, isPurchased:_isPurchased);
+			CrateManager.instance.StartOpenCrate(_crate, itemSource, false, _isPurchased);
 			return nbr;
 		}
 	}

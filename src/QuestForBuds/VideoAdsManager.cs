@@ -116,7 +116,7 @@ namespace QuestForBuds
 					case CompletionStatus.PLAYBACK_SKIPPED:
 						if (!_disablePopups)
 						{
-							BasicDialog dialog = Singleton<ScreenManager>.Instance.ShowDialogSync<BasicDialog>("Prefabs/PopUps/Confirmation Popup");
+							BasicDialog dialog = ScreenManager.Instance.ShowDialogSync<BasicDialog>("Prefabs/PopUps/Confirmation Popup", true, false);
                             dialog.Initialize(_dialogTitle, _dialogMessage, null, null, true, false, null, null, "ButtonTapped", "CloseButton");
 						}
 						break;
@@ -289,9 +289,9 @@ namespace QuestForBuds
 
 			CdGameManager.Instance.userData.AddVideoAdRecord(var);
 
-			// Only this ad type grants an item; the multiplier types only report an event, and
+			// These ad types grant their item; the multiplier types only report an event, and
 			// their effect comes from the start time.
-			if (_currentVideoAdData.videoAdType == VideoAdType.CharacterOfTheDayVideoAd)
+			if (_currentVideoAdData.videoAdType == VideoAdType.CharacterOfTheDayVideoAd || _currentVideoAdData.videoAdType == VideoAdType.FreeCrateVideoAd)
 			{
 				if (_currentVideoAdData.reward != null)
 				{
