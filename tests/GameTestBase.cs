@@ -20,6 +20,19 @@ namespace Tests
             Engine.Reset();
         }
 
+        /// <summary>Runs frames until the condition holds, letting wall-clock time pass (threads, HTTP, DateTime.Now).</summary>
+        protected static bool RunUntilReal(Func<bool> condition, double seconds = 20)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Engine.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            return true;
+        }
+
         public virtual void Dispose()
         {
             Engine.Reset();

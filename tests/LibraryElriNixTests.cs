@@ -405,6 +405,7 @@ namespace Tests
         public void RandomComparerShufflesAListThroughSortWithoutLosingItems()
         {
             var original = Enumerable.Range(0, 20).ToList();
+            UnityEngine.Random.InitState(20);   // the comparer is inconsistent by design: fix its draws
             bool reordered = false;
             for (int i = 0; i < 5; i++)
             {

@@ -43,7 +43,7 @@ namespace Tests
             var worker = new Thread(() => result = ThreadUtility.RunOnMainThread(() => { ranOnMain = Thread.CurrentThread == main; return 42; }));
             worker.Start();
 
-            Assert.True(Engine.RunUntil(() => !worker.IsAlive, 200));
+            Assert.True(RunUntilReal(() => !worker.IsAlive));
             Assert.True(ranOnMain);
             Assert.Equal(42, result);
         }

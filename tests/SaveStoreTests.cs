@@ -9,8 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Saves and loads through GenericStore and its local service (J57, J58, J04). Out of the build while
-    /// GenericStore is (it needs UserData): Tests.csproj keeps this file out until then.
+    /// Saves and loads through GenericStore and its local service (J57, J58, J04).
     /// </summary>
     public class SaveStoreTests : GameTestBase
     {
@@ -25,7 +24,7 @@ namespace Tests
             foreach (IStoreService service in services) store.AddStoreService(service);
             store.Initialize();
             GSError error = null;
-            store.LoadSync(e => error = e);
+            store.LoadSync(e => error = e, StoreServiceType.Local);
             Assert.Null(error);
             return store;
         }
@@ -34,7 +33,7 @@ namespace Tests
         {
             store.Get<UserData>(() => new UserData(), "userdata").SetProperty(crates, "crates");
             GSError error = new GSError(GSErrorType.SaveFailed, "no answer");
-            store.SaveSync(e => error = e);
+            store.SaveSync(e => error = e, StoreServiceType.Local);
             Assert.Null(error);
         }
 
