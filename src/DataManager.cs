@@ -111,11 +111,18 @@ public class DataManager : Singleton<DataManager>
     }
 
     /// <summary>
-    /// The A/B tests kept on the device load first, since asset lookups consult them, then the asset
-    /// sources named by the build config. A failing service is logged and does not hold up the game.
+    /// The connection is tested first, since the content services only go online when it is up. The A/B
+    /// tests kept on the device load next, since asset lookups consult them, then the asset sources named
+    /// by the build config. A failing service is logged and does not hold up the game.
     /// </summary>
     private IEnumerator StartServices()
     {
+        bool tested = false;
+        ConnectionTester.ForceConnectionTest(connected => tested = true);
+        while (!tested)
+        {
+            yield return null;
+        }
         yield return ABTestManager.instance.InitializeLocal(null);
         yield return AssetManager.Instance.Initialize(null, (error) => Debug.LogError("DataManager: assets failed to initialize: " + error.Message));
     }

@@ -173,17 +173,34 @@ namespace UnityStandIn
             try
             {
                 foreach (var f in Serialized.Fields(type))
-                {
-                    if (f.GetValue(c) != null) continue;
-                    var ft = f.FieldType;
-                    if (ft == typeof(string)) f.SetValue(c, "");
-                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
-                    else if (typeof(UnityEngine.Object).IsAssignableFrom(ft)) f.SetValue(c, Make(ft, f.Name, c.gameObject, chain));
-                    else if (ft.IsClass && !ft.IsAbstract) f.SetValue(c, Cloner.New(ft));
-                }
+                    if (f.GetValue(c) == null && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
+                        f.SetValue(c, Make(f.FieldType, f.Name, c.gameObject, chain));
+                Normalize(c, 0);
             }
             finally { chain.Remove(type); }
+        }
+
+        /// <summary>As Unity's deserialization leaves them: no serialized string, array, list or plain serializable
+        /// object is null (the ones inside such objects included).</summary>
+        internal static void Normalize(object target, int depth)
+        {
+            if (depth > 7 || target.GetType().Assembly == typeof(Placeholders).Assembly) return;
+            foreach (var f in Serialized.Fields(target.GetType()))
+            {
+                var ft = f.FieldType;
+                var v = f.GetValue(target);
+                if (v == null)
+                {
+                    if (ft == typeof(string)) f.SetValue(target, "");
+                    else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && !ft.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(ft)) f.SetValue(target, v = Cloner.New(ft));
+                }
+                if (v != null && !(v is UnityEngine.Object) && ft.IsClass && ft != typeof(string) && !ft.IsArray && !ft.IsGenericType) Normalize(v, depth + 1);
+                else if (v is System.Collections.IEnumerable items && !(v is string))
+                    foreach (var item in items)
+                        if (item != null && !(item is UnityEngine.Object) && item.GetType().IsClass && !(item is string)) Normalize(item, depth + 1);
+            }
         }
 
         static UnityEngine.Object Make(Type ft, string name, GameObject owner, List<Type> chain)

@@ -55,7 +55,7 @@ namespace UnityStandIn
         /// <summary>Runs the [RuntimeInitializeOnLoadMethod] statics, as the player does at start.</summary>
         public static void Boot()
         {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var asm in Assemblies())
             {
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
@@ -165,9 +165,16 @@ namespace UnityStandIn
             var comps = AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components).Where(c => !c.m_destroyed && type.IsInstanceOfType(c)).Cast<UnityEngine.Object>();
             return comps.Concat(s_scriptables.Where(s => !s.m_destroyed && type.IsInstanceOfType(s)));
         }
+        /// <summary>The loaded assemblies, the scripts' (Assembly-CSharp) among them, as the player loads it at start.</summary>
+        static Assembly[] Assemblies()
+        {
+            try { Assembly.Load("Assembly-CSharp"); } catch (IOException) { }
+            return AppDomain.CurrentDomain.GetAssemblies();
+        }
+
         internal static Type FindType(string name)
         {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var asm in Assemblies())
             {
                 var t = asm.GetType(name, false);
                 if (t != null) return t;
@@ -247,6 +254,7 @@ namespace UnityStandIn
         }
         internal static void AwakeAsset(ScriptableObject so)
         {
+            Placeholders.Normalize(so, 0);
             Call(so, "Awake", null);
             Call(so, "OnEnable", null);
         }

@@ -1,7 +1,11 @@
 // Stand-in for Unity's Resources and JsonUtility: an asset at Resources path P is the JSON file P.json under
 // Engine.resourcesPath, read into a new instance of the type it names ("$type") or the type asked for; its public and
 // [SerializeField] fields by name; a field holding a UnityEngine.Object is written as that asset's Resources path (or
-// inline as an object). A path with no file gives a blank placeholder of the asked type.
+// inline as an object). A prefab is the JSON of its first component ("$type"), with its other components in a
+// "$components" array; a component written inline in a prefab's field sits on a child object named after the
+// field, and the components of a "$children" array on child objects (made before the fields are read); a field
+// written "/a/b" holds the object at that path inside the prefab. A path with no file gives a blank placeholder of
+// the asked type.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -161,11 +165,44 @@ namespace UnityStandIn
                 if (path != null) { s_cache[path] = asset; s_paths[asset] = path; }
                 target = asset;
             }
-            using (var reader = json.CreateReader()) JsonSerializer.Create(Settings).Populate(reader, target);
-            if (target is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
-            if (target is Component c) Placeholders.Fill(c);
+            var others = json["$components"] as JArray;
+            json.Remove("$components");
+            Populate(json, target);
+            if (others != null)
+                foreach (JObject more in others)
+                {
+                    var ct = Engine.FindType((string)more["$type"]);
+                    more.Remove("$type");
+                    Populate(more, ((GameObject)asset).GetComponent(ct) ?? Engine.CreateComponentRaw((GameObject)asset, ct));
+                }
             if (asset is ScriptableObject so) Engine.AwakeAsset(so);
             return asset;
+        }
+
+        [ThreadStatic] static GameObject s_owner;
+
+        static void Populate(JObject json, object target)
+        {
+            var owner = s_owner;
+            var children = json["$children"] as JArray;
+            json.Remove("$children");
+            if (target is Component comp)
+            {
+                s_owner = comp.gameObject;
+                if (children != null)
+                    foreach (JObject more in children)
+                    {
+                        var ct = Engine.FindType((string)more["$type"]);
+                        more.Remove("$type");
+                        var child = new GameObject((string)more["name"] ?? ct.Name, comp.gameObject.m_isAsset);
+                        child.transform.SetParent(comp.transform, false);
+                        Populate(more, child.GetComponent(ct) ?? Engine.CreateComponentRaw(child, ct));
+                    }
+            }
+            try { using (var reader = json.CreateReader()) JsonSerializer.Create(Settings).Populate(reader, target); }
+            finally { s_owner = owner; }
+            if (target is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
+            if (target is Component c) Placeholders.Fill(c);
         }
 
         static Object Placeholder(Type type, string name)
@@ -185,11 +222,11 @@ namespace UnityStandIn
         sealed class UnityContractResolver : DefaultContractResolver
         {
             // Unity serializes a class of its own by its fields even when it is a collection (e.g. a
-            // SerializableDictionary subclass, by its keys and values lists).
+            // SerializableDictionary subclass, by its keys and values lists), and so are Unity objects (Transform).
             protected override JsonContract CreateContract(Type objectType)
             {
-                if (!objectType.IsArray && !objectType.IsGenericType && !objectType.IsPrimitive && objectType != typeof(string)
-                    && typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType) && !typeof(Object).IsAssignableFrom(objectType)
+                if (typeof(Object).IsAssignableFrom(objectType) || !objectType.IsArray && !objectType.IsGenericType && !objectType.IsPrimitive && objectType != typeof(string)
+                    && typeof(System.Collections.IEnumerable).IsAssignableFrom(objectType)
                     && objectType.Namespace?.StartsWith("System") != true)
                     return CreateObjectContract(objectType);
                 return base.CreateContract(objectType);
@@ -225,11 +262,29 @@ namespace UnityStandIn
             {
                 var token = JToken.Load(reader);
                 if (token.Type == JTokenType.Null) return null;
-                if (token.Type == JTokenType.String) return Load((string)token, objectType);
+                var text = token.Type == JTokenType.String ? (string)token : null;
+                if (text != null && text.StartsWith("/") && s_owner != null)
+                {
+                    // "/a/b": the object at that path inside the prefab being read.
+                    var found = s_owner.transform.root.Find(text.Substring(1));
+                    if (found == null) return null;
+                    return objectType == typeof(GameObject) ? (object)found.gameObject : found.GetComponent(objectType);
+                }
+                if (text != null) return Load(text, objectType);
                 if (token is JObject obj)
                 {
                     var named = (string)obj["$type"];
                     var t = named != null ? Engine.FindType(named) : objectType;
+                    if (s_owner != null && t != null && typeof(Component).IsAssignableFrom(t))
+                    {
+                        // A component written inline in a prefab's component sits on a child object named after the field.
+                        obj.Remove("$type");
+                        var child = new GameObject(reader.Path.Split('.').Last(), s_owner.m_isAsset);
+                        child.transform.SetParent(s_owner.transform, false);
+                        var c = child.GetComponent(t) ?? Engine.CreateComponentRaw(child, t);
+                        Populate(obj, c);
+                        return c;
+                    }
                     return t == null ? null : FromJson(obj, t, (string)obj["name"] ?? t.Name, null);
                 }
                 return null;

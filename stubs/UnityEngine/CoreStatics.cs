@@ -24,7 +24,7 @@ namespace UnityEngine
         {
             var text = message == null ? "Null" : message.ToString();
             var prefix = type == LogType.Log ? "" : type + ": ";
-            var line = prefix + text;
+            var line = prefix + text + (type == LogType.Exception ? "\n" + stackTrace : "");
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Console.Error.WriteLine(line); else Console.WriteLine(line);
             Application.Raise(text, stackTrace, type);
         }

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.SceneManagement: SceneManager, Scene, LoadSceneMode. Scenes are not written
-// (no scene files): loading a scene only finishes the operation and makes that scene the active one; the host
-// creates a scene's objects. The load completes on the next frame, as Unity's async load at its quickest: in
+// (no scene files): loading a scene finishes the operation, makes that scene the active one and creates, as its root
+// objects, copies of the prefab assets in Resources/Scenes/<scene name>/ (the objects whose data fields the game
+// needs); the host creates the first scene's objects. The load completes on the next frame, as Unity's async load at its quickest: in
 // Single mode the root objects of the scene left behind that aren't marked DontDestroyOnLoad are destroyed and
 // Time.timeSinceLevelLoad starts again from 0; Additive mode keeps everything.
 using System.Collections;
@@ -44,6 +45,7 @@ namespace UnityEngine.SceneManagement
                 Time.timeSinceLevelLoad = 0f;
                 s_active = new Scene { m_name = sceneName, m_loaded = true };
             }
+            foreach (var root in Resources.LoadAll<GameObject>("Scenes/" + sceneName)) Object.Instantiate(root).name = root.name;
             op.Complete();
         }
     }
