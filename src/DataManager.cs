@@ -113,7 +113,7 @@ public class DataManager : Singleton<DataManager>
     /// <summary>
     /// The connection is tested first, since the content services only go online when it is up. The A/B
     /// tests kept on the device load next, since asset lookups consult them, then the asset sources named
-    /// by the build config. A failing service is logged and does not hold up the game.
+    /// by the build config, whose bundles are downloaded and loaded. A failing service is logged and does not hold up the game.
     /// </summary>
     private IEnumerator StartServices()
     {
@@ -124,7 +124,14 @@ public class DataManager : Singleton<DataManager>
             yield return null;
         }
         yield return ABTestManager.instance.InitializeLocal(null);
-        yield return AssetManager.Instance.Initialize(null, (error) => Debug.LogError("DataManager: assets failed to initialize: " + error.Message));
+        bool assetsReady = false;
+        yield return AssetManager.Instance.Initialize(() => assetsReady = true, (error) => Debug.LogError("DataManager: assets failed to initialize: " + error.Message));
+        if (assetsReady)
+        {
+            // Bundles already in the cache count as downloaded, so an offline start loads them from there.
+            yield return AssetManager.Instance.DownloadAllAssets(null, (error) => Debug.LogError("DataManager: asset download failed: " + error.Message));
+            yield return AssetManager.Instance.LoadAllAssetBundles(null, (error) => Debug.LogError("DataManager: assets failed to load: " + error.Message));
+        }
     }
 
     private void SetInitialized()
