@@ -23,8 +23,8 @@ namespace Tests
                 Assert.IsType<CdRaretyCardUpgradeData>(db[db.CardsProgression][db.CardsProgressionByType[(int)type]]);
             }
             // Values keep the asset order, which is the card index.
-            Assert.Equal(new[] { "Drip Tray", "Aero Tower" }, db["Hydros"].Values.Select(card => card.name));
-            Assert.Equal(new[] { "Drip Tray", "Aero Tower" }, db["Hydros"].Keys);
+            Assert.Equal(new[] { "Drip Tray", "Aero Tower", "Wick Pot", "Bubble Bucket" }, db["Hydros"].Values.Select(card => card.name));
+            Assert.Equal(new[] { "Drip Tray", "Aero Tower", "Wick Pot", "Bubble Bucket" }, db["Hydros"].Keys);
             Assert.All(db["Hydros"].Values.Concat(db["PuffPuffs"].Values), card => Assert.IsAssignableFrom<CardData>(card));
             Assert.True(db.Data.ContainsKey("Characters"));
             Assert.False(db.Data.ContainsKey("Nope"));
@@ -97,6 +97,61 @@ namespace Tests
             Assert.Equal(CurrencyType.Soft, currencyInput.inputCurrency);
             Assert.Equal(50, currencyInput.requiredAmount);
             Assert.True(contraption.frequencyOfUseInMinutes > 0);
+        }
+    }
+    /// <summary>The shipped data set worked by the game's own code once booted: crate rolls and texts, contraption inputs.</summary>
+    public class BootedDataTests : BootedGameTestBase
+    {
+        [Fact]
+        public void CrateRollGivesOnlyCurrencyAndCardsWithinTheTierRanges_AndItsDescriptionFollowsTheTier()
+        {
+            Boot();
+            var crate = Resources.Load<CdCrateData>("Data/Crates/Wooden Crate");
+            foreach (int ascension in new[] { 1, 2, 3, 7 })
+            {
+                CdTierRewardData tier = crate.GetTierReward(ascension);
+                var guano = tier.Items.OfType<CdCurrencyItem>().Single(i => i.CurrencyType == CurrencyType.Soft);
+                var pack = tier.Items.OfType<CdRandomCardItem>().Single();
+                BaseItem[] rolled = crate.GetRewardItems(ascension);
+                Assert.All(rolled, item => Assert.True(item is CdCurrencyItem || item is CardItem, item.GetType().Name));
+                Assert.Contains(guano, rolled);
+                Assert.InRange(rolled.OfType<CardItem>().Sum(c => c.QuantityMin), pack.QuantityMin, pack.QuantityMax);
+                Assert.InRange(guano.ComputeAmountGivenToPlayer(), guano.QuantityMin, guano.QuantityMax);
+
+                Game.userData.wallet.SetAmount(CurrencyType.AscensionLevel, ascension);
+                CdCrateData.CrateContentDescription text = crate.GetCrateContentDescription();
+                Assert.Equal(guano.QuantityMin + "-" + guano.QuantityMax, text.guanoAmount);
+                Assert.Equal(pack.QuantityMin + "-" + pack.QuantityMax, text.cardsAmount);
+                Assert.Equal("x" + pack.GetGuaranteedDisctinctCardCount(Rarety.Rare) * pack.GetMinimumCardCopyCount(Rarety.Rare), text.minRare);
+            }
+            Assert.NotSame(crate.GetTierReward(2), crate.GetTierReward(3));
+            Game.userData.wallet.SetAmount(CurrencyType.AscensionLevel, 1);
+            var description = crate.GetCrateContentDescription();
+            Assert.Equal(new[] { "20-40", "4-6", "x1", "x0" }, new[] { description.guanoAmount, description.cardsAmount, description.minRare, description.minEpic });
+        }
+
+        [Fact]
+        public void ContraptionInputCheckNeedsEveryCardSlotFilledWithEnoughCopiesAndTheCurrency()
+        {
+            Boot();
+            var sasquatch = Resources.Load<CharacterData>("Data/Characters/Sasquatch");
+            var db = CdDatabaseDataProvider.Instance;
+            var inputs = new List<CardData> { db.GetCard("Rusty Van"), db.GetCard("Drip Tray") };
+            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));   // nothing owned
+
+            Game.userData.ownedCards.FirstTimeUnlock("Rusty Van");
+            Game.userData.ownedCards.FirstTimeUnlock("Drip Tray");
+            Game.userData.ownedCards.AddCardCount("Rusty Van", 3);
+            Game.userData.ownedCards.AddCardCount("Drip Tray", 2);
+            Game.userData.wallet.SetAmount(CurrencyType.Soft, 50);
+            Assert.True(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));
+
+            Game.userData.wallet.SetAmount(CurrencyType.Soft, 49);
+            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));
+            Game.userData.wallet.SetAmount(CurrencyType.Soft, 50);
+            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, new List<CardData> { inputs[0], null }));
+            Game.userData.ownedCards.AddCardCount("Drip Tray", -1);
+            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));
         }
     }
 }
