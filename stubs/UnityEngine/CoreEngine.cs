@@ -126,7 +126,8 @@ namespace UnityStandIn
             foreach (var b in AllBehaviours().OfType<MonoBehaviour>().ToArray()) if (b.m_awoken) Call(b, "OnApplicationQuit", null);
         }
 
-        /// <summary>Clears the scene, the caches and the clock, for a fresh start in the same process.</summary>
+        /// <summary>Clears the scene, the caches, the clock and the engine's static state (log listeners, opened URLs,
+        /// touches, active scene), for a fresh start in the same process.</summary>
         public static void Reset()
         {
             foreach (var go in s_gameObjects.ToArray()) MarkDestroyed(go);
@@ -137,6 +138,8 @@ namespace UnityStandIn
             Coroutines.Clear();
             Assets.Clear();
             PlayerPrefs.Reload();
+            Application.Reset();
+            UnityEngine.SceneManagement.SceneManager.Reset();
             frameCount = 0;
             Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
             Time.timeScale = 1f;

@@ -63,6 +63,13 @@ namespace UnityEngine
             logMessageReceived?.Invoke(condition, stackTrace, type);
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
+        internal static void Reset()
+        {
+            logMessageReceived = null;
+            logMessageReceivedThreaded = null;
+            openedURLs.Clear();
+            Input.touches.Clear();
+        }
         [Obsolete] public static void RegisterLogCallback(LogCallback handler) { logMessageReceived += handler; }
 
         public static string persistentDataPath { get { Directory.CreateDirectory(Engine.persistentDataPath); return Engine.persistentDataPath; } }

@@ -25,6 +25,7 @@ namespace UnityEngine.SceneManagement
         static Scene s_active = new Scene { m_loaded = true };
 
         public static Scene GetActiveScene() { return s_active; }
+        internal static void Reset() { s_active = new Scene { m_loaded = true }; }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
