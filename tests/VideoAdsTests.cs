@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using QuestForBuds;
 using SoltaVex.Services.VideoAds;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
@@ -8,25 +11,7 @@ namespace Tests
     /// <summary>The video ad front the boosts and the ad critter rest on (J47, J48), over the registered ad networks.</summary>
     public class VideoAdsTests : GameTestBase
     {
-        [Fact]
-        public void VideoAd_IsReadyAfterRegistration_PlaysToCompletion_AndIsNotReadyWhilePlaying()
-        {
-            var exits = new List<CompletionStatus>();
-            int readies = 0;
-            VideoAds.instance.OnVideoAdReady += () => readies++;
-            VideoAds.instance.OnVideoAdExit += exits.Add;
-            VideoAds.instance.RegisterProvider(new ChartboostProvider());
-            VideoAds.instance.RegisterProvider(new UnityAdsProvider(null));
-
-            Assert.True(Engine.RunUntil(() => VideoAds.instance.IsAdvertisementReadyToPlay(), 5));
-            Assert.True(readies > 0);
-            VideoAds.instance.PlayAdvertisement();
-            Assert.False(VideoAds.instance.IsAdvertisementReadyToPlay());
-            Assert.Empty(exits);
-
-            Assert.True(Engine.RunUntil(() => exits.Count > 0, 5));
-            Assert.Equal(CompletionStatus.FULL_PLAYBACK_COMPLETION, Assert.Single(exits));
-        }
+        static VideoAdData Data(VideoAdType type) { return DataManager.instance.videoAdSettings.GetVideoAdData(type); }
 
         [Fact]
         public void VideoAd_PlayedWithNoAdReady_ExitsAsFailedAtOnce()
@@ -38,6 +23,63 @@ namespace Tests
 
             Assert.False(VideoAds.instance.IsAdvertisementReadyToPlay());
             Assert.Equal(CompletionStatus.PLAYBACK_FAILED, Assert.Single(exits));
+        }
+        }
+
+    /// <summary>J48 the TV's 2x speed boost on the plants screen, through VideoAdsManager.</summary>
+    public class VideoAdBoostTests : BootedGameTestBase
+    {
+        static VideoAdData Data(VideoAdType type) { return DataManager.instance.videoAdSettings.GetVideoAdData(type); }
+
+        [Fact]
+        public void J48_WatchingTheTVAdHalvesGrowTimeForItsActiveWindow()
+        {
+            Boot();
+            var tv = Assert.IsType<TVVideoAdDisplay>(QuestTests.F<VideoAdDisplay>(ScreenManager.Instance.plantsScreen, "_videoAdDisplay"));
+            var watch = QuestTests.F<UnityEngine.GameObject>(tv, "_watchButton");
+            Assert.True(RunUntilReal(() => watch.activeSelf, 10));                 // AdReady once an ad is cached
+            var plant = PlantController.GetControllerByDeckSlot(DeckSlot.Slot1);
+            float grow = plant.growDuration;
+            var completions = new List<CompletionStatus>();
+            VideoAdsManager.onVideoAdComplete += (type, status) => completions.Add(status);
+
+            QuestTests.F<Button>(tv, "_hitBox").onClick.Invoke();
+            // The first click plays the intro sequence (a blank one here) and then the ad.
+            Assert.True(Game.userData.isOneShotSequenceAlreadyDisplayed(QuestTests.F<SoltaVex.PlotPoints.PlotPointSequenceData>(tv, "_firstTimeIntroSequence")));
+            Assert.True(VideoAdsManager.Instance.playingAd);
+            Assert.False(VideoAdsManager.Instance.PlayAd(VideoAdType.EpsMultiplierVideoAd));   // one at a time
+
+            Assert.True(UnityStandIn.Engine.RunUntil(() => completions.Count > 0, 10));
+            Assert.Equal(CompletionStatus.FULL_PLAYBACK_COMPLETION, Assert.Single(completions));
+            Assert.True(VideoAdsManager.Instance.isGrowDurationMultiplierActive);
+            Assert.False(VideoAdsManager.Instance.isEpsMultiplierActive);
+            Assert.Equal(grow * 0.5f, plant.growDuration, 3);
+            Assert.False(watch.activeSelf);                                        // Running
+            Assert.True(Math.Abs(VideoAdsManager.Instance.growDurationMultiplierRemainingTime.TotalSeconds - 14400) < 5);
+        }
+
+        [Fact]
+        public void J48_BoostIsActiveThenOnCooldown_BothAtTheBoundary_ThenAvailableAgain()
+        {
+            Boot();
+            Assert.True(RunUntilReal(() => VideoAds.instance.IsAdvertisementReadyToPlay(), 10));
+            var ads = VideoAdsManager.Instance;
+            var eps = Data(VideoAdType.EpsMultiplierVideoAd);                     // 14400 s active, 600 s cooldown
+            var start = new DateTime(2030, 1, 1, 12, 0, 0);
+            var record = new VideoAdRecord { startTime = start };
+            Assert.True(ads.isBonusActiveAtTime(eps, record, start.AddSeconds(14400)));
+            Assert.False(ads.isBonusActiveAtTime(eps, record, start.AddSeconds(14401)));
+            Assert.False(ads.isBonusActiveAtTime(eps, record, start.AddSeconds(-1)));
+
+            record.startTime = DateTime.Now.AddSeconds(-14400 - 300);
+            Assert.True(ads.isBonusOnCooldown(eps, record));
+            Assert.False(ads.isBonusAvailable(eps, record));
+            record.startTime = DateTime.Now.AddSeconds(-14400 - 601);
+            Assert.False(ads.isBonusOnCooldown(eps, record));
+            Assert.True(ads.isBonusAvailable(eps, record));
+
+            ads.CooldownAd(VideoAdType.EpsMultiplierVideoAd);                     // the active window ends now
+            Assert.True(ads.isBonusOnCooldown(eps));
         }
     }
 }

@@ -289,9 +289,9 @@ namespace QuestForBuds
 
 			CdGameManager.Instance.userData.AddVideoAdRecord(var);
 
-			// Only this ad type grants an item; the multiplier types only report an event, and
+			// The critter ad types grant an item; the multiplier types only report an event, and
 			// their effect comes from the start time.
-			if (_currentVideoAdData.videoAdType == VideoAdType.CharacterOfTheDayVideoAd)
+			if (_currentVideoAdData.videoAdType == VideoAdType.CharacterOfTheDayVideoAd || _currentVideoAdData.videoAdType == VideoAdType.FreeCrateVideoAd)
 			{
 				if (_currentVideoAdData.reward != null)
 				{

@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using QuestForBuds;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J42–J45 classic quests, rewards, characters and contraptions; J54 the quest badge. On the shipped campaign and characters.</summary>
+    public class QuestTests : BootedGameTestBase
+    {
+        // A serialized or private field, as the scene or the object holds it.
+        internal static T F<T>(object o, string name)
+        {
+            for (var t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(o);
+            }
+            throw new ArgumentException(name);
+        }
+
+        static QuestManager Quests { get { return QuestManager.Instance; } }
+        static UserData User { get { return Game.userData; } }
+        static QuestScreen QuestScreen { get { return (QuestScreen)ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Quest); } }
+        static CharacterData Sasquatch { get { return Quests.allCharacters.First(c => c.name == "Sasquatch"); } }
+        static CharacterData Hermit { get { return Quests.allCharacters.First(c => c.name == "Hermit"); } }
+
+        /// <summary>Plants slot 1 and harvests it by hand through its view, n times (the grow time is taken as passed).</summary>
+        static void HarvestByHand(int n)
+        {
+            var view = ScreenManager.Instance.plantsScreen.GetPlantView(DeckSlot.Slot1);
+            var plant = PlantController.GetControllerByDeckSlot(DeckSlot.Slot1);
+            if (plant.plantData.progression == 0) F<Button>(view, "_buyButton").onClick.Invoke();
+            for (int i = 0; i < n; i++)
+            {
+                plant.plantData.startTime = DateTime.Now.AddSeconds(-plant.growDuration - 1);
+                Assert.True(Engine.RunUntil(() => plant.plantData.isHarvestWaiting, 600));
+                F<Button>(view, "_collectButton").onClick.Invoke();
+            }
+        }
+
+        static int StrainCount() { return CdDatabaseDataProvider.Instance.GetAllCards(CardType.Strain).Values.Sum(c => User.ownedCards.GetCardCount(c.name)); }
+
+        static void AcquireSasquatch()
+        {
+            User.wallet.AddAmount(CurrencyType.Premium, 30 - User.wallet.GetAmount(CurrencyType.Premium));
+            User.wallet.AddAmount(CurrencyType.Soft, 200 - User.wallet.GetAmount(CurrencyType.Soft));
+        }
+
+        [Fact]
+        public void J42_ManualHarvestsCompleteTheFirstClassicQuest_AndItsRewardsWait()
+        {
+            Boot();
+            Quest first = Quests.currentClassicQuest;
+            Assert.Equal("First Harvest", first.displayName);
+
+            HarvestByHand(2);
+            Assert.Equal(2, first.GetProgress().Single().current);
+            Assert.False(User.questRewardsAvailable);
+
+            HarvestByHand(1);
+            Assert.True(User.questRewardsAvailable);
+            Assert.Equal(0, User.currentQuestRewardIndex);
+            Assert.Same(first, Quests.currentClassicQuest);          // kept until its rewards are claimed
+            Assert.Empty(User.currentQuestProgress);                  // the goal records are cleared
+        }
+
+        [Fact]
+        public void J42_GoalProgressIsSavedAndResumesAfterARelaunch()
+        {
+            Boot();
+            HarvestByHand(2);
+            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);
+            Relaunch();
+            Assert.Equal(2, Quests.currentClassicQuest.GetProgress().Single().current);
+
+            var plant = PlantController.GetControllerByDeckSlot(DeckSlot.Slot1);
+            plant.plantData.startTime = DateTime.Now.AddSeconds(-plant.growDuration - 1);
+            Assert.True(Engine.RunUntil(() => plant.plantData.isHarvestWaiting, 600));
+            plant.ManualCollect(true);
+            Assert.True(User.questRewardsAvailable);
+        }
+
+        [Fact]
+        public void J43_ClaimButtonGivesTheQuestRewardOnce_ThenTheNextQuestStarts()
+        {
+            Boot();
+            User.questRewardsAvailable = true;                        // the first quest done, its reward waiting
+            User.currentQuestRewardIndex = 0;
+            float soft = User.wallet.GetAmount(CurrencyType.Soft);
+            var claim = F<Button>(F<QuestDisplay>(QuestScreen, "_classicQuestDisplay"), "_claimRewardButton");
+
+            claim.onClick.Invoke();
+
+            float gained = User.wallet.GetAmount(CurrencyType.Soft) - soft;
+            Assert.InRange(gained, 20, 40);                           // Wooden Guano
+            Assert.False(User.questRewardsAvailable);
+            Assert.Equal(1, User.currentQuestIndex);
+            Assert.Equal("Green Thumb", Quests.currentClassicQuest.displayName);
+            var dialog = UnityEngine.Object.FindObjectOfType<ImageDialog>();
+            Assert.NotNull(dialog);
+
+            F<Button>(dialog, "_okButton").onClick.Invoke();          // confirming asks for the next reward: there is none
+            claim.onClick.Invoke();
+            Assert.Equal(soft + gained, User.wallet.GetAmount(CurrencyType.Soft));
+            Assert.Equal(1, User.currentQuestIndex);
+        }
+
+        [Fact]
+        public void J43_PastTheLastQuestThereIsNoCurrentQuest()
+        {
+            Boot();
+            User.currentQuestIndex = 1;
+            Quests.HandleFinishedClaimClassicQuestRewards();          // the current quest ends: the one at index 2 loads
+            Assert.Equal("Savings", Quests.currentClassicQuest.displayName);
+            User.questRewardsAvailable = true;
+
+            Quests.ClaimAllClassicQuestRewards();
+
+            Assert.Null(Quests.currentClassicQuest);
+            Assert.Equal(3, User.currentQuestIndex);
+            Assert.Null(Quests.ClaimNextClassicQuestReward());
+        }
+
+        [Fact]
+        public void J44_SasquatchUnlocksWithGems_IsFeatured_ThenIsAcquiredWithCoins()
+        {
+            Boot();
+            var floyd = Quests.allCharacters.First(c => c.name == "Floyd");
+            Assert.Contains(floyd, Quests.acquiredCharacters);      // no requirements: acquired at once
+            Assert.False(Sasquatch.isUnlocked);
+            var slot = F<List<CharacterSlotView>>(QuestScreen, "_characterSlots").First(s => s.characterData == Sasquatch);
+            F<Button>(slot, "_characterButton").onClick.Invoke();   // locked: nothing
+            Assert.Null(QuestScreen.featuredCharacter);
+            int contraptions = Quests.availableContraptions;
+
+            User.wallet.AddAmount(CurrencyType.Premium, 30 - User.wallet.GetAmount(CurrencyType.Premium));
+            Assert.True(Sasquatch.isUnlocked);
+            Assert.False(Sasquatch.isAcquired);
+            Assert.Same(Sasquatch, QuestScreen.featuredCharacter);
+            Assert.True(F<GameObject>(slot, "_questSpeechBubble").activeSelf);
+
+            User.wallet.AddAmount(CurrencyType.Soft, 200 - User.wallet.GetAmount(CurrencyType.Soft));
+            Assert.True(Sasquatch.isAcquired);
+            Assert.Null(QuestScreen.featuredCharacter);
+            Assert.True(F<GameObject>(slot, "_tradeSpeechBubble").activeSelf);
+            Assert.Equal(contraptions + 1, Quests.availableContraptions);
+        }
+
+        [Fact]
+        public void J44_AnAcquisitionMetBeforeTheUnlockCountsOnceUnlocked()
+        {
+            Boot();
+            User.wallet.AddAmount(CurrencyType.Soft, 200 - User.wallet.GetAmount(CurrencyType.Soft));
+            Assert.False(Sasquatch.isAcquired);
+
+            User.wallet.AddAmount(CurrencyType.Premium, 30 - User.wallet.GetAmount(CurrencyType.Premium));
+            Assert.True(Sasquatch.isAcquired);
+        }
+
+        [Fact]
+        public void J45_TradeAtTheContraptionDialog_TakesTheCards_GivesStrains_AndStartsTheCooldown()
+        {
+            Boot();
+            User.ownedCards.FirstTimeUnlock("Rusty Van");
+            User.ownedCards.AddCardCount("Rusty Van", 5 - User.ownedCards.GetCardCount("Rusty Van"));
+            int strains = StrainCount();
+            ScreenManager.Instance.ShowScreen(ScreenID.Quest, ScreenManager.ScreenTransitionType.None);
+            var slot = F<List<CharacterSlotView>>(QuestScreen, "_characterSlots").First(s => s.characterData == Hermit);
+
+            F<Button>(slot, "_characterButton").onClick.Invoke();
+            var dialog = UnityEngine.Object.FindObjectOfType<ContraptionDialog>();
+            Assert.Same(Hermit, dialog._characterData);
+            var candidate = F<FilteredCardListView>(dialog, "_cardsCandidateView").GetComponentsInChildren<UpgradableCardView>().Single();
+            Assert.Equal("Rusty Van", candidate.CardData.name);
+            F<Button>(candidate, "_infoButton").onClick.Invoke();     // pick it for the one input slot
+            var trade = F<Button>(dialog, "_tradeButton");
+            Assert.True(trade.gameObject.activeSelf);
+            trade.onClick.Invoke();
+
+            Assert.Equal(2, User.ownedCards.GetCardCount("Rusty Van"));
+            Assert.True(StrainCount() > strains);
+            Assert.True(Quests.IsContraptionInCooldown(Hermit));
+            Assert.Equal(0, Quests.availableContraptions);
+        }
+
+        [Fact]
+        public void J45_UseContraption_IsRefusedForShortOrLockedInputsAndOnCooldown_WithoutSpending()
+        {
+            Boot();
+            var inputs = new List<CardData> { CdDatabaseDataProvider.Instance.GetCard("Rusty Van") };
+            User.ownedCards.AddCardCount("Rusty Van", 5 - User.ownedCards.GetCardCount("Rusty Van"));
+            Assert.False(Quests.UseContraption(Hermit, inputs));               // still locked: counts as none
+            User.ownedCards.FirstTimeUnlock("Rusty Van");
+            Assert.False(Quests.UseContraption(Hermit, new List<CardData> { null }));
+            User.ownedCards.AddCardCount("Rusty Van", -3);
+            Assert.False(Quests.UseContraption(Hermit, inputs));               // 2 of 3
+            Assert.False(Quests.IsContraptionInCooldown(Hermit));
+            Assert.Equal(2, User.ownedCards.GetCardCount("Rusty Van"));
+
+            User.ownedCards.AddCardCount("Rusty Van", 4);
+            Assert.True(Quests.UseContraption(Hermit, inputs));
+            Assert.False(Quests.UseContraption(Hermit, inputs));               // on cooldown
+            Assert.Equal(3, User.ownedCards.GetCardCount("Rusty Van"));
+
+            User.GetCharacterContraptionRecord(Hermit).lastUsageTime = DateTime.Now.AddMinutes(-61);
+            Assert.True(Quests.UseContraption(Hermit, inputs));
+        }
+
+        [Fact]
+        public void J54_QuestBadgeCountsWaitingRewardsAndUnseenCharacters_EnteringTheScreenClearsTheCharacters()
+        {
+            Boot();
+            var counts = new List<int>();
+            QuestScreen.onNotificationsChanged += counts.Add;
+
+            User.questRewardsAvailable = true;
+            Assert.Equal(1, counts.Last());
+            AcquireSasquatch();                                                     // unlocked and acquired while away
+            Assert.Equal(3, counts.Last());
+
+            ScreenManager.Instance.ShowScreen(ScreenID.Quest, ScreenManager.ScreenTransitionType.None);
+            Assert.Equal(1, counts.Last());
+            User.questRewardsAvailable = false;
+            Assert.Equal(0, counts.Last());
+        }
+    }
+}
