@@ -82,6 +82,21 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadFromTwoSavesKeepsTheHigherPlayerLevelOverTheNewerOne()
+        {
+            string higher = Path.Combine(DataPath, "higher"), newer = Path.Combine(DataPath, "newer");
+            Directory.CreateDirectory(higher);
+            Directory.CreateDirectory(newer);
+            GenericStore first = Launch(new LocalStoreService(higher));
+            first.Get<UserData>(() => new UserData(), "userdata").wallet.SetAmount(CurrencyType.PlayerLevel, 3);
+            Save(first, 1);
+            Save(Launch(new LocalStoreService(newer)), 2);
+
+            GenericStore store = Launch(new LocalStoreService(higher), new LocalStoreService(newer));
+            Assert.Equal(1, store.Get<UserData>("userdata").GetProperty<int>("crates"));
+        }
+
+        [Fact]
         public void SaveFromBeforeVersion050IsWipedAndStampedWithTheCurrentVersion()
         {
             GenericStore first = Launch(new LocalStoreService());

@@ -24,14 +24,21 @@ namespace ServerStandIn
             server.Route("backend/credits/claimed", form => InSession(form, player => Claim(player, long.Parse(form["creditId"]))));
         }
 
-        /// <summary>Gives the player a credit batch; items are Resources paths of item assets.</summary>
+        /// <summary>Gives the player a credit batch (anew, unclaimed, when the id was given before); items are Resources paths of item assets.</summary>
         public void AddCreditBatch(string playerId, long id, string message, params string[] itemPaths)
         {
             lock (_lock)
             {
                 if (!_credits.ContainsKey(playerId)) _credits[playerId] = new List<Credit>();
+                _credits[playerId].RemoveAll(c => c.id == id);
                 _credits[playerId].Add(new Credit { id = id, message = message, items = itemPaths });
             }
+        }
+
+        /// <summary>The blob last saved for the player, or null.</summary>
+        public string GetSave(string playerId)
+        {
+            lock (_lock) return _saves.TryGetValue(playerId, out var blob) ? blob : null;
         }
 
         public bool IsCreditClaimed(string playerId, long id)

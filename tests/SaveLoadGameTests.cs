@@ -1,0 +1,171 @@
+using System.IO;
+using QuestForBuds;
+using SoltaVex.Core;
+using SoltaVex.GenericStore;
+using UnityStandIn;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Save and load in the booted game: J57 auto-save, J58 load and merge, J59 reset and quit, J60 backend credits.</summary>
+    public class SaveLoadGameTests : BootedGameTestBase
+    {
+        string SaveFile { get { return Path.Combine(DataPath, "localUserData.json"); } }
+        static float Gems { get { return Game.userData.wallet.GetAmount(CurrencyType.Premium); } }
+
+        /// <summary>Gems in the blob the server holds for the player, -1 when it holds none.</summary>
+        float ServerGems()
+        {
+            string blob = Server.backend.GetSave(PlayerID.GetPlayerID());
+            GSObject saved = string.IsNullOrEmpty(blob) ? null : GSObject.BuildFromStorage(blob).Key;
+            return saved == null || !saved.HasProperty("userdata") ? -1 : saved.GetProperty<UserData>("userdata").wallet.GetAmount(CurrencyType.Premium);
+        }
+
+        long LocalSaveTime() { return File.Exists(SaveFile) ? File.GetLastWriteTimeUtc(SaveFile).Ticks : 0; }
+
+        /// <summary>Runs the local auto-save period and waits for the file to be written anew.</summary>
+        void WaitForLocalAutoSave()
+        {
+            long before = LocalSaveTime();
+            Engine.RunSeconds(Game.localSaveFrequencyInSeconds);
+            Assert.True(RunUntilReal(() => LocalSaveTime() != before), "no local auto-save");
+        }
+
+        /// <summary>Runs the remote auto-save period and waits for the server to hold the current gems.</summary>
+        void WaitForRemoteAutoSave()
+        {
+            float gems = Gems;
+            Engine.RunSeconds(Game.remoteSaveFrequencyInSeconds);
+            Assert.True(RunUntilReal(() => ServerGems() == gems), "no remote auto-save");
+        }
+
+        static string Label(UnityEngine.Component dialog, string field) { return dialog.transform.Find(field).GetComponent<TMPro.TextMeshProUGUI>().text; }
+
+        [Fact]
+        public void AutoSaveWritesTheDeviceEvery5SecondsAndTheServerEvery30()
+        {
+            Boot();
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
+            float gems = Gems;
+            WaitForLocalAutoSave();
+            Assert.NotEqual(gems, ServerGems());
+            WaitForRemoteAutoSave();
+        }
+
+        [Fact]
+        public void ProgressComesBackFromTheServerWhenTheDeviceSaveIsGone()
+        {
+            Boot();
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
+            float gems = Gems;
+            WaitForRemoteAutoSave();
+            Engine.Quit();
+            File.Delete(SaveFile);
+
+            Relaunch();
+            Assert.Equal(gems, Gems);
+        }
+
+        [Fact]
+        public void LoadKeepsTheNewerOfTheDeviceAndServerSaves()
+        {
+            Boot();
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
+            WaitForLocalAutoSave();
+            string olderLocal = File.ReadAllText(SaveFile);
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 3);
+            float gems = Gems;
+            WaitForRemoteAutoSave();
+            Engine.Quit();
+            File.WriteAllText(SaveFile, olderLocal);
+
+            Relaunch();   // the server's save is newer
+            Assert.Equal(gems, Gems);
+
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 5);
+            gems = Gems;
+            WaitForLocalAutoSave();
+            Relaunch();   // now the device's is
+            Assert.Equal(gems, Gems);
+            Assert.NotEqual(gems, ServerGems());
+        }
+
+        [Fact]
+        public void ChangedDeviceSaveIsLeftOutAndTheServersProgressLoads()
+        {
+            Boot();
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
+            float gems = Gems;
+            WaitForRemoteAutoSave();
+            Engine.Quit();
+            string file = File.ReadAllText(SaveFile);
+            int i = file.IndexOf("\"userdata\":\"") + 12;
+            File.WriteAllText(SaveFile, file.Substring(0, i) + (file[i] == 'A' ? 'B' : 'A') + file.Substring(i + 1));
+
+            Relaunch();
+            Assert.Equal(gems, Gems);
+        }
+
+        [Fact]
+        public void ResetUserDataAndQuitClearsTheSaveAndQuits()
+        {
+            Boot();
+            float startGems = Gems;
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
+            WaitForRemoteAutoSave();
+
+            Game.ResetUserDataAndQuit();
+            Assert.True(Engine.quitRequested);
+            Assert.Equal(0, Gems);
+            Assert.True(RunUntilReal(() => ServerGems() <= 0), "the server still holds the progress");
+
+            Relaunch();
+            Assert.Equal(startGems, Gems);
+        }
+
+        [Fact]
+        public void CreditBatchFromTheServerIsGivenOnceAfterLoadAndReportedClaimed()
+        {
+            Boot();
+            string player = PlayerID.GetPlayerID();
+            float gems = Gems;
+            Server.backend.AddCreditBatch(player, 42, "Thanks for playing", "Data/Items/Gold Gems");
+
+            Relaunch();
+            Assert.True(RunUntilReal(() => Server.backend.IsCreditClaimed(player, 42)), "the credit was not reported claimed");
+            Assert.InRange(Gems, gems + 5, gems + 10);
+            Assert.True(Game.userData.isCreditClaimed(42));
+            Assert.True(RunUntilReal(() => UnityEngine.Object.FindObjectOfType<BasicDialog>() != null));
+            BasicDialog gift = UnityEngine.Object.FindObjectOfType<BasicDialog>();
+            Assert.Equal("Thanks for playing", Label(gift, "_content"));
+            gift.HandleOkButtonPress();
+            Assert.StartsWith("You got 10x ", Label(UnityEngine.Object.FindObjectOfType<ImageDialog>(), "_content"));
+            gems = Gems;
+            WaitForLocalAutoSave();
+
+            Server.backend.AddCreditBatch(player, 42, "Thanks for playing", "Data/Items/Gold Gems");   // handed out again
+            Relaunch();
+            Assert.True(RunUntilReal(() => Server.backend.IsCreditClaimed(player, 42)), "the credit was not reported claimed");
+            Assert.Equal(gems, Gems);
+        }
+
+        [Fact]
+        public void WithTheServerDownAtStartTheGameBootsOnDeviceDataAndRemoteSavesFail()
+        {
+            Boot();
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
+            float gems = Gems;
+            WaitForLocalAutoSave();
+            Engine.Quit();
+            Server.Stop();
+
+            Relaunch();
+            Assert.Equal(gems, Gems);
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 1);
+            GSError error = null;
+            GenericStore.instance.SaveSync(e => error = e, StoreServiceType.Remote);
+            Assert.Equal(GSErrorType.SaveFailed, error.type);
+            Assert.Contains("No backend session", error.message);
+        }
+    }
+}
