@@ -23,8 +23,8 @@ namespace Tests
                 Assert.IsType<CdRaretyCardUpgradeData>(db[db.CardsProgression][db.CardsProgressionByType[(int)type]]);
             }
             // Values keep the asset order, which is the card index.
-            Assert.Equal(new[] { "Drip Tray", "Aero Tower" }, db["Hydros"].Values.Select(card => card.name));
-            Assert.Equal(new[] { "Drip Tray", "Aero Tower" }, db["Hydros"].Keys);
+            Assert.Equal(new[] { "Drip Tray", "Aero Tower", "Wick Pot", "Ebb And Flow" }, db["Hydros"].Values.Select(card => card.name));
+            Assert.Equal(new[] { "Drip Tray", "Aero Tower", "Wick Pot", "Ebb And Flow" }, db["Hydros"].Keys);
             Assert.All(db["Hydros"].Values.Concat(db["PuffPuffs"].Values), card => Assert.IsAssignableFrom<CardData>(card));
             Assert.True(db.Data.ContainsKey("Characters"));
             Assert.False(db.Data.ContainsKey("Nope"));
