@@ -33,7 +33,7 @@ namespace Tests
         {
             Boot();
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
-            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);   // the local auto-save
+            WaitForLocalSave();
             float gems = Game.userData.wallet.GetAmount(CurrencyType.Premium);
             Relaunch();
             Assert.Equal(gems, Game.userData.wallet.GetAmount(CurrencyType.Premium));

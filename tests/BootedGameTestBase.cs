@@ -34,11 +34,38 @@ namespace Tests
             if (waitForInitialized) Assert.True(RunUntilReal(() => CdGameManager.isAvailable() && Game.isInitialized), "the game did not finish booting");
         }
 
+        /// <summary>Accepts the terms of service and taps through the first-run tutorial, as a new player does.</summary>
+        protected void FinishTutorial()
+        {
+            UnityEngine.Object.FindObjectOfType<TermOfServiceDialog>().HandleAcceptPressed();
+            UnityEngine.Object.FindObjectOfType<PlotPointDialog>().HandlePlayerTap();
+            Assert.True(RunUntilReal(() => Game.isTutorialComplete && !PlotPointDialog.isPlotPointSequenceRunning, 5), "the tutorial did not finish");
+        }
+
+        /// <summary>Runs game time until the local auto-save has written what changed before the call (the game saves
+        /// on a timer only, not on quit).</summary>
+        protected void WaitForLocalSave()
+        {
+            string file = Path.Combine(DataPath, "localUserData.json");
+            DateTime before = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
+            Assert.True(RunUntilReal(() => { Engine.RunSeconds(1); return File.Exists(file) && File.GetLastWriteTimeUtc(file) > before && Written(file); }, 30), "no local save");
+        }
+
+        static bool Written(string file)
+        {
+            try { using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None)) return true; }
+            catch (IOException) { return false; }
+        }
+
         /// <summary>Quits and starts the game again on the same saved data, as a relaunch does.</summary>
         protected void Relaunch()
         {
             Engine.Quit();
             Engine.Reset();
+            // A save thread of the closed session may still be writing; a process exit would have ended it.
+            string file = Path.Combine(DataPath, "localUserData.json");
+            System.Threading.Thread.Sleep(100);
+            for (int i = 0; i < 100 && File.Exists(file) && !Written(file); i++) System.Threading.Thread.Sleep(10);
             Boot();
         }
 

@@ -34,6 +34,7 @@ namespace Tests
         void BootWithBilling()
         {
             Boot();
+            FinishTutorial();
             Assert.True(RunUntilReal(() => BillingPlugin.instance.isInitialized, 5));
         }
 

@@ -33,10 +33,11 @@ namespace Tests
         public void J46_ACritterDueWhileClosedAppearsAtLaunch_AndATapPaysTheDeckEpsForItsSeconds()
         {
             Boot();
+            FinishTutorial();
             PlantFirstSlot();
             VideoAdsManager.Instance.CooldownAd(VideoAdType.FreeCrateVideoAd);   // no ad critter this time
             User.critterAppearTime = DateTime.Now.AddSeconds(-1);
-            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);
+            WaitForLocalSave();
             Relaunch();
 
             Assert.True(CritterManager.Instance.critterActive);
@@ -57,6 +58,7 @@ namespace Tests
         public void J47_VideoAdCritter_LaterKeepsIt_WatchingGivesTheFreeCrate()
         {
             Boot();
+            FinishTutorial();
             Assert.True(RunUntilReal(() => VideoAds.instance.IsAdvertisementReadyToPlay(), 10));
             CritterTimeComes();
             Assert.Equal("TV Owl", CritterManager.Instance.currentCritter.name);
@@ -79,6 +81,7 @@ namespace Tests
         public void J47_DecliningTheAdCritterCoolsTheAdDown_AndTheNextCritterPaysCash()
         {
             Boot();
+            FinishTutorial();
             Assert.True(RunUntilReal(() => VideoAds.instance.IsAdvertisementReadyToPlay(), 10));
             CritterTimeComes();
             Press(Container, "_critterHitBox");
@@ -96,6 +99,7 @@ namespace Tests
         public void J52_LeavingTheAppSchedulesTheRemindersInWakingHours_ComingBackCancelsThem()
         {
             Boot();
+            FinishTutorial();
             var plugin = NotificationPlugin.Instance;
 
             Engine.Pause(true);

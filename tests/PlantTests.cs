@@ -237,7 +237,7 @@ namespace Tests
             Assert.Equal(1, hired);
             Assert.Equal(10f, Cash);
 
-            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);
+            WaitForLocalSave();
             Relaunch();                                        // the hire is saved
             Assert.True(Plant(DeckSlot.Slot1).plantData.isManagerHired(steve));
         }
@@ -394,7 +394,7 @@ namespace Tests
             CdIdleCollectionManager.Instance.EndTick();        // away from here on
             Elapse(Plant(DeckSlot.Slot1), 10 * 5 + 1);         // ten 5 s harvests
             DateTime lastHarvest = Plant(DeckSlot.Slot1).plantData.startTime;
-            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);
+            WaitForLocalSave();
             float cash = Cash;
 
             Relaunch();

@@ -75,7 +75,7 @@ namespace Tests
         {
             Boot();
             HarvestByHand(2);
-            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);
+            WaitForLocalSave();
             Relaunch();
             Assert.Equal(2, Quests.currentClassicQuest.GetProgress().Single().current);
 

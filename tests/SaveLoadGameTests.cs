@@ -21,15 +21,6 @@ namespace Tests
             return saved == null || !saved.HasProperty("userdata") ? -1 : saved.GetProperty<UserData>("userdata").wallet.GetAmount(CurrencyType.Premium);
         }
 
-        long LocalSaveTime() { return File.Exists(SaveFile) ? File.GetLastWriteTimeUtc(SaveFile).Ticks : 0; }
-
-        /// <summary>Runs the local auto-save period and waits for the file to be written anew.</summary>
-        void WaitForLocalAutoSave()
-        {
-            long before = LocalSaveTime();
-            Engine.RunSeconds(Game.localSaveFrequencyInSeconds);
-            Assert.True(RunUntilReal(() => LocalSaveTime() != before), "no local auto-save");
-        }
 
         /// <summary>Runs the remote auto-save period and waits for the server to hold the current gems.</summary>
         void WaitForRemoteAutoSave()
@@ -47,7 +38,7 @@ namespace Tests
             Boot();
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
             float gems = Gems;
-            WaitForLocalAutoSave();
+            WaitForLocalSave();
             Assert.NotEqual(gems, ServerGems());
             WaitForRemoteAutoSave();
         }
@@ -71,7 +62,7 @@ namespace Tests
         {
             Boot();
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
-            WaitForLocalAutoSave();
+            WaitForLocalSave();
             string olderLocal = File.ReadAllText(SaveFile);
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 3);
             float gems = Gems;
@@ -84,7 +75,7 @@ namespace Tests
 
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 5);
             gems = Gems;
-            WaitForLocalAutoSave();
+            WaitForLocalSave();
             Relaunch();   // now the device's is
             Assert.Equal(gems, Gems);
             Assert.NotEqual(gems, ServerGems());
@@ -127,6 +118,8 @@ namespace Tests
         public void CreditBatchFromTheServerIsGivenOnceAfterLoadAndReportedClaimed()
         {
             Boot();
+            FinishTutorial();
+            WaitForLocalSave();
             string player = PlayerID.GetPlayerID();
             float gems = Gems;
             Server.backend.AddCreditBatch(player, 42, "Thanks for playing", "Data/Items/Gold Gems");
@@ -141,7 +134,7 @@ namespace Tests
             gift.HandleOkButtonPress();
             Assert.StartsWith("You got 10x ", Label(UnityEngine.Object.FindObjectOfType<ImageDialog>(), "_content"));
             gems = Gems;
-            WaitForLocalAutoSave();
+            WaitForLocalSave();
 
             Server.backend.AddCreditBatch(player, 42, "Thanks for playing", "Data/Items/Gold Gems");   // handed out again
             Relaunch();
@@ -155,7 +148,7 @@ namespace Tests
             Boot();
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
             float gems = Gems;
-            WaitForLocalAutoSave();
+            WaitForLocalSave();
             Engine.Quit();
             Server.Stop();
 

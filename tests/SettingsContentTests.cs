@@ -41,7 +41,7 @@ namespace Tests
             Assert.True(!Game.userData.musicMuted && Game.userData.sfxMuted);
             Assert.True(!Muted("musicVolume") && Muted("sfxVolume"));
             Assert.Equal(new[] { "ON", "OFF" }, new[] { Label("_musicTextLabel"), Label("_sfxTextLabel") });
-            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);
+            WaitForLocalSave();
 
             Relaunch();
             Assert.True(!Game.userData.musicMuted && Game.userData.sfxMuted);

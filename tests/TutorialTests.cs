@@ -42,12 +42,6 @@ namespace Tests
             Assert.False(PlotPointDialog.isPlotPointSequenceRunning);
         }
     
-        void FinishTutorial()
-        {
-            Find<TermOfServiceDialog>().HandleAcceptPressed();
-            Find<PlotPointDialog>().HandlePlayerTap();
-            Assert.True(RunUntilReal(() => Game.isTutorialComplete && !PlotPointDialog.isPlotPointSequenceRunning, 5));
-        }
 
         [Fact]
         public void AScreensFirstVisitSequenceWaitsForTheTutorialThenPlaysOnlyOnce()
