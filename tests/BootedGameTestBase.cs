@@ -17,6 +17,7 @@ namespace Tests
     public abstract class BootedGameTestBase : GameTestBase
     {
         protected ServerStandIn.Server Server;
+        DateTime _bootTime;
         protected static CdGameManager Game { get { return CdGameManager.Instance; } }
 
         protected void Boot(bool waitForInitialized = true)
@@ -32,6 +33,7 @@ namespace Tests
             var loader = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Loader"));
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Controller"), loader.transform);
             if (waitForInitialized) Assert.True(RunUntilReal(() => CdGameManager.isAvailable() && Game.isInitialized), "the game did not finish booting");
+            _bootTime = DateTime.Now;
         }
 
         /// <summary>Accepts the terms of service and taps through the first-run tutorial, as a new player does.</summary>
@@ -42,13 +44,26 @@ namespace Tests
             Assert.True(RunUntilReal(() => Game.isTutorialComplete && !PlotPointDialog.isPlotPointSequenceRunning, 5), "the tutorial did not finish");
         }
 
-        /// <summary>Runs game time until the local auto-save has written what changed before the call (the game saves
-        /// on a timer only, not on quit).</summary>
+        /// <summary>Runs game time past the local auto-save period, so a save of what changed before the call starts,
+        /// then waits until the save threads are done writing (the game saves on a timer only, not on quit).</summary>
         protected void WaitForLocalSave()
         {
             string file = Path.Combine(DataPath, "localUserData.json");
             DateTime before = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
-            Assert.True(RunUntilReal(() => { Engine.RunSeconds(1); return File.Exists(file) && File.GetLastWriteTimeUtc(file) > before && Written(file); }, 30), "no local save");
+            // Saves are told apart by their time to the second (GenericStore.CompareData): one made in the boot's
+            // second would tie with the save the boot itself made.
+            var sinceBoot = DateTime.Now - _bootTime;
+            if (sinceBoot.TotalSeconds < 1.5) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1.5) - sinceBoot);
+            Engine.RunSeconds(Game.localSaveFrequencyInSeconds + 1);
+            DateTime last = DateTime.MinValue, stableSince = DateTime.Now, end = DateTime.Now.AddSeconds(30);
+            while (DateTime.Now < end)
+            {
+                DateTime now = File.Exists(file) ? File.GetLastWriteTimeUtc(file) : DateTime.MinValue;
+                if (now != last || !Written(file)) { last = now; stableSince = DateTime.Now; }
+                if (now > before && (DateTime.Now - stableSince).TotalMilliseconds > 200) return;
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.True(false, "no local save");
         }
 
         static bool Written(string file)

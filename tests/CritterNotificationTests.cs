@@ -40,7 +40,7 @@ namespace Tests
             WaitForLocalSave();
             Relaunch();
 
-            Assert.True(CritterManager.Instance.critterActive);
+            Assert.True(RunUntilReal(() => CritterManager.Instance.critterActive, 5));
             Assert.Equal("Squirrel", CritterManager.Instance.currentCritter.name);   // the only critter at level 1
             float eps = Game.GetEffectiveDeckEPS(), cash = User.wallet.GetAmount(CurrencyType.Game);
             Assert.True(eps > 0);

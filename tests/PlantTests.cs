@@ -389,6 +389,7 @@ namespace Tests
         public void AutoCollectingPlantPaysItsOfflineHarvestsAndTheWelcomeBackScreenShowsThem()
         {
             Boot();
+            FinishTutorial();   // the tutorial holds the auto-save back
             SetLevel(DeckSlot.Slot1, 1);
             Plant(DeckSlot.Slot1).plantData.hasAutoCollect = true;
             CdIdleCollectionManager.Instance.EndTick();        // away from here on
