@@ -14,15 +14,6 @@ namespace Tests
     public class CardStoreTests : BootedGameTestBase
     {
         // Reads a serialized field as the prefab holds it.
-        static T F<T>(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(target);
-            }
-            throw new ArgumentException(field);
-        }
 
         static UserData User { get { return Game.userData; } }
         static float Amount(CurrencyType type) { return User.wallet.GetAmount(type); }

@@ -456,7 +456,7 @@ namespace Tests
             var follower = new GameObject("follower");
             follower.transform.position = new Vector3(5f, 5f, 0f);
             var controller = leader.AddComponent<ObjectPositionController>();
-            SetField(controller, "_controlledObject", follower);
+            Set(controller, "_controlledObject", follower);
             leader.SetActive(true);
 
             leader.transform.position = new Vector3(1f, 2f, 3f);
@@ -483,11 +483,11 @@ namespace Tests
                 grid[i] = new GameObject("cell" + i);
                 contents[i] = new GameObject("contents" + i);
                 contents[i].transform.SetParent(grid[i].transform);
-                SetField(cell, "gridCellObject", grid[i]);
-                SetField(cell, "cellContentsObject", contents[i]);
+                Set(cell, "gridCellObject", grid[i]);
+                Set(cell, "cellContentsObject", contents[i]);
                 cells.SetValue(cell, i);
             }
-            SetField(panel, "_gridCells", cells);
+            Set(panel, "_gridCells", cells);
 
             contents[1].SetActive(false);
             Engine.Run(1);

@@ -16,16 +16,6 @@ namespace Tests
     {
         public class Owner : MonoBehaviour { }
 
-        /// <summary>Sets a serialized field as a scene or prefab would have.</summary>
-        internal static void SetField(object target, string name, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
 
         public override void Dispose()
         {
@@ -264,9 +254,9 @@ namespace Tests
         {
             var curve = new AnimationCurve(new Keyframe(0f, 2f), new Keyframe(1f, 2f));
             var scalar = new GameObject("scalar").AddComponent<GrowUI>();
-            SetField(scalar, "_horizontalCurve", curve);
-            SetField(scalar, "_verticalCurve", curve);
-            SetField(scalar, "_duration", 0.2f);
+            Set(scalar, "_horizontalCurve", curve);
+            Set(scalar, "_verticalCurve", curve);
+            Set(scalar, "_duration", 0.2f);
             int done = 0;
             scalar.OnDone.AddListener(() => done++);
 
@@ -276,9 +266,9 @@ namespace Tests
             Assert.Equal(Vector3.one, scalar.transform.localScale);
 
             var additive = new GameObject("additive").AddComponent<GrowUI>();
-            SetField(additive, "_growType", GrowUI.GrowType.Additive);
-            SetField(additive, "_horizontalCurve", curve);
-            SetField(additive, "_verticalCurve", new AnimationCurve(new Keyframe(0f, 0.5f), new Keyframe(1f, 0.5f)));
+            Set(additive, "_growType", GrowUI.GrowType.Additive);
+            Set(additive, "_horizontalCurve", curve);
+            Set(additive, "_verticalCurve", new AnimationCurve(new Keyframe(0f, 0.5f), new Keyframe(1f, 0.5f)));
             Assert.True(additive.Play());
             Assert.Equal(new Vector3(3f, 1.5f, 1f), additive.transform.localScale);
             additive.Stop();
@@ -303,11 +293,11 @@ namespace Tests
         public void PulseUIPulsesToMaxScaleTheSetNumberOfTimesInUnscaledTime()
         {
             var pulse = new GameObject("pulse").AddComponent<EtPulseUI>();
-            SetField(pulse, "_maxScale", 2f);
-            SetField(pulse, "_growDuration", 0.1f);
-            SetField(pulse, "_waitDuration", 0.1f);
-            SetField(pulse, "_shrinkDuration", 0.1f);
-            SetField(pulse, "_pulseCount", 2);
+            Set(pulse, "_maxScale", 2f);
+            Set(pulse, "_growDuration", 0.1f);
+            Set(pulse, "_waitDuration", 0.1f);
+            Set(pulse, "_shrinkDuration", 0.1f);
+            Set(pulse, "_pulseCount", 2);
             int done = 0, peaks = 0;
             bool atMax = false;
             pulse.OnDone.AddListener(() => done++);
@@ -332,7 +322,7 @@ namespace Tests
         {
             var tween = new GameObject("tween").AddComponent<EtGameObjectActivationTween>();
             var stages = Enumerable.Range(0, 4).Select(i => new GameObject("stage" + i)).ToArray();
-            SetField(tween, "_stages", stages);
+            Set(tween, "_stages", stages);
             Func<int[]> active = () => Enumerable.Range(0, 4).Where(i => stages[i].activeSelf).ToArray();
 
             tween.UpdateAnimation(0.5f);

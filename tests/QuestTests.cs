@@ -14,15 +14,6 @@ namespace Tests
     public class QuestTests : BootedGameTestBase
     {
         // A serialized or private field, as the scene or the object holds it.
-        internal static T F<T>(object o, string name)
-        {
-            for (var t = o.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(o);
-            }
-            throw new ArgumentException(name);
-        }
 
         static QuestManager Quests { get { return QuestManager.Instance; } }
         static UserData User { get { return Game.userData; } }

@@ -16,26 +16,7 @@ namespace Tests
     /// <summary>The start as the player sees it: loading tips, welcome back, music, screens, dialogs and the HUD.</summary>
     public class StartTests : BootedGameTestBase
     {
-        // A serialized field as the scene holds it.
-        static T F<T>(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return (T)f.GetValue(target);
-            }
-            throw new ArgumentException(field);
-        }
 
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new ArgumentException(field);
-        }
 
         static GameLoader Loader { get { return UnityEngine.Object.FindObjectOfType<GameLoader>(); } }
         static string Text(object target, string field) { return F<TextMeshProUGUI>(target, field).text; }

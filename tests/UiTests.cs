@@ -16,15 +16,6 @@ namespace Tests
     public class UiTests : GameTestBase
     {
         // Sets a serialized field as a prefab would have it.
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new ArgumentException(field);
-        }
 
         static PointerEventData Pointer(float x, float y) { return new PointerEventData(EventSystem.current) { position = new Vector2(x, y) }; }
 

@@ -35,17 +35,17 @@ namespace Tests
         public void J48_WatchingTheTVAdHalvesGrowTimeForItsActiveWindow()
         {
             Boot();
-            var tv = Assert.IsType<TVVideoAdDisplay>(QuestTests.F<VideoAdDisplay>(ScreenManager.Instance.plantsScreen, "_videoAdDisplay"));
-            var watch = QuestTests.F<UnityEngine.GameObject>(tv, "_watchButton");
+            var tv = Assert.IsType<TVVideoAdDisplay>(F<VideoAdDisplay>(ScreenManager.Instance.plantsScreen, "_videoAdDisplay"));
+            var watch = F<UnityEngine.GameObject>(tv, "_watchButton");
             Assert.True(RunUntilReal(() => watch.activeSelf, 10));                 // AdReady once an ad is cached
             var plant = PlantController.GetControllerByDeckSlot(DeckSlot.Slot1);
             float grow = plant.growDuration;
             var completions = new List<CompletionStatus>();
             VideoAdsManager.onVideoAdComplete += (type, status) => completions.Add(status);
 
-            QuestTests.F<Button>(tv, "_hitBox").onClick.Invoke();
+            F<Button>(tv, "_hitBox").onClick.Invoke();
             // The first click plays the intro sequence (a blank one here) and then the ad.
-            Assert.True(Game.userData.isOneShotSequenceAlreadyDisplayed(QuestTests.F<SoltaVex.PlotPoints.PlotPointSequenceData>(tv, "_firstTimeIntroSequence")));
+            Assert.True(Game.userData.isOneShotSequenceAlreadyDisplayed(F<SoltaVex.PlotPoints.PlotPointSequenceData>(tv, "_firstTimeIntroSequence")));
             Assert.True(VideoAdsManager.Instance.playingAd);
             Assert.False(VideoAdsManager.Instance.PlayAd(VideoAdType.EpsMultiplierVideoAd));   // one at a time
 
