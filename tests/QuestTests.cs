@@ -220,5 +220,21 @@ namespace Tests
             User.questRewardsAvailable = false;
             Assert.Equal(0, counts.Last());
         }
+
+        [Fact]
+        public void J54_ToolbarQuestButtonsFloydCallsOutWhileARewardWaits()
+        {
+            Boot();
+            var button = (QuestButton)ToolbarView.instance.GetButton(ScreenID.Quest);
+            Assert.Same(QuestScreen, button.Screen);                                // the scene's "/_questScreen", read after the toolbar
+            var floyd = F<Animator>(button, "_floydAnimator");
+
+            User.questRewardsAvailable = true;
+            Engine.Run(1);
+            Assert.True(floyd.GetCurrentAnimatorStateInfo(0).IsName("Notification"));
+            User.questRewardsAvailable = false;
+            Engine.Run(1);
+            Assert.True(floyd.GetCurrentAnimatorStateInfo(0).IsName("Stop"));
+        }
     }
 }

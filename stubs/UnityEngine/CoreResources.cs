@@ -4,13 +4,14 @@
 // inline as an object). A prefab is the JSON of its first component ("$type"), with its other components in a
 // "$components" array; a component written inline in a prefab's field sits on a child object named after the
 // field, and the components of a "$children" array on child objects (made before the fields are read); a field
-// written "/a/b" holds the object at that path inside the prefab. A path with no file gives a blank placeholder of
+// written "/a/b" holds the object at that path inside the prefab (set once the whole prefab is read). A path with no file gives a blank placeholder of
 // the asked type.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -167,23 +168,37 @@ namespace UnityStandIn
             }
             var others = json["$components"] as JArray;
             json.Remove("$components");
-            Populate(json, target);
-            if (others != null)
-                foreach (JObject more in others)
-                {
-                    var ct = Engine.FindType((string)more["$type"]);
-                    more.Remove("$type");
-                    Populate(more, ((GameObject)asset).GetComponent(ct) ?? Engine.CreateComponentRaw((GameObject)asset, ct));
-                }
+            var outer = s_fixups;
+            if (asset is GameObject) s_fixups = new List<Action>();
+            try
+            {
+                Populate(json, target);
+                if (others != null)
+                    foreach (JObject more in others)
+                    {
+                        var ct = Engine.FindType((string)more["$type"]);
+                        more.Remove("$type");
+                        Populate(more, ((GameObject)asset).GetComponent(ct) ?? Engine.CreateComponentRaw((GameObject)asset, ct));
+                    }
+                if (asset is GameObject) foreach (var fix in s_fixups) fix();
+            }
+            finally { s_fixups = outer; }
             if (asset is ScriptableObject so) Engine.AwakeAsset(so);
             return asset;
         }
 
         [ThreadStatic] static GameObject s_owner;
+        // The object being populated and its JSON's path (a reader's paths start with it); the "/path" references
+        // of the prefab being read that name an object not made yet, set at the end of its FromJson.
+        [ThreadStatic] static object s_target;
+        [ThreadStatic] static string s_targetPath;
+        [ThreadStatic] static List<Action> s_fixups;
 
         static void Populate(JObject json, object target)
         {
             var owner = s_owner;
+            var outerTarget = s_target;
+            var outerPath = s_targetPath;
             var children = json["$children"] as JArray;
             json.Remove("$children");
             if (target is Component comp)
@@ -199,8 +214,10 @@ namespace UnityStandIn
                         Populate(more, child.GetComponent(ct) ?? Engine.CreateComponentRaw(child, ct));
                     }
             }
+            s_target = target;
+            s_targetPath = json.Path;
             try { using (var reader = json.CreateReader()) JsonSerializer.Create(Settings).Populate(reader, target); }
-            finally { s_owner = owner; }
+            finally { s_owner = owner; s_target = outerTarget; s_targetPath = outerPath; }
             if (target is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
             if (target is Component c) Placeholders.Fill(c);
         }
@@ -260,15 +277,23 @@ namespace UnityStandIn
             public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
+                var at = reader.Path;
                 var token = JToken.Load(reader);
                 if (token.Type == JTokenType.Null) return null;
                 var text = token.Type == JTokenType.String ? (string)token : null;
                 if (text != null && text.StartsWith("/") && s_owner != null)
                 {
                     // "/a/b": the object at that path inside the prefab being read.
-                    var found = s_owner.transform.root.Find(text.Substring(1));
-                    if (found == null) return null;
-                    return objectType == typeof(GameObject) ? (object)found.gameObject : found.GetComponent(objectType);
+                    var found = Find(s_owner, text, objectType);
+                    if (found == null && s_fixups != null)
+                    {
+                        // Not made yet: set once the whole prefab is read.
+                        var owner = s_owner;
+                        var target = s_target;
+                        var field = at.Substring(Math.Min(at.Length, s_targetPath.Length)).TrimStart('.');
+                        s_fixups.Add(() => Assign(target, field, Find(owner, text, objectType)));
+                    }
+                    return found;
                 }
                 if (text != null) return Load(text, objectType);
                 if (token is JObject obj)
@@ -289,6 +314,34 @@ namespace UnityStandIn
                 }
                 return null;
             }
+            static object Find(GameObject owner, string path, Type type)
+            {
+                var found = owner.transform.root.Find(path.Substring(1));
+                if (found == null) return null;
+                return type == typeof(GameObject) ? (object)found.gameObject : found.GetComponent(type);
+            }
+
+            /// <summary>Sets the value at a reader's field path ("a.b[2]") inside target.</summary>
+            static void Assign(object target, string path, object value)
+            {
+                var parts = Regex.Matches(path, @"[^.\[\]]+|\[\d+\]").Cast<Match>().Select(m => m.Value).ToList();
+                for (int i = 0; i < parts.Count; i++)
+                {
+                    var last = i == parts.Count - 1;
+                    if (parts[i][0] == '[')
+                    {
+                        var list = (System.Collections.IList)target;
+                        var k = int.Parse(parts[i].Trim('[', ']'));
+                        if (last) list[k] = value; else target = list[k];
+                    }
+                    else
+                    {
+                        var f = Serialized.Fields(target.GetType()).First(x => x.Name == parts[i]);
+                        if (last) f.SetValue(target, value); else target = f.GetValue(target);
+                    }
+                }
+            }
+
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
                 var path = PathOf((Object)value);
