@@ -4,8 +4,8 @@
 // inline as an object). A prefab is the JSON of its first component ("$type"), with its other components in a
 // "$components" array; a component written inline in a prefab's field sits on a child object named after the
 // field, and the components of a "$children" array on child objects (made before the fields are read); a field
-// written "/a/b" holds the object at that path inside the prefab (set once the whole prefab is read). A path with no file gives a blank placeholder of
-// the asked type.
+// written "/a/b" holds the object at that path inside the prefab (set once the whole prefab is read, so it may name
+// an object made later). A path with no file gives a blank placeholder of the asked type.
 using System;
 using System.Collections.Generic;
 using System.IO;
