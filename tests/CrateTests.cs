@@ -40,12 +40,41 @@ namespace Tests
             Assert.True(RunUntilReal(() => ScreenManager.Instance.currentScreenID == ScreenID.OpenCrate, 5));
 
             var screen = (CrateOpeningScreen)ScreenManager.Instance.crateOpeningScreen;
-            Engine.Run(3);
+            Assert.True(RunUntilReal(() => screen.GetComponentInChildren<AnimatedCrateView>(true).isWaitingForInput, 5));
             Assert.Equal(0, CrateManager.Instance.RewardsLeft);   // the reward is on show
-            ButtonOf(screen, "_continueButton").onClick.Invoke();   // the tap after the last reward ends the crate
-            Assert.False(CrateManager.Instance.isRunningReward);
+            ButtonOf(screen, "_continueButton").onClick.Invoke();   // sends the last reward to its target: the crate ends after it
             Assert.True(RunUntilReal(() => ScreenManager.Instance.currentScreenID == ScreenID.Plants, 10));
+            Assert.False(CrateManager.Instance.isRunningReward);
             Assert.Equal(soft + given, Wallet.GetAmount(CurrencyType.Soft));
+        }
+
+        [Fact]
+        public void TappingThroughAMultiRewardCrateShowsEachRewardOnceAndReturnsToPlants()
+        {
+            BootPastTutorial();
+            float soft = Wallet.GetAmount(CurrencyType.Soft);
+            var shown = new List<BaseItem>();
+            CrateManager.Instance.OnDisplayReward.AddListener((item, quantity, left) => shown.Add(item));
+            CrateManager.Instance.StartOpenCrate(Crate("Wooden Crate"), "test", false, false);
+            float given = Wallet.GetAmount(CurrencyType.Soft) - soft;
+            Assert.True(RunUntilReal(() => ScreenManager.Instance.currentScreenID == ScreenID.OpenCrate, 5));
+
+            var screen = (CrateOpeningScreen)ScreenManager.Instance.crateOpeningScreen;
+            var view = screen.GetComponentInChildren<AnimatedCrateView>(true);
+            int taps = 0;
+            while (ScreenManager.Instance.currentScreenID != ScreenID.Plants && taps < 10)
+            {
+                // each reward waits on the opened crate for a tap, then flies to its target and the next one opens
+                Assert.True(RunUntilReal(() => view.isWaitingForInput || ScreenManager.Instance.currentScreenID == ScreenID.Plants, 10));
+                if (view.isWaitingForInput) { ButtonOf(screen, "_continueButton").onClick.Invoke(); taps++; }
+            }
+            Assert.Equal(ScreenID.Plants, ScreenManager.Instance.currentScreenID);
+            Assert.Equal(new[] { "Wooden Guano", "Wooden PuffPuffs" }, shown.Take(2).Select(i => i.name));
+            Assert.True(shown.Count > 2 && shown.Skip(2).All(i => i is CardItem));   // the rolled cards follow
+            Assert.Equal(shown.Count, taps);   // one tap per reward on show
+            Assert.False(CrateManager.Instance.isRunningReward);
+            Assert.Equal(soft + given, Wallet.GetAmount(CurrencyType.Soft));
+            Assert.True(given > 0);
         }
 
         [Fact]

@@ -11,8 +11,15 @@
 // them; so a caller finishes its set-up (flags set after SetTrigger, callbackScript assignments) before any
 // callback runs. A request made from a callback waits for the next frame's update, as a transition would. A
 // disabled or inactive animator keeps its requests until it runs again; ResetTrigger withdraws a pending trigger.
-// GetBehaviours<T>() gives the behaviours a controller's states would carry: with no controller, one instance of
-// T (non-abstract) is made on the first call and the same ones are returned and called back from then on.
+// GetBehaviours<T>() gives the behaviours a controller's states would carry: one instance of T (non-abstract) is
+// made on the first call and the same ones are returned and called back from then on.
+// A controller asset (m_Controller, e.g. "Animations/Crate" in a prefab) holds a plain state graph instead: states
+// with a name, a tag and transitions { trigger, to } (trigger "" = on exit, once the state has played), and a
+// default state. With one, the animator enters the default state on its first update, then one state per update:
+// the last Play(state) naming a state of the graph, else the current state's first transition whose trigger is
+// set (a trigger stays set until a transition takes it or ResetTrigger clears it) or that leaves on exit. Each
+// state entered gets the behaviours' enter, update (normalizedTime 1) and exit at once; IsName and IsTag match it
+// as written. Play of a state the graph lacks does nothing (Unity warns that it cannot be found).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,11 +28,12 @@ namespace UnityEngine
 {
     public struct AnimatorStateInfo
     {
-        internal string m_Name;
+        internal string m_Name, m_Tag;
         internal float m_NormalizedTime;
+        internal bool m_Exact;
         internal static string Key(string name) { return new string((name ?? "").Where(c => !char.IsWhiteSpace(c)).ToArray()).ToLowerInvariant(); }
-        public bool IsName(string name) { return m_Name != null && Key(m_Name) == Key(name); }
-        public bool IsTag(string tag) { return false; }
+        public bool IsName(string name) { return m_Name != null && (m_Exact ? m_Name == name : Key(m_Name) == Key(name)); }
+        public bool IsTag(string tag) { return m_Tag != null && m_Tag == tag; }
         public float normalizedTime { get { return m_NormalizedTime; } }
     }
 
@@ -40,6 +48,11 @@ namespace UnityEngine
     {
         [SerializeField] internal AnimationClip[] m_AnimationClips = new AnimationClip[0];
         public AnimationClip[] animationClips { get { return (AnimationClip[])m_AnimationClips.Clone(); } }
+        [SerializeField] internal string m_DefaultState;
+        [SerializeField] internal State[] m_States = new State[0];
+        [Serializable] internal class State { public string name, tag; public Transition[] transitions = new Transition[0]; }
+        [Serializable] internal class Transition { public string trigger = "", to; }
+        internal State Find(string name) { return m_States.FirstOrDefault(s => s.name == name); }
     }
 
     public class Animator : Behaviour
@@ -49,6 +62,7 @@ namespace UnityEngine
         readonly List<KeyValuePair<string, bool>> m_pending = new List<KeyValuePair<string, bool>>();
         readonly List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
         AnimatorStateInfo m_current;
+        RuntimeAnimatorController.State m_state;
 
         public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
         public bool isInitialized { get { return m_awoken; } }
@@ -83,6 +97,7 @@ namespace UnityEngine
         // The animator's update in the player loop: takes up the requests made before it, in order.
         void LateUpdate()
         {
+            if (m_Controller != null) { ControllerUpdate(); return; }
             var requests = m_pending.ToArray();
             m_pending.Clear();
             foreach (var r in requests)
@@ -98,6 +113,28 @@ namespace UnityEngine
                 Notify((s, i) => s.OnStateUpdate(this, i, 0));
                 Notify((s, i) => s.OnStateExit(this, i, 0));
             }
+        }
+
+        void ControllerUpdate()
+        {
+            var played = m_pending.Where(p => !p.Value).Select(p => m_Controller.Find(p.Key)).LastOrDefault(st => st != null);
+            m_pending.Clear();
+            var next = played;
+            if (next == null && m_state == null) next = m_Controller.Find(m_Controller.m_DefaultState);
+            if (next == null && m_state != null)
+            {
+                var t = m_state.transitions.FirstOrDefault(x => string.IsNullOrEmpty(x.trigger) || GetBool(x.trigger));
+                if (t == null) return;
+                if (!string.IsNullOrEmpty(t.trigger)) m_parameters[t.trigger] = false;
+                next = m_Controller.Find(t.to);
+            }
+            if (next == null) return;
+            m_state = next;
+            m_current = new AnimatorStateInfo { m_Name = next.name, m_Tag = next.tag, m_Exact = true, m_NormalizedTime = 0f };
+            Notify((s, i) => s.OnStateEnter(this, i, 0));
+            m_current.m_NormalizedTime = 1f;
+            Notify((s, i) => s.OnStateUpdate(this, i, 0));
+            Notify((s, i) => s.OnStateExit(this, i, 0));
         }
 
         void Notify(Action<StateMachineBehaviour, AnimatorStateInfo> callback)
