@@ -63,7 +63,7 @@ namespace Tests
                 if (now > before && (DateTime.Now - stableSince).TotalMilliseconds > 200) return;
                 System.Threading.Thread.Sleep(10);
             }
-            Assert.True(false, "no local save");
+            Assert.Fail("no local save");
         }
 
         static bool Written(string file)

@@ -889,6 +889,8 @@ namespace QuestForBuds
             {
                 Debug.Log("player doesn't have enough xp to reach this level");
                 ElriNix.EtSingletonComponent<CdGameManager>.Instance.userData.SetCurrencyAmount(CurrencyType.PlayerLevel, ElriNix.EtSingletonComponent<CdDatabaseDataProvider>.Instance.PlayerProgression.GetLevelFromExperience(curXp));
+                // The XP of the previous levels is counted again for the level just set.
+                CheckPlayerLevelConsistency();
             }
         }
 

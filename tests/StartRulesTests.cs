@@ -1,0 +1,57 @@
+using QuestForBuds;
+using SoltaVex.Services.Localization;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J05 level and XP kept consistent, J06 the one-shot puffpuff top-up, J68 localized text.</summary>
+    public class StartRulesTests : BootedGameTestBase
+    {
+        static float Amount(CurrencyType type) { return Game.userData.GetCurrencyAmount(type); }
+
+        [Fact]
+        public void J05_ASavedLevelAboveItsXpIsBroughtBackAtStart_AndXpRaisesTheLevel()
+        {
+            Boot();
+            FinishTutorial();
+            Game.userData.SetCurrencyAmount(CurrencyType.PlayerLevel, 4);
+            Game.userData.SetCurrencyAmount(CurrencyType.PlayerXp, 0);
+            WaitForLocalSave();
+            Relaunch();
+            Assert.Equal(1, Amount(CurrencyType.PlayerLevel));
+
+            var progression = CdDatabaseDataProvider.Instance.PlayerProgression;
+            Game.userData.wallet.AddAmount(CurrencyType.PlayerXp, progression.GetExperienceRequired(2));
+            Assert.Equal(2, Amount(CurrencyType.PlayerLevel));
+        }
+
+        [Fact]
+        public void J06_PuffPuffsAreToppedUpToWhatEarlierAscensionsGave_OnlyOnce()
+        {
+            Boot();
+            FinishTutorial();
+            Game.userData.SetCurrencyAmount(CurrencyType.AscensionLevel, 3);
+            Game.userData.SetCurrencyAmount(CurrencyType.Ascension, 0);
+            Game.userData.ClearProcessedOneShotActions();   // a save from before the top-up existed
+            WaitForLocalSave();
+            Relaunch();
+            float toppedUp = Amount(CurrencyType.Ascension);
+            Assert.True(toppedUp > 0);
+            Assert.True(Game.userData.isOneShotActionAlreadyProcessed("minPuffPuffChecked"));
+
+            Game.userData.SetCurrencyAmount(CurrencyType.Ascension, 0);
+            WaitForLocalSave();
+            Relaunch();
+            Assert.Equal(0, Amount(CurrencyType.Ascension));
+        }
+
+        [Fact]
+        public void J68_ALocalizableStringResolvesInTheDevicesLanguage_MissingOrEmptyTextIsFlagged()
+        {
+            Assert.Equal("Welcome back, farmer!", (string)JsonUtility.FromJson<LocalizableString>("{\"_guid\":\"welcome.title\"}"));
+            Assert.Equal(LocalizableString.DEFAULT_VALUE_IF_LOCALIZATION_IS_MISSING, (string)JsonUtility.FromJson<LocalizableString>("{\"_guid\":\"welcome.empty\"}"));
+            Assert.Equal(LocalizableString.DEFAULT_VALUE_IF_LOCALIZATION_IS_MISSING, (string)JsonUtility.FromJson<LocalizableString>("{\"_guid\":\"nope\"}"));
+        }
+    }
+}
