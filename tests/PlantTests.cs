@@ -155,6 +155,21 @@ namespace Tests
         }
 
         [Fact]
+        public void AutoHarvestOnThePlantsScreenShowsItsPayoutOnceTheBudExplosionLands()
+        {
+            Boot();
+            FinishTutorial();                                  // no dialog over the Plants screen: the explosion plays
+            PlantController pc = Plant(DeckSlot.Slot1);
+            Btn(View(DeckSlot.Slot1), "_buyButton").onClick.Invoke();
+            pc.plantData.hasAutoCollect = true;
+            float cash = Cash;
+            Elapse(pc, pc.growDuration + 0.5);
+            Engine.RunSeconds(1);
+            Assert.Equal(cash + 20f, Cash);
+            Assert.Equal(Cash, Wallet.GetAmountWithOffset(CurrencyType.Game));   // the held-back payout is shown again
+        }
+
+        [Fact]
         public void CollectButtonPaysTheWaitingHarvestOnceAndStartsTheNextCycle()
         {
             Boot();
