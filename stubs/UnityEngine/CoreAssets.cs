@@ -5,15 +5,11 @@ using System.Text;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public sealed class Texture2D : Texture
@@ -30,15 +26,11 @@ namespace UnityEngine
         public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
         public void SetPixels(Color[] colors) { m_pixels = (Color[])colors.Clone(); }
         public Color GetPixel(int x, int y) { return m_pixels[y * width + x]; }
-        public void SetPixel(int x, int y, Color color) { m_pixels[y * width + x] = color; }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public bool Resize(int width, int height) { this.width = width; this.height = height; m_pixels = new Color[width * height]; return true; }
         public byte[] EncodeToPNG() { return new byte[0]; }
-        public byte[] EncodeToJPG() { return new byte[0]; }
-        public bool LoadImage(byte[] data) { return data != null; }
     }
 
     public sealed class Sprite : Object
@@ -66,8 +58,6 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; name = source.name; }
         internal Material() { }
         public void SetFloat(string name, float value) { }
-        public void SetColor(string name, Color value) { }
-        public void SetTexture(string name, Texture value) { }
         public float GetFloat(string name) { return 0f; }
     }
 
@@ -77,8 +67,6 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public int[] triangles { get; set; } = new int[0];
         public Color[] colors { get; set; } = new Color[0];
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
         public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
     }
 
@@ -100,8 +88,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int samples { get; internal set; }
-        public int channels { get; internal set; } = 1;
         public int frequency { get; internal set; } = 44100;
     }
 
@@ -109,6 +95,5 @@ namespace UnityEngine
     {
         public float length { get; set; }
         public bool legacy { get; set; }
-        public float frameRate { get; set; } = 60f;
     }
 }

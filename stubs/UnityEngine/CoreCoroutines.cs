@@ -64,7 +64,6 @@ namespace UnityEngine
         public float progress { get { return isDone ? 1f : m_progress; } }
         internal float m_progress;
         public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete()
         {

@@ -347,7 +347,6 @@ namespace UnityEngine
         public bool isDone { get { return m_request == null || m_request.isDone; } }
         public override bool keepWaiting { get { return !isDone; } }
         public float progress { get { return m_request == null ? 1f : m_request.downloadProgress; } }
-        public int bytesDownloaded { get { return m_request == null ? (m_fileBytes?.Length ?? 0) : (int)m_request.downloadedBytes; } }
 
         public string error
         {

@@ -33,7 +33,6 @@ namespace UnityEngine
                 return new Vector3((float)(r * Math.Cos(t)), (float)(r * Math.Sin(t)), (float)z);
             }
         }
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
         public static Quaternion rotation => rotationUniform;
         public static Quaternion rotationUniform
         {

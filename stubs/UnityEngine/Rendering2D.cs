@@ -53,7 +53,6 @@ namespace UnityEngine
 
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
         public float aspect { get { return (float)Screen.width / Screen.height; } }
@@ -130,7 +129,6 @@ namespace UnityEngine
     {
         [SerializeField] float m_Mass = 1f;
         [SerializeField] Vector2 m_Velocity;
-        public float mass { get { return m_Mass; } set { m_Mass = value; } }
         public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         /// <summary>The velocity change the force gives (an impulse at once, a force over one physics step); no step moves the body.</summary>
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         internal string m_name;
         internal bool m_loaded;
         public string name { get { return m_name ?? ""; } }
-        public bool isLoaded { get { return m_loaded; } }
     }
 
     public static class SceneManager

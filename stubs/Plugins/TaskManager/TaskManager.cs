@@ -53,7 +53,6 @@ namespace SoltaVex.ThirdParty.TaskManager
         }
 
         public void Pause() { Paused = true; }
-        public void Unpause() { Paused = false; }
 
         IEnumerator Wrapper()
         {
