@@ -143,6 +143,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TwoCreditBatchesGiveEachBatchsItemsOnce()
+        {
+            Boot();
+            FinishTutorial();
+            WaitForLocalSave();
+            string player = PlayerID.GetPlayerID();
+            float guano = Game.userData.wallet.GetAmount(CurrencyType.Soft), gems = Gems;
+            Server.backend.AddCreditBatch(player, 41, "Guano", "Data/Items/Gold Guano");
+            Server.backend.AddCreditBatch(player, 42, "Gems", "Data/Items/Gold Gems");
+
+            Relaunch();
+            Assert.True(RunUntilReal(() => Server.backend.IsCreditClaimed(player, 42)), "the credits were not reported claimed");
+            Assert.InRange(Game.userData.wallet.GetAmount(CurrencyType.Soft), guano + 250, guano + 400);
+            Assert.InRange(Gems, gems + 5, gems + 10);
+        }
+
+        [Fact]
         public void WithTheServerDownAtStartTheGameBootsOnDeviceDataAndRemoteSavesFail()
         {
             Boot();

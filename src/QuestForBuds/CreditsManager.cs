@@ -99,17 +99,17 @@ namespace QuestForBuds
 		#region Internal Logic
 		/// <summary>
 		/// Gives items, marks the credit claimed, notifies the backend and starts a popup for every
-		/// pending entry. Entries leave the dictionary only when the backend callback arrives.
+		/// pending entry. A given entry turns null, so a later pass only reports it again; entries
+		/// leave the dictionary only when the backend callback arrives.
 		/// </summary>
 		public void GiveWaitingCreditsIfAny()
 		{
 			if (_pendingsCredits.Count == 0)
 				return;
 
-			foreach (KeyValuePair<long, CreditBatch> pendingCredits in _pendingsCredits)
+			foreach (long creditId in new List<long>(_pendingsCredits.Keys))
 			{
-				long creditId = pendingCredits.Key;
-				CreditBatch creditBatch = pendingCredits.Value;
+				CreditBatch creditBatch = _pendingsCredits[creditId];
 
 				if (creditBatch != null)
 				{
@@ -117,6 +117,7 @@ namespace QuestForBuds
 					{
 						item.GiveToPlayer("credits", creditId.ToString(), item.Name);
 					}
+					_pendingsCredits[creditId] = null;
 				}
 
 				// A null entry is still marked claimed and reported, so a credit claimed earlier
