@@ -185,12 +185,11 @@ namespace Tests
             ConnectionTester.ForceConnectionTest(results.Add);   // joins the check in flight
             WaitFor(() => results.Count == 2, "the connection test did not finish");
             Assert.Equal(new[] { true, true }, results);
-            Engine.Run(2);   // the check's task ends the frame after it reports; a caller before that would join it
             int endpoint = PlayerPrefs.GetInt("ENDPOINT INDEX", 0);
 
             Network.serverRedirect = NothingListening();
             results.Clear();
-            ConnectionTester.ForceConnectionTest(results.Add);
+            ConnectionTester.ForceConnectionTest(results.Add);   // asked in the frame the check above answered
             WaitFor(() => results.Count == 1, "the connection test did not finish");
             Assert.False(results[0]);
             Assert.False(ConnectionTester.isConnected);

@@ -62,6 +62,7 @@ namespace SoltaVex.Core
         }
 
         private static void ForceDelegate(bool connected) {
+            _forceTask = null;
             if(_OnForcedStatusCheck != null) {
                 _OnForcedStatusCheck(connected);
             }
