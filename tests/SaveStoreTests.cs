@@ -97,6 +97,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ServiceAddedAfterDataExistsIsGivenTheDataAtOnce()
+        {
+            string added = Path.Combine(DataPath, "added");
+            Directory.CreateDirectory(added);
+            GenericStore store = Launch(new LocalStoreService());
+            Save(store, 7);
+            store.AddStoreService(new LocalStoreService(added));
+            Assert.Equal(7, Launch(new LocalStoreService(added)).Get<UserData>("userdata").GetProperty<int>("crates"));
+        }
+
+        [Fact]
+        public void ItemAddedToAListSetFromATypedListIsListed()
+        {
+            var data = new GSObject();
+            data.SetListProperty("names", new System.Collections.Generic.List<string> { "first" });
+            data.AddItemToListProperty("second", "names");
+            Assert.Equal(new[] { "first", "second" }, data.GetListProperty<string>("names"));
+        }
+
+        [Fact]
         public void SaveFromBeforeVersion050IsWipedAndStampedWithTheCurrentVersion()
         {
             GenericStore first = Launch(new LocalStoreService());

@@ -117,7 +117,7 @@ namespace SoltaVex.GenericStore
 		}
 		public void SetListProperty<T>(string listProperty, List<T> list)
 		{
-			this.data[listProperty] = list;
+			this.data[listProperty] = list.Cast<object>().ToList();
 			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
 			if (hashSetForProperty != null)
 			{

@@ -171,7 +171,8 @@ namespace SoltaVex.GenericStore
 			{
 				service.Save (_data, (GSError error) => 
                 {
-					UnityEngine.Debug.Log ("Error adding new service: " + error.message);
+					if (error != null)
+						UnityEngine.Debug.Log ("Error adding new service: " + error.message);
 				});
 			}
         }
