@@ -314,7 +314,8 @@ namespace Tests
 
             ShowScreen(ScreenID.Store);
             var free = F<StoreItemViewBase[]>(Store, "_miniFreeCrateItems");
-            Assert.All(free, item => Assert.True(item.gameObject.activeSelf));
+            Assert.All(free, item => Assert.True(item.gameObject.activeInHierarchy));
+            Assert.All(F<StoreItemViewBase[]>(Store, "_extendedFreeCrateItems"), item => Assert.False(item.gameObject.activeInHierarchy));   // under their hidden panel
             Assert.Equal("FREE!", F<TMPro.TextMeshProUGUI>(free[0], "_costLabel").text);
 
             // Claimed at the limit: the timer restarts now, so no crate is stacked again at once.

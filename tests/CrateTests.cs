@@ -100,11 +100,11 @@ namespace Tests
         {
             BootPastTutorial();
             var wooden = Readout.GetComponentsInChildren<ProgressBarCrateView>(true)[0];
-            Assert.False(ButtonOf(wooden, "_freeButton").gameObject.activeSelf);
+            Assert.False(ButtonOf(wooden, "_freeButton").gameObject.activeInHierarchy);
             Game.userData.HandleAscensionLevelProgress(1200);
             Plants.UpdateScreen();
             Assert.Equal(1200, Wallet.GetAmount(CurrencyType.InvestedCash));
-            Assert.True(ButtonOf(wooden, "_freeButton").gameObject.activeSelf);
+            Assert.True(ButtonOf(wooden, "_freeButton").gameObject.activeInHierarchy);
         }
 
         [Fact]
@@ -114,7 +114,7 @@ namespace Tests
             Game.userData.HandleAscensionLevelProgress(1200);
             Plants.UpdateScreen();
             float puff = Wallet.GetAmount(CurrencyType.Ascension);
-            ButtonOf(Readout.GetComponentsInChildren<ProgressBarCrateView>(true)[0], "_freeButton").onClick.Invoke();
+            ButtonOf(Readout.GetComponentsInChildren<ProgressBarCrateView>(true)[0], "_freeButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));   // a tap: only on a shown button
             Assert.Equal(1, Wallet.GetAmount(CurrencyType.AscensionLevel));   // asks first
             Confirm();
             Assert.Equal(2, Wallet.GetAmount(CurrencyType.AscensionLevel));

@@ -186,6 +186,19 @@ namespace Tests
             Assert.False(TopHudView.instance.extended.activeSelf);
         }
 
+        // J11: the toolbar has a button for each screen; a tap on it shows that screen.
+        [Fact]
+        public void ToolbarTapsReachEveryScreen()
+        {
+            Boot();
+            foreach (var id in new[] { ScreenID.Store, ScreenID.Cars, ScreenID.Strains, ScreenID.Hydros, ScreenID.Settings, ScreenID.Trimmers, ScreenID.Quest })
+            {
+                ToolbarView.instance.GetButton(id).Button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+                Assert.Equal(id, Screens.currentScreenID);
+                Assert.True(Screens.GetScreenFromScreenID(id).gameObject.activeSelf);
+            }
+        }
+
         // J11: a screen's close button goes back to Plants; the HUD's "more gems" opens the store.
         [Fact]
         public void CloseButtonAndMoreGemsNavigate()
