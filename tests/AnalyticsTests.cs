@@ -153,6 +153,7 @@ namespace Tests
             var error = errors.First(e => e["reason"] == "broken during the session");
             Assert.Equal("Error", error["error_type"]);
             Assert.Equal("UnityLog", error["source"]);
+            Assert.Contains("ErrorsAreReportedWithThePlayerIdOnlyDuringASession", error["stack_trace"]);   // the caller's trace
             Assert.DoesNotContain(errors, e => e["reason"] == "broken after the session" || e["reason"] == "only a warning");
             Assert.Single(Received("sessionEnd"));
         }

@@ -18,13 +18,20 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool isDebugBuild { get { return Engine.isDebugBuild; } }
-        static void Write(LogType type, object message, string stackTrace = "")
+        static void Write(LogType type, object message, string stackTrace = null)
         {
             var text = message == null ? "Null" : message.ToString();
+            stackTrace = stackTrace ?? CallerTrace();
             var prefix = type == LogType.Log ? "" : type + ": ";
             var line = prefix + text + (type == LogType.Exception ? "\n" + stackTrace : "");
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Console.Error.WriteLine(line); else Console.WriteLine(line);
             Application.Raise(text, stackTrace, type);
+        }
+        /// <summary>The stack from the caller of Debug on, as Unity hands its log listeners.</summary>
+        static string CallerTrace()
+        {
+            return string.Concat(new System.Diagnostics.StackTrace(true).GetFrames().SkipWhile(f => f.GetMethod().DeclaringType == typeof(Debug))
+                .Select(f => new System.Diagnostics.StackTrace(f).ToString()));
         }
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
