@@ -71,6 +71,22 @@ namespace Tests
             Assert.False(PlotPointDialog.isPlotPointSequenceRunning);
         }
 
+        // A one-shot story left unset in the data plays nothing: the first strain details keep their overlay.
+        [Fact]
+        public void TheFirstStrainDetailsWithNoStorySetOpenOverTheirOverlay()
+        {
+            Boot();
+            FinishTutorial();
+            var plant = ScreenManager.Instance.plantsScreen.GetPlantView(DeckSlot.Slot1);
+            F<UnityEngine.UI.Button>(plant, "_buyButton").onClick.Invoke();
+            Engine.Run(2);   // the card stops floating
+            F<UnityEngine.UI.Button>(plant, "_infoPopupButton").onClick.Invoke();
+            Engine.Run(2);
+            Assert.NotNull(Find<StrainDetailedView>());
+            Assert.False(PlotPointDialog.isPlotPointSequenceRunning);
+            Assert.True(F<GameObject>(ScreenManager.Instance, "_overlay").activeSelf);
+        }
+
         [Fact]
         public void PlotPointActionsRunOneAfterAnotherHidingTheToolbarGivingCurrencyAndWaitingForATap()
         {

@@ -44,8 +44,9 @@ namespace Tests
             VideoAdsManager.onVideoAdComplete += (type, status) => completions.Add(status);
 
             F<Button>(tv, "_hitBox").onClick.Invoke();
-            // The first click plays the intro sequence (a blank one here) and then the ad.
-            Assert.True(Game.userData.isOneShotSequenceAlreadyDisplayed(F<SoltaVex.PlotPoints.PlotPointSequenceData>(tv, "_firstTimeIntroSequence")));
+            // With no intro sequence set, the first click asks to confirm, then plays the ad.
+            Assert.False(VideoAdsManager.Instance.playingAd);
+            UnityEngine.Object.FindObjectOfType<BasicDialog>().HandleOkButtonPress();
             Assert.True(VideoAdsManager.Instance.playingAd);
             Assert.False(VideoAdsManager.Instance.PlayAd(VideoAdType.EpsMultiplierVideoAd));   // one at a time
 

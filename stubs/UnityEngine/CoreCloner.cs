@@ -205,7 +205,8 @@ namespace UnityStandIn
 
         static UnityEngine.Object Make(Type ft, string name, GameObject owner, List<Type> chain)
         {
-            if (ft.IsAbstract || ft == typeof(UnityEngine.Object) || ft == typeof(Component) || chain.Contains(ft)) return null;
+            if (ft.IsAbstract || ft == typeof(UnityEngine.Object) || ft == typeof(Component) || chain.Contains(ft)
+                || typeof(ScriptableObject).IsAssignableFrom(ft)) return null;
             if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
             {
                 var child = new GameObject(name, owner.m_isAsset) { m_isPlaceholder = true };
