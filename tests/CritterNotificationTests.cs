@@ -17,7 +17,11 @@ namespace Tests
     {
         static UserData User { get { return Game.userData; } }
         static CritterContainer Container { get { return F<CritterContainer>(ScreenManager.Instance.plantsScreen, "_critterContainer"); } }
-        static void Press(object owner, string button) { F<Button>(owner, button).onClick.Invoke(); }
+        /// <summary>A player's tap: only an active, enabled, interactable button answers it.</summary>
+        static void Press(object owner, string button) { F<Button>(owner, button).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)); }
+
+        /// <summary>The critter walks in: its hit box turns on once its animator reaches Idle.</summary>
+        static void CritterReady() { Assert.True(Engine.RunUntil(() => F<Button>(Container, "_critterHitBox").enabled, 10), "the critter never reached Idle"); }
 
         /// <summary>The pending appear trigger's time is reached (the wait is taken as passed).</summary>
         static void CritterTimeComes()
@@ -25,6 +29,7 @@ namespace Tests
             var timer = F<Timer>(CritterManager.Instance, "_critterAppearTimer");
             TimeService.instance.AmendTrigger(timer, timer.startTime, DateTime.Now, timer.callback, false);
             Engine.Run(1);
+            CritterReady();
         }
 
         static void PlantFirstSlot() { Press(ScreenManager.Instance.plantsScreen.GetPlantView(DeckSlot.Slot1), "_buyButton"); }
@@ -44,6 +49,7 @@ namespace Tests
             Assert.Equal("Squirrel", CritterManager.Instance.currentCritter.name);   // the only critter at level 1
             float eps = Game.GetEffectiveDeckEPS(), cash = User.wallet.GetAmount(CurrencyType.Game);
             Assert.True(eps > 0);
+            CritterReady();
 
             Press(Container, "_critterHitBox");
 
