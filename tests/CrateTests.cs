@@ -227,7 +227,7 @@ namespace Tests
         }
 
         [Fact]
-        public void XpLootHoldsBackTheBalanceUntilItLandsThenCelebratesTheLevelReached()
+        public void XpLootHoldsBackTheBalanceUntilItLandsThenCelebratesTheLevelReached_ATapClosesIt()
         {
             BootPastTutorial();
             float xp = Wallet.GetAmount(CurrencyType.PlayerXp);
@@ -241,7 +241,12 @@ namespace Tests
             Assert.Equal(xp, Wallet.GetAmountWithOffset(CurrencyType.PlayerXp));   // still flying
             Engine.RunSeconds(30);   // the drain time runs out: the stragglers land
             Assert.Equal(xp + 100000, Wallet.GetAmountWithOffset(CurrencyType.PlayerXp));
-            Assert.NotNull(Object.FindObjectOfType<LevelUpCelebrationDialog>());
+            var celebration = Object.FindObjectOfType<LevelUpCelebrationDialog>();
+            Engine.RunSeconds(5);   // the star turns to the new level, then the unlocked cards show
+            System.Threading.Thread.Sleep(500);   // taps in its first half second are ignored
+            F<Button>(celebration, "_tapArea").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));   // a tap once it has played fades it out
+            Engine.Run(2);
+            Assert.False(ScreenManager.Instance.isDialogOpen);
         }
     }
 }
