@@ -74,6 +74,20 @@ namespace Tests
         }
 
         [Fact]
+        public void StrainDetailsOfAPlantedStrainListTheWorkersThatCanTrimIt()
+        {
+            Boot();
+            ReachLevel(2);
+            User.ownedCards.FirstTimeUnlock("Stoner Steve");   // Blue Dream's trimmer
+            ShowScreen(ScreenID.Strains);
+            var screen = (CardScreen)ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Strains);
+            var blueDream = F<Transform[]>(screen, "_raretyCategories").SelectMany(r => r.GetComponentsInChildren<UpgradableCardView>()).Single(v => v.CardData.name == "Blue Dream");
+            Tap(blueDream, "_infoButton");
+            var workers = F<Transform>(Open<StrainDetailedView>(), "_workersContainer").GetComponentsInChildren<TrimmerButtonView>();
+            Assert.Equal(new[] { "Stoner Steve" }, workers.Select(w => F<TMPro.TextMeshProUGUI>(w, "_nameLabel").text));
+        }
+
+        [Fact]
         public void UpgradeCard_TakesCostAndCopiesRaisesLevelAndGivesXp_RefusedWhenShortOrAtTheTableEnd()
         {
             Boot();
