@@ -50,6 +50,9 @@ namespace Tests
             float eps = Game.GetEffectiveDeckEPS(), cash = User.wallet.GetAmount(CurrencyType.Game);
             Assert.True(eps > 0);
             CritterReady();
+            ToolbarView.instance.GetButton(ScreenID.Cars).Button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            ToolbarView.instance.GetButton(ScreenID.Cars).Button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            CritterReady();   // back on Plants, the critter walks in again
 
             Press(Container, "_critterHitBox");
 

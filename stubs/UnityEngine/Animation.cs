@@ -94,6 +94,9 @@ namespace UnityEngine
             return m_behaviours.OfType<T>().ToArray();
         }
 
+        // As in Unity 5.6, an animator turned off starts again from its default state when turned back on.
+        void OnDisable() { m_state = null; }
+
         // The animator's update in the player loop: takes up the requests made before it, in order.
         void LateUpdate()
         {
