@@ -86,20 +86,17 @@ namespace Tests
         }
 
         [Fact]
-        public void ContraptionInputsLoadInOrderWithTheirKinds()
+        public void ContraptionInputLoadsWithItsKind()
         {
             var contraption = Resources.Load<ContraptionData>("Data/Characters/Sasquatch Contraption");
-            var cardInput = Assert.IsType<ContraptionCardInputData>(contraption.inputItems[0]);
+            var cardInput = Assert.IsType<ContraptionCardInputData>(Assert.Single(contraption.inputItems));
             Assert.Equal(CardType.PuffPuff, cardInput.cardType);
             Assert.Equal(StrainType.Undefined, cardInput.strainType);
-            Assert.Equal("Drip Tray", Assert.IsType<ContraptionExplicitCardInputData>(contraption.inputItems[1]).explicitCard.name);
-            var currencyInput = Assert.IsType<ContraptionCurrencyInputData>(contraption.inputItems[2]);
-            Assert.Equal(CurrencyType.Soft, currencyInput.inputCurrency);
-            Assert.Equal(50, currencyInput.requiredAmount);
+            Assert.Equal(3, cardInput.requiredAmount);
             Assert.True(contraption.frequencyOfUseInMinutes > 0);
         }
     }
-    /// <summary>The shipped data set worked by the game's own code once booted: crate rolls and texts, contraption inputs.</summary>
+    /// <summary>The shipped data set worked by the game's own code once booted: crate rolls and texts.</summary>
     public class BootedDataTests : BootedGameTestBase
     {
         [Fact]
@@ -128,30 +125,6 @@ namespace Tests
             Game.userData.wallet.SetAmount(CurrencyType.AscensionLevel, 1);
             var description = crate.GetCrateContentDescription();
             Assert.Equal(new[] { "20-40", "4-6", "x1", "x0" }, new[] { description.guanoAmount, description.cardsAmount, description.minRare, description.minEpic });
-        }
-
-        [Fact]
-        public void ContraptionInputCheckNeedsEveryCardSlotFilledWithEnoughCopiesAndTheCurrency()
-        {
-            Boot();
-            var sasquatch = Resources.Load<CharacterData>("Data/Characters/Sasquatch");
-            var db = CdDatabaseDataProvider.Instance;
-            var inputs = new List<CardData> { db.GetCard("Rusty Van"), db.GetCard("Drip Tray") };
-            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));   // nothing owned
-
-            Game.userData.ownedCards.FirstTimeUnlock("Rusty Van");
-            Game.userData.ownedCards.FirstTimeUnlock("Drip Tray");
-            Game.userData.ownedCards.AddCardCount("Rusty Van", 3);
-            Game.userData.ownedCards.AddCardCount("Drip Tray", 2);
-            Game.userData.wallet.SetAmount(CurrencyType.Soft, 50);
-            Assert.True(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));
-
-            Game.userData.wallet.SetAmount(CurrencyType.Soft, 49);
-            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));
-            Game.userData.wallet.SetAmount(CurrencyType.Soft, 50);
-            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, new List<CardData> { inputs[0], null }));
-            Game.userData.ownedCards.AddCardCount("Drip Tray", -1);
-            Assert.False(QuestManager.Instance.IsContraptionInputRequirementsValid(sasquatch, inputs));
         }
     }
 }

@@ -100,6 +100,15 @@ namespace Tests
             claim.onClick.Invoke();
             Assert.Equal(soft + gained, User.wallet.GetAmount(CurrencyType.Soft));
             Assert.Equal(1, User.currentQuestIndex);
+
+            User.wallet.AddAmount(CurrencyType.Game, 100000);
+            for (int i = 0; i < 5; i++) Game.plantControllers.First().Upgrade();   // Green Thumb done: its cards are claimed the same way
+            Assert.True(User.questRewardsAvailable);
+            int cards = User.ownedCards.GetCardCount("Purple Haze");
+            claim.onClick.Invoke();
+            Assert.Equal(cards + 4, User.ownedCards.GetCardCount("Purple Haze"));
+            F<Button>(UnityEngine.Object.FindObjectOfType<PrefabDialog>(), "_okButton").onClick.Invoke();
+            Assert.Equal("Savings", Quests.currentClassicQuest.displayName);
         }
 
         [Fact]
@@ -154,30 +163,35 @@ namespace Tests
             Assert.True(Sasquatch.isAcquired);
         }
 
-        [Fact]
-        public void J45_TradeAtTheContraptionDialog_TakesTheCards_GivesStrains_AndStartsTheCooldown()
+        [Theory]
+        [InlineData("Hermit")]
+        [InlineData("Sasquatch")]
+        public void J45_TradeAtTheContraptionDialog_TakesTheCards_GivesStrains_AndStartsTheCooldown(string name)
         {
             Boot();
+            if (name == "Sasquatch") AcquireSasquatch();
+            var character = Quests.allCharacters.First(c => c.name == name);
             User.ownedCards.FirstTimeUnlock("Rusty Van");
             User.ownedCards.AddCardCount("Rusty Van", 5 - User.ownedCards.GetCardCount("Rusty Van"));
             int strains = StrainCount();
             ScreenManager.Instance.ShowScreen(ScreenID.Quest, ScreenManager.ScreenTransitionType.None);
-            var slot = F<List<CharacterSlotView>>(QuestScreen, "_characterSlots").First(s => s.characterData == Hermit);
+            var slot = F<List<CharacterSlotView>>(QuestScreen, "_characterSlots").First(s => s.characterData == character);
 
             F<Button>(slot, "_characterButton").onClick.Invoke();
             var dialog = UnityEngine.Object.FindObjectOfType<ContraptionDialog>();
-            Assert.Same(Hermit, dialog._characterData);
+            Assert.Same(character, dialog._characterData);
             var candidate = F<FilteredCardListView>(dialog, "_cardsCandidateView").GetComponentsInChildren<UpgradableCardView>().Single();
             Assert.Equal("Rusty Van", candidate.CardData.name);
             F<Button>(candidate, "_infoButton").onClick.Invoke();     // pick it for the one input slot
             var trade = F<Button>(dialog, "_tradeButton");
             Assert.True(trade.gameObject.activeSelf);
+            int contraptions = Quests.availableContraptions;
             trade.onClick.Invoke();
 
             Assert.Equal(2, User.ownedCards.GetCardCount("Rusty Van"));
             Assert.True(StrainCount() > strains);
-            Assert.True(Quests.IsContraptionInCooldown(Hermit));
-            Assert.Equal(0, Quests.availableContraptions);
+            Assert.True(Quests.IsContraptionInCooldown(character));
+            Assert.Equal(contraptions - 1, Quests.availableContraptions);
         }
 
         [Fact]
