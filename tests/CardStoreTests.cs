@@ -147,6 +147,7 @@ namespace Tests
             var van = (CarData)db.GetCard("Rusty Van");
             User.wallet.SetAmount(CurrencyType.Ascension, 10);
             float before = Game.AscensionPowerMultiplier;
+            Assert.Equal(1.5f, before, 4);                              // each puffpuff held adds 5 %
             User.ownedCards.FirstTimeUnlock(van.name);
             Assert.Equal(van.GetValue(1), Game.GetCurrencyMultiplier.Invoke(CurrencyType.Ascension), 4);
             Assert.Equal(1f, Game.GetCurrencyMultiplier.Invoke(CurrencyType.Soft));
@@ -424,25 +425,26 @@ namespace Tests
         }
 
         [Fact]
-        public void PresetCrateContent_IsGivenByTheNextCrateOnly()
+        public void StoreIntroPresetsTheFirstFreeCrate_WhichGivesThoseRewards_TheNextCrateIsRolled()
         {
-            Boot();
-            var crate = Resources.Load<CdCrateData>("Data/Crates/Wooden Crate");
-            var preset = ScriptableObject.CreateInstance<CardItem>();
-            preset.Card = CdDatabaseDataProvider.Instance.GetCard("Sour Diesel");
-            preset.QuantityMin = preset.QuantityMax = 3;
-            CrateManager.Instance.PresetNextCrateContent(new List<BaseItem> { preset });
-            float soft = Amount(CurrencyType.Soft);
+            BootWithBilling();   // a promo is on: the mini free crate panel shows
+            ShowScreen(ScreenID.Store);
+            Assert.True(RunUntilReal(() => PlotPointDialog.isPlotPointSequenceRunning, 5));
+            Engine.Run(5);
+            Open<PlotPointDialog>().HandlePlayerTap();
+            Assert.True(RunUntilReal(() => !PlotPointDialog.isPlotPointSequenceRunning, 5));
+            float soft = Amount(CurrencyType.Soft), puff = Amount(CurrencyType.Ascension);
+            int cards = User.ownedCards.GetCardCount("Purple Haze");
 
-            CrateManager.Instance.StartOpenCrate(crate, "tutorial", false, false);
-            Assert.Equal(1, CrateManager.Instance.rewardsCount);
-            Assert.Equal(3, User.ownedCards.GetCardCount("Sour Diesel"));
-            Assert.Equal(soft, Amount(CurrencyType.Soft));
+            Tap(F<StoreItemViewBase[]>(Store, "_miniFreeCrateItems")[0]);
+            Assert.Equal(2, CrateManager.Instance.rewardsCount);
+            Assert.InRange(Amount(CurrencyType.Soft) - soft, 20, 40);
+            Assert.Equal(cards + 4, User.ownedCards.GetCardCount("Purple Haze"));
+            Assert.Equal(puff, Amount(CurrencyType.Ascension));   // a rolled wooden crate always holds puffpuffs
             DrainCrates();
 
-            CrateManager.Instance.StartOpenCrate(crate, "tutorial", false, false);
-            Assert.True(CrateManager.Instance.rewardsCount > 1);
-            Assert.InRange(Amount(CurrencyType.Soft) - soft, 20, 40);
+            CrateManager.Instance.StartOpenCrate(Resources.Load<CdCrateData>("Data/Crates/Wooden Crate"), "test", false, false);
+            Assert.True(Amount(CurrencyType.Ascension) > puff);
         }
     }
 }

@@ -105,6 +105,12 @@ namespace Tests
             ascension = Game.userData.GetCurrencyAmount(CurrencyType.Ascension);
             options.FakeMultipleWoodenCrates();
             Assert.Equal(ascension, Game.userData.GetCurrencyAmount(CurrencyType.Ascension));
+
+            options.CrateCount = 1;
+            float soft = Game.userData.GetCurrencyAmount(CurrencyType.Soft);
+            options.FakeMultipleFreeCrates();
+            options.FakeMultipleCardboardCrates();
+            Assert.True(Game.userData.GetCurrencyAmount(CurrencyType.Soft) >= soft + 40);   // guano from each
         }
 
         const string SettingsAsset = "currencyformatsettings.asset";
