@@ -38,14 +38,14 @@ namespace Tests
         {
             Boot(waitForInitialized: false);
             var tips = Resources.Load<TipsData>("Data/Tips").Tips;
-            var container = F<GameObject>(Loader, "_tipsContainer");
+            var tip = F<TMPro.TextMeshProUGUI>(Loader, "_tipsText").gameObject;
             Assert.True(Engine.RunUntil(() => Text(Loader, "_tipsText") != "", 100));
             Assert.Contains(Text(Loader, "_tipsText"), tips);
-            Assert.True(container.activeSelf);
+            Assert.True(tip.activeInHierarchy);
 
             Assert.True(RunUntilReal(() => Game.isInitialized));
             Engine.RunSeconds(0.6f); // half a second after initialization
-            Assert.False(container.activeSelf);
+            Assert.False(tip.activeInHierarchy);   // the tip sits in the tips container, which goes
             Assert.True(Loader.gameObject.activeSelf); // kept across the scene load
             Assert.Equal(30, Application.targetFrameRate);
         }
