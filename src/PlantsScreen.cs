@@ -20,6 +20,7 @@ public class PlantsScreen : ScreenBase
     [SerializeField] private GameObject _dialogContainer;
     [SerializeField] private QuestForBuds.CritterContainer _critterContainer;
     [SerializeField] private QuestForBuds.VideoAdDisplay _videoAdDisplay;
+    [SerializeField] private QuestForBuds.VideoAdDisplay _epsMultiplierVideoAdDisplay;
     [SerializeField] private QuestForBuds.PromoPackageView[] _promoItems;
     /// <summary>
     /// Sparkle i belongs to plant view i, so this array must be in slot order and no longer than
@@ -86,6 +87,7 @@ public class PlantsScreen : ScreenBase
         _ascensionProgressReadout.Initialize();
         _critterContainer.Initialize();
         _videoAdDisplay.Initialize();
+        _epsMultiplierVideoAdDisplay.Initialize();
 
         if (_promoItems != null)
         {

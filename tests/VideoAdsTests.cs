@@ -60,6 +60,21 @@ namespace Tests
         }
 
         [Fact]
+        public void J48_TappingThePayoutAdDisplayPlaysItsAdAndStartsTheMultiplier()
+        {
+            Boot();
+            var display = F<VideoAdDisplay>(ScreenManager.Instance.plantsScreen, "_epsMultiplierVideoAdDisplay");
+            Assert.True(RunUntilReal(() => VideoAds.instance.IsAdvertisementReadyToPlay(), 10));
+            UnityStandIn.Engine.Run(1);
+
+            F<Button>(display, "_hitBox").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+
+            Assert.True(VideoAdsManager.Instance.playingAd);
+            Assert.True(UnityStandIn.Engine.RunUntil(() => VideoAdsManager.Instance.isEpsMultiplierActive, 10));
+            Assert.False(VideoAdsManager.Instance.isGrowDurationMultiplierActive);
+        }
+
+        [Fact]
         public void J48_BoostIsActiveThenOnCooldown_BothAtTheBoundary_ThenAvailableAgain()
         {
             Boot();
