@@ -408,7 +408,7 @@ namespace Tests
             SetLevel(DeckSlot.Slot1, 1);
             Plant(DeckSlot.Slot1).plantData.hasAutoCollect = true;
             CdIdleCollectionManager.Instance.EndTick();        // away from here on
-            Elapse(Plant(DeckSlot.Slot1), 10 * 5 + 1);         // ten 5 s harvests
+            Elapse(Plant(DeckSlot.Slot1), 10 * 5);             // ten 5 s harvests; the eleventh is 5 s of real time away
             DateTime lastHarvest = Plant(DeckSlot.Slot1).plantData.startTime;
             WaitForLocalSave();
             float cash = Cash;
