@@ -30,8 +30,8 @@ namespace UnityEngine
         /// <summary>The stack from the caller of Debug on, as Unity hands its log listeners.</summary>
         static string CallerTrace()
         {
-            return string.Concat(new System.Diagnostics.StackTrace(true).GetFrames().SkipWhile(f => f.GetMethod().DeclaringType == typeof(Debug))
-                .Select(f => new System.Diagnostics.StackTrace(f).ToString()));
+            int own = new System.Diagnostics.StackTrace().GetFrames().TakeWhile(f => f.GetMethod().DeclaringType == typeof(Debug)).Count();
+            return new System.Diagnostics.StackTrace(own, true).ToString();
         }
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
