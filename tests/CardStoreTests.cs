@@ -71,6 +71,20 @@ namespace Tests
             Assert.Equal("Northern Lights", F<TMPro.TextMeshProUGUI>(details, "_nameLabel").text);
             Assert.Equal("1/2", F<TMPro.TextMeshProUGUI>(details, "_progressionLabel").text);
             Assert.False(northernLights.CardLevelData.isNewLabelActive);
+
+            // A hydro's details close through their close button and leave no dialog behind.
+            details.Close();
+            var dialogs = F<Transform>(ScreenManager.Instance, "_dialogContainer");
+            int open = dialogs.childCount;
+            ShowScreen(ScreenID.Hydros);
+            var hydros = (CardScreen)ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Hydros);
+            Tap(F<Transform[]>(hydros, "_raretyCategories").SelectMany(r => r.GetComponentsInChildren<UpgradableCardView>()).Single(v => v.CardData.name == "Bubble Bucket"), "_infoButton");
+            var hydro = Open<HydroDetailedView>();
+            Assert.Equal("Bubble Bucket", F<TMPro.TextMeshProUGUI>(hydro, "_nameLabel").text);
+            F<Button>(hydro, "_closeButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            Engine.Run(1);
+            Assert.True(hydro == null);
+            Assert.Equal(open, dialogs.childCount);
         }
 
         [Fact]
@@ -166,6 +180,10 @@ namespace Tests
             Assert.Equal(van.GetValue(1), Game.GetCurrencyMultiplier.Invoke(CurrencyType.Ascension), 4);
             Assert.Equal(1f, Game.GetCurrencyMultiplier.Invoke(CurrencyType.Soft));
             Assert.Equal((before - 1f) * van.GetValue(1), Game.AscensionPowerMultiplier - 1f, 4);
+            ShowScreen(ScreenID.Cars);   // which shows the bonus as a percent
+            Engine.Run(1);
+            var readout = ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Cars).GetComponentInChildren<AscensionPowerReadout>();
+            Assert.Equal(FormattingUtilities.GetFormattedPercents((Game.AscensionPowerMultiplier - 1f) * 100), F<TMPro.TextMeshProUGUI>(readout, "_valueLabel").text);
         }
 
         [Fact]

@@ -69,12 +69,15 @@ namespace Tests
             Boot();
             FinishTutorial();
             Assert.True(RunUntilReal(() => VideoAds.instance.IsAdvertisementReadyToPlay(), 10));
+            var bubbleButtons = new[] { "_bubbleYesButton", "_bubbleNoButton", "_bubbleLaterButton" }.Select(b => F<Button>(Container, b).gameObject).ToArray();
+            Assert.DoesNotContain(bubbleButtons, b => b.activeInHierarchy);   // no critter, no bubble
             CritterTimeComes();
             Assert.Equal("TV Owl", CritterManager.Instance.currentCritter.name);
             var bubble = F<GameObject>(Container, "_videoAdBubble");
 
             Press(Container, "_critterHitBox");
             Assert.True(bubble.activeSelf);
+            Assert.All(bubbleButtons, b => Assert.True(b.activeInHierarchy));
             Press(Container, "_bubbleLaterButton");
             Assert.False(bubble.activeSelf);
             Assert.True(CritterManager.Instance.critterActive);
@@ -82,6 +85,7 @@ namespace Tests
             Press(Container, "_critterHitBox");
             Press(Container, "_bubbleYesButton");
             Assert.False(CritterManager.Instance.critterActive);
+            Assert.DoesNotContain(bubbleButtons, b => b.activeInHierarchy);
             Assert.True(Engine.RunUntil(() => CrateManager.instance.isRunningReward, 10));   // the Wooden Crate opens
             Assert.False(VideoAdsManager.Instance.isBonusAvailable(DataManager.instance.videoAdSettings.GetVideoAdData(VideoAdType.FreeCrateVideoAd)));
         }

@@ -4,6 +4,7 @@ using System.Reflection;
 using ElriNix;
 using QuestForBuds;
 using SoltaVex.GenericStore;
+using SoltaVex.PlotPoints.Actions.Overlay;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -292,6 +293,18 @@ namespace Tests
 
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 12.9f - Game.userData.wallet.GetAmount(CurrencyType.Premium));
             Assert.Equal("12", Text(gems, "_currencyLabel"));
+
+            // Guano is shown too, and a plot point's HUD modifier hides and shows its container.
+            var guano = readouts.Single(r => F<CurrencyType>(r, "_currencyType") == CurrencyType.Soft);
+            Game.userData.wallet.SetAmount(CurrencyType.Soft, 340);
+            Assert.Equal("340", Text(guano, "_currencyLabel"));
+            var modifier = ScriptableObject.CreateInstance<HudDisplayModifier>();
+            modifier._hudItem = HudItem.GUANO;
+            modifier.Perform(null).MoveNext();
+            Assert.False(guano.gameObject.activeInHierarchy);
+            modifier._visibility = true;
+            modifier.Perform(null).MoveNext();
+            Assert.True(guano.gameObject.activeInHierarchy);
 
             var progress = F<PlayerProgressReadout>(TopHudView.instance, "_playerLevelProgressBar");
             float required = CdDatabaseDataProvider.Instance.PlayerProgression.GetExperienceRequired(2);

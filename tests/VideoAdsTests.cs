@@ -57,6 +57,15 @@ namespace Tests
             Assert.Equal(grow * 0.5f, plant.growDuration, 3);
             Assert.False(watch.activeSelf);                                        // Running
             Assert.True(Math.Abs(VideoAdsManager.Instance.growDurationMultiplierRemainingTime.TotalSeconds - 14400) < 5);
+
+            // The HUD counts the bonus down, and the countdown goes when the bonus ends.
+            var countdown = F<TMPro.TextMeshProUGUI>(TopHudView.instance, "_remainingTime").gameObject;
+            Assert.True(countdown.activeInHierarchy);
+            VideoAdsManager.Instance.CooldownAd(VideoAdType.GrowDurationMultiplierVideoAd);
+            var timer = F<SoltaVex.Services.Time.Timer>(TopHudView.instance, "_bonusTimer");
+            SoltaVex.Services.Time.TimeService.instance.AmendTrigger(timer, timer.startTime, DateTime.Now, timer.callback, false);
+            UnityStandIn.Engine.Run(1);
+            Assert.False(countdown.activeInHierarchy);
         }
 
         [Fact]
