@@ -58,7 +58,9 @@ namespace Tests
             Assert.False(watch.activeSelf);                                        // Running
             Assert.True(Math.Abs(VideoAdsManager.Instance.growDurationMultiplierRemainingTime.TotalSeconds - 14400) < 5);
 
-            // The HUD counts the bonus down, and the countdown goes when the bonus ends.
+            // The HUD shows the cash in gold and counts the bonus down; the countdown goes when the bonus ends.
+            var cash = Array.Find(F<CurrencyReadout[]>(TopHudView.instance, "_currencyReadouts"), r => F<CurrencyType>(r, "_currencyType") == CurrencyType.Game);
+            Assert.Equal(F<UnityEngine.Color>(TopHudView.instance, "_cashGoldColor"), F<TMPro.TextMeshProUGUI>(cash, "_currencyLabel").color);
             var countdown = F<TMPro.TextMeshProUGUI>(TopHudView.instance, "_remainingTime").gameObject;
             Assert.True(countdown.activeInHierarchy);
             VideoAdsManager.Instance.CooldownAd(VideoAdType.GrowDurationMultiplierVideoAd);
