@@ -74,7 +74,7 @@ namespace Tests
 
             // A hydro's details close through their close button and leave no dialog behind.
             details.Close();
-            var dialogs = F<Transform>(ScreenManager.Instance, "_dialogContainer");
+            var dialogs = ScreenManager.Instance.dialogContainer;
             int open = dialogs.childCount;
             ShowScreen(ScreenID.Hydros);
             var hydros = (CardScreen)ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Hydros);
@@ -181,7 +181,6 @@ namespace Tests
             Assert.Equal(1f, Game.GetCurrencyMultiplier.Invoke(CurrencyType.Soft));
             Assert.Equal((before - 1f) * van.GetValue(1), Game.AscensionPowerMultiplier - 1f, 4);
             ShowScreen(ScreenID.Cars);   // which shows the bonus as a percent
-            Engine.Run(1);
             var readout = ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Cars).GetComponentInChildren<AscensionPowerReadout>();
             Assert.Equal(FormattingUtilities.GetFormattedPercents((Game.AscensionPowerMultiplier - 1f) * 100), F<TMPro.TextMeshProUGUI>(readout, "_valueLabel").text);
         }
