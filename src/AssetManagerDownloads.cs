@@ -153,13 +153,14 @@ public class AssetManagerDownloads : IMultiFileDownloadHandler
             }, (error) =>
             {
                 success = false;
+                _isDownloading = false;
                 if (onError != null) onError(error);
             }, (percent) =>
             {
                 HandleDownloadProgress(bundle, percent, onProgress);
             });
 
-            // On error, _isDownloading stays true and onComplete is never called; bundles finished
+            // On error, _isDownloading is cleared and onComplete is never called; bundles finished
             // before the error already have size 0.
             if (!success) yield break;
 
