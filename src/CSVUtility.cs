@@ -27,10 +27,14 @@ public static class CSVUtility
         var list = new System.Collections.Generic.List<string> ();
         string text2 = string.Empty;
         bool flag = false;
-        // A quote character toggles quoted mode and is never copied into the cell, so a comma
-        // inside quotes stays part of the cell.
+        char prev = '\0';
+        // A quote character toggles quoted mode, so a comma inside quotes stays part of the cell;
+        // a doubled quote inside quotes is copied into the cell as one quote.
         foreach (char c in text) {
             if (c == '"') {
+                if (!flag && prev == '"') {
+                    text2 += c;
+                }
                 flag = !flag;
             }
             else if (c == ',' && !flag) {
@@ -40,6 +44,7 @@ public static class CSVUtility
             else {
                 text2 += c;
             }
+            prev = c;
         }
         // The last cell is always added, so empty text gives one empty cell and a trailing comma
         // gives a trailing empty cell.
