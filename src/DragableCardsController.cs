@@ -244,6 +244,14 @@ public class DragableCardsController : MonoBehaviour
 
         if (selectedSlot != null)
         {
+            foreach (Slot slot in targetSlots)
+            {
+                if (slot != selectedSlot && slot.card == card)
+                {
+                    slot.card = null;
+                }
+            }
+
             selectedSlot.card = card;
 
             if (OnCardSelected != null)
