@@ -121,8 +121,12 @@ namespace 	ElriNix
 			{
 				// reload the list
 				this._playList = new List<T>(this._originalList);
-				// and add the _lastElement to the exclude array.
-				excludedValues.Add(this._lastElement);
+				// and move the _lastElement to the exclude array, unless it is the only element.
+				if (this._originalList.Count > 1)
+				{
+					this._playList.Remove(this._lastElement);
+					excludedValues.Add(this._lastElement);
+				}
 			}
 			
 			// Works on a copy, so the pool is not changed until the draw is done.
@@ -163,7 +167,7 @@ namespace 	ElriNix
 				}
 				
 				// Removing the lastElement and the excludeElement from the list
-				for (int i = 0; i < excludedValues.Count; i++)
+				for (int i = 0; i < excludedValues.Count && playlistWithoutExcludeElements.Count > 1; i++)
 				{
 					// With two items both excluded the candidates end up empty and the draw
 					// throws.
