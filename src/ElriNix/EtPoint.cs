@@ -13,14 +13,14 @@ namespace ElriNix
         private int _y;
 
         /// <summary>
-        /// All six of these presets are (0, 0), so One, Left, Up, Down and Right all equal Zero.
+        /// Preset points, following the same axis directions as Vector2.
         /// </summary>
         private static EtPoint _zero = new EtPoint(0, 0);
-        private static EtPoint _one = new EtPoint(0, 0);
-        private static EtPoint _left = new EtPoint(0, 0);
-        private static EtPoint _up = new EtPoint(0, 0);
-        private static EtPoint _down = new EtPoint(0, 0);
-        private static EtPoint _right = new EtPoint(0, 0);
+        private static EtPoint _one = new EtPoint(1, 1);
+        private static EtPoint _left = new EtPoint(-1, 0);
+        private static EtPoint _up = new EtPoint(0, 1);
+        private static EtPoint _down = new EtPoint(0, -1);
+        private static EtPoint _right = new EtPoint(1, 0);
 
         public EtPoint(int pX, int pY)
         {
