@@ -80,6 +80,7 @@ namespace ElriNix
             }
             else
             {
+                _fading = false;
                 for (int i = 0; i < _uiElements.Length; i++)
                 {
                     if (_uiElements[i] != null)
@@ -125,6 +126,7 @@ namespace ElriNix
             else
             {
                 // Skip animation
+                _fading = false;
                 for (int i = 0; i < _uiElements.Length; i++)
                 {
                     if (_uiElements[i] != null)

@@ -115,6 +115,9 @@ namespace QuestForBuds
         protected void HandleSmokeTransitionFinished(ScreenID previousScreenID, ScreenID currentScreenID)
         {
             _uiFadeController.FadeIn(false);
+            // FadeIn(false) cancels a closing fade-out, so its HandleUIFadedOut never comes.
+            _uiFadeController.onFadedOut -= HandleUIFadedOut;
+            closing = false;
             _mainPanel.SetActive(true);
             _animatedCrateView.SetCrateData(_crateData, _initialCash, _initialGem, _initialGuano);
 
