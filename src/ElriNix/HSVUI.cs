@@ -134,8 +134,8 @@ namespace ElriNix
         }
 
         /// <summary>
-        /// Works from each image's current color, so repeated calls add up. Saturation steps are
-        /// 1/255 here.
+        /// Works from each image's current color and adds the amounts to the offsets, so Update
+        /// keeps the change and repeated calls add up. Saturation steps are 1/255 here.
         /// </summary>
         public void IncreaseHueAndSaturation(int hueAmount, int satAmount)
         {
@@ -143,6 +143,9 @@ namespace ElriNix
             {
                 return;
             }
+
+            _hueOffset += hueAmount;
+            _saturationOffset += satAmount;
 
             for (int i = 0; i < _images.Length; i++)
             {
@@ -178,7 +181,7 @@ namespace ElriNix
                 // Apply the same logic as above to Saturation.
                 sat += (float)satAmount / 255;
 
-                while (sat >= (1.0f - .00392156862f/*1 step in normalized space*/))
+                while (sat > 1.0f)
                 {
                     sat -= 1;
                 }
@@ -237,7 +240,7 @@ namespace ElriNix
                 // which becomes about 0.095.
                 newSat += saturation / 256.0f;
 
-                while (newSat >= (1.0f - .00390625f /*1/2^8*/))
+                while (newSat > 1.0f)
                 {
                     newSat -= 1;
                 }
