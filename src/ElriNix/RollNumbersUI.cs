@@ -189,8 +189,8 @@ namespace ElriNix
 
         private void Update()
         {
-            // Update does nothing without _firstDigitText, even for rolls that use only _fullText.
-            if (_firstDigitText == null)
+            // Update does nothing without _firstDigitText when popping characters.
+            if (_popCharacters && _firstDigitText == null)
             {
                 return;
             }
