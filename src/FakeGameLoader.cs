@@ -10,7 +10,7 @@ public class FakeGameLoader : MonoBehaviour
     [SerializeField]
     private GameObject _gameControllerPrefab;
 
-    private bool isFakeLoading = true;
+    private bool isFakeLoading = false;
 
     private void Awake()
     {
