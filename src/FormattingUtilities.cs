@@ -217,18 +217,18 @@ public static class FormattingUtilities
 	public static string FormatTime(TimeSpan totalTime)
 	{
 		// Any positive minute total is also true when hours are positive, so the first branch
-		// needs only hours; "##" drops a zero, e.g. 1 h 0 m prints "1hm".
+		// needs only hours; "#0" keeps a zero, e.g. 1 h 0 m prints "1h0m".
 		bool flag = (int)totalTime.TotalHours > 0;
 		bool flag2 = (int)totalTime.TotalMinutes > 0;
 		if (flag && flag2)
 		{
-			return string.Format("{0:##}h{1:##}m", (int)totalTime.TotalHours, totalTime.Minutes);
+			return string.Format("{0:#0}h{1:#0}m", (int)totalTime.TotalHours, totalTime.Minutes);
 		}
 		if (flag2)
 		{
-			return string.Format("{0:##}m{1:##}s", totalTime.Minutes, Mathf.CeilToInt((float)totalTime.Seconds + (float)totalTime.Milliseconds * 0.001f));
+			return string.Format("{0:#0}m{1:#0}s", totalTime.Minutes, Mathf.CeilToInt((float)totalTime.Seconds + (float)totalTime.Milliseconds * 0.001f));
 		}
-		return string.Format("{0:##}s", Mathf.CeilToInt((float)totalTime.Seconds + (float)totalTime.Milliseconds * 0.001f));
+		return string.Format("{0:#0}s", Mathf.CeilToInt((float)totalTime.Seconds + (float)totalTime.Milliseconds * 0.001f));
 	}
 	/// <summary>
 	/// Keeps the total digit count near maxDigits: 123.456 with 12 digits gives 3 integer digits
