@@ -261,9 +261,8 @@ public sealed class LootExplosion
             item.targetCollider.transform.position = targetRect.center.ToVector3();
         }
 
-        // The loop's time limit is drainMaxStrength, read as seconds; maxSecondsToDrain only
-        // scales the curve input.
-        while (elapsed < lootType.drainMaxStrength)
+        // The loop's time limit is maxSecondsToDrain, which also scales the curve input.
+        while (elapsed < lootType.maxSecondsToDrain)
         {
             var firstCalculation = true;
             for (int itemIndex = 0; itemIndex < items.Count ; ++itemIndex) 
