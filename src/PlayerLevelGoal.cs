@@ -13,6 +13,11 @@ public class PlayerLevelGoal : Goal
     
     protected override void Initialize()
     {
+        if (GetCurrentProgress() >= GetRequiredProgress())
+        {
+            Complete();
+            return;
+        }
         CdGameManager.instance.userData.wallet.onPlayerLevelChanged += OnPlayerLevelChangedHandler;
     }
 
