@@ -60,8 +60,8 @@ public class PlotPointDialog : DialogBase, IPlotPointDelegate
     }
 
     /// <summary>
-    /// Must happen before the dialog runs, so that Stop can read runningPlotPointSequence for the
-    /// scene being started.
+    /// Must happen before the dialog runs, so the scene already counts as running
+    /// (isPlotPointSequenceRunning, runningPlotPointSequence) when its first action starts.
     /// </summary>
     private static void PushStartingPlotPointSequence(PlotPointSequenceData plotPointSequenceData)
     {
@@ -225,7 +225,7 @@ public class PlotPointDialog : DialogBase, IPlotPointDelegate
     {
         get
         {
-            return _dialogGroup.interactable || _dialogGroup.blocksRaycasts;
+            return !(_dialogGroup.interactable || _dialogGroup.blocksRaycasts);
         }
         set
         {
@@ -476,6 +476,7 @@ public class PlotPointDialog : DialogBase, IPlotPointDelegate
 
     private Coroutine _runningCoroutine;
     private Action _onComplete;
+    private PlotPointSequenceData _runningSequence;
 
     /// <summary>
     /// Stops any scene already running in this dialog. That earlier scene's completion callback is
@@ -495,13 +496,15 @@ public class PlotPointDialog : DialogBase, IPlotPointDelegate
         }
 
         Reset();
-        // Subscribed only when the data asks for it; Stop unsubscribes, so a prestige change ends
-        // the scene through Stop.
+        CdGameManager.Instance.userData.wallet.onAscensionLevelChanged -= OnAscensionLevelChanged;
+        // Subscribed only when the data asks for it; Run, Stop and the scene's end unsubscribe, so
+        // a prestige change ends only this scene, through Stop.
         if (data.interruptOnAscension)
         {
             CdGameManager.Instance.userData.wallet.onAscensionLevelChanged += OnAscensionLevelChanged;
         }
         _onComplete = onComplete;
+        _runningSequence = data;
         _runningCoroutine = StartCoroutine(RunPlotPoint(data));
     }
 
@@ -511,7 +514,7 @@ public class PlotPointDialog : DialogBase, IPlotPointDelegate
     }
 
     /// <summary>
-    /// Does nothing unless a scene is running. Each action of the top stacked sequence gets Stop,
+    /// Does nothing unless a scene is running. Each action of this dialog's own sequence gets Stop,
     /// then the dialog resets and the completion runs once.
     /// </summary>
     public void Stop()
@@ -522,7 +525,7 @@ public class PlotPointDialog : DialogBase, IPlotPointDelegate
             StopCoroutine(_runningCoroutine);
             _runningCoroutine = null;
 
-            foreach (var action in runningPlotPointSequence.actions)
+            foreach (var action in _runningSequence.actions)
             {
                 action.Stop();
             }
@@ -560,6 +563,7 @@ public class PlotPointDialog : DialogBase, IPlotPointDelegate
         // Cleared before the completion runs, so a later Stop does nothing and the callback cannot
         // fire twice.
         _runningCoroutine = null;
+        CdGameManager.Instance.userData.wallet.onAscensionLevelChanged -= OnAscensionLevelChanged;
 
         if (_onComplete != null)
         {
