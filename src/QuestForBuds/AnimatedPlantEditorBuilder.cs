@@ -13,6 +13,7 @@ namespace QuestForBuds
     {
         [SerializeField]
         protected StrainData _strainData;
+        [SerializeField]
         private bool _isPlantAttached = false;
         [SerializeField]
         protected int _strainLevel = 1;
