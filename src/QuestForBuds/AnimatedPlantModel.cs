@@ -43,6 +43,11 @@ namespace QuestForBuds
 
         public HashSet<string> GetBudsDiff(int stageId)
         {
+            if (_strainData == null)
+            {
+                return null;
+            }
+
             var plantLevel = _strainData.cardRecord.level;
             return GetBudsDiff(stageId, plantLevel);
         }
