@@ -133,9 +133,9 @@ namespace QuestForBuds
             if (_sproutsContainer == null)
                 return;
             
-            // Sprout stages start at 3 here: stage 3 is index 0, so stage must be between 3 and
-            // the array length + 2.
-            EmptyContainer(_sproutsContainer[stage - 3]);
+            // Sprouts count from 1 (plant stages 2 to 4, see AnimatedPlantFactory.DestroyStage):
+            // sprout 1 is index 0.
+            EmptyContainer(_sproutsContainer[stage - 1]);
         }
         
         /// <summary>
@@ -178,8 +178,8 @@ namespace QuestForBuds
                 return;
             
             GameObject sproutPlantPartPrefab = null;
-            // This counts from 1, while SetupSproutStage and EmptySproutStage use stage - 3, so
-            // container i gets the stage i + 1 prefab here but the stage i + 3 prefab there.
+            // Sprouts count from 1, as SetupSproutStage and EmptySproutStage do (index stage - 1),
+            // so container i gets the sprout i + 1 prefab.
             int stage = 1;
             for(int i = 0; i < _sproutsContainer.Length; ++i)
             {
@@ -226,8 +226,8 @@ namespace QuestForBuds
             if (_sproutsContainer == null)
                 return;
             
-            // Throws if stage - 3 is outside the array.
-            Transform container = _sproutsContainer[stage - 3];
+            // Throws if stage - 1 is outside the array.
+            Transform container = _sproutsContainer[stage - 1];
             if (container == null)
                 return;
             
@@ -377,6 +377,20 @@ namespace QuestForBuds
 	                                    // but it is not coloured or recorded.
 	                                    prefabInstance.transform.SetParent(plantPart, false);
 	                                }
+								}
+								else if (isLastContainer && plantPart.GetChild(0).GetComponent<BudView>() != null)
+								{
+									string key = AnimatedPlantModel.BuildKey(plantPart);
+
+									if (currentLevelBuds.Contains(key) && !_levelBasedBudsLocations.Contains(plantPart))
+									{
+										_levelBasedBudsLocations.Add(plantPart);
+									}
+
+									if (!_allBudsLocations.Contains(plantPart))
+									{
+										_allBudsLocations.Add(plantPart);
+									}
 								}
                             }
                         }
