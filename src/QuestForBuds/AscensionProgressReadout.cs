@@ -45,6 +45,7 @@ public class AscensionProgressReadout : EtSingletonComponent<AscensionProgressRe
 
     bool _firstFillBarAnimation = true;
     private string _lastUnlockAnimationKey = string.Empty;
+    bool _unlockAnimationJustCompleted = false;
 
 
     float _previousProgressValue = 0.0f;
@@ -431,6 +432,8 @@ public class AscensionProgressReadout : EtSingletonComponent<AscensionProgressRe
 
     private bool ShouldStartCrateUnlockAnimation(float progress, int currentAscensionLevel)
     {
+        bool justCompleted = _unlockAnimationJustCompleted;
+        _unlockAnimationJustCompleted = false;
         PlantsScreen plantsScreen = ScreenManager.Instance.plantsScreen;
         if (!plantsScreen.useRegularAscensionWorkflow)
         {
@@ -458,7 +461,7 @@ public class AscensionProgressReadout : EtSingletonComponent<AscensionProgressRe
             bool sameAscensionLevel = _previousAscensionLevel == currentAscensionLevel;
             // The regular workflow instead waits until no dialog is open on the plants screen.
             bool noDialogOpen = !plantsScreen.isDialogOpen;
-            return fillComplete && sameAscensionLevel && noDialogOpen;
+            return fillComplete && sameAscensionLevel && noDialogOpen && !justCompleted;
         }
     }
 
@@ -499,6 +502,7 @@ public class AscensionProgressReadout : EtSingletonComponent<AscensionProgressRe
     public void HandleCrateUnlockAnimationComplete()
     {
         animationInProgress = false;
+        _unlockAnimationJustCompleted = true;
 
         _crateSparkle.gameObject.SetActive(false);
 
