@@ -31,6 +31,11 @@ namespace QuestForBuds
 			EtMessenger.AddListener(E_CdEventType.OnAscend.ToString(), RefreshBackground);
 		}
 
+		private void OnDestroy()
+		{
+			EtMessenger.RemoveListener(E_CdEventType.OnAscend.ToString(), RefreshBackground);
+		}
+
 		/// <summary>
 		/// With no sky images assigned this does nothing; otherwise it takes the first acquired
 		/// character's colours, or the built-in blues when none is acquired.
