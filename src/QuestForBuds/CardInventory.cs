@@ -155,14 +155,15 @@ namespace QuestForBuds
 		}
 
 		/// <summary>
-		/// Sets level before isUnlocked, so the level-change refresh here does not yet count this
-		/// card as upgradable.
+		/// Neither the level nor the unlock change refreshes the upgradable count, so it is refreshed
+		/// here once the card is unlocked.
 		/// </summary>
 		public void FirstTimeUnlock(string cardName)
 		{
 			UserCardRecord record = GetData(cardName);
 			record.level = 1;
 			record.isUnlocked = true;
+			RefreshUpgradableCardsCount (cardName, record);
 			record.isNewLabelActive = true;
 			if( onNewCardFound != null)
 				onNewCardFound(cardName, record);
