@@ -976,7 +976,7 @@ namespace QuestForBuds
         /// <summary>
         /// This returns -1 when no auto-collect plant produces. Otherwise it is the time to reach
         /// the target, padded up to a multiple of twice the longest grow time. For example, with
-        /// reqSeconds 130 and a doubled duration of 60, 130 + 10 = 140. A target shorter than the
+        /// reqSeconds 130 and a doubled duration of 60, 130 + 50 = 180. A target shorter than the
         /// duration gives reqSeconds + (duration - reqSeconds), which is the duration itself.
         /// </summary>
         public int RequiredDurationInSecondsToReachBudsTarget(float budsAmount)
@@ -1044,7 +1044,7 @@ namespace QuestForBuds
             
             if (reqSeconds >= deckDurationInSeconds)
             {
-                modulo = reqSeconds % deckDurationInSeconds;
+                modulo = (deckDurationInSeconds - reqSeconds % deckDurationInSeconds) % deckDurationInSeconds;
             }
             else
             {
