@@ -46,20 +46,10 @@ namespace QuestForBuds
             this.characterData = characterData;
             _questScreen = questScreen;
 
-            // The lambdas capture the parameter, not the property, and are never removed, so the
-            // slot keeps reacting to this character after it is destroyed unless the manager drops
-            // its subscribers.
-            EtSingletonComponent<QuestManager>.instance.onUnlockedCharacterChanged += (unlockedCharacter) =>
-            {
-                if (unlockedCharacter == characterData)
-                    Refresh();
-            };
+            // The handlers compare against the stored character and are removed in OnDestroy.
+            EtSingletonComponent<QuestManager>.instance.onUnlockedCharacterChanged += HandleCharacterChanged;
 
-            EtSingletonComponent<QuestManager>.instance.onAcquiredCharacterChanged += (acquiredCharacter) =>
-            {
-                if (acquiredCharacter == characterData)
-                    Refresh();
-            };
+            EtSingletonComponent<QuestManager>.instance.onAcquiredCharacterChanged += HandleCharacterChanged;
 
             if (_characterButton != null)
                 _characterButton.onClick.AddListener(HandleCharacterClicked);
@@ -258,6 +248,22 @@ namespace QuestForBuds
         {
             dialog.onClosed -= HandleDialogClosed;
             _contraptionDialog = null;
+        }
+
+        void HandleCharacterChanged(CharacterData changedCharacter)
+        {
+            if (changedCharacter == characterData)
+                Refresh();
+        }
+
+        void OnDestroy()
+        {
+            // A QuestManager already gone is not created again here.
+            if (!EtSingletonComponent<QuestManager>.isAvailable())
+                return;
+            var questManager = EtSingletonComponent<QuestManager>.instance;
+            questManager.onUnlockedCharacterChanged -= HandleCharacterChanged;
+            questManager.onAcquiredCharacterChanged -= HandleCharacterChanged;
         }
     }
 }
