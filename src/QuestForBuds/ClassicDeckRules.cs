@@ -10,7 +10,7 @@ namespace QuestForBuds
         /// <summary>
         /// Slot5 takes the top entry overall, then each of Sativa, Hybrid and Indica takes its best
         /// remaining entry; Slot1 takes the last of what is left. Returns null if any of the three
-        /// types has no entry.
+        /// types has no entry or no card is left for Slot1.
         /// </summary>
         public override List<KeyValuePair<DeckSlot, CardData>> SelectCardsForDeck()
         {
@@ -46,13 +46,18 @@ namespace QuestForBuds
             // is still in the original order.
             collection = collection.Except( dictionary.Values );
 
-            // Last is the lowest-ranked leftover; it throws when the other picks used up every
-            // card, e.g. with exactly four unlocked strains.
-            StrainData versatileStrainCandidate = collection.Last().card;
+            // Last is the lowest-ranked leftover; there is none when the other picks used up every
+            // card, e.g. with exactly four unlocked strains, and then no deck is built.
+            var versatileStrainEntry = collection.LastOrDefault();
+            if( versatileStrainEntry == null )
+            {
+                return null;
+            }
+            StrainData versatileStrainCandidate = versatileStrainEntry.card;
             cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( DeckSlot.Slot1, versatileStrainCandidate ) );
 
-            // The type checks run after Slot1 is chosen, so a missing type can still surface as an
-            // exception from Last first.
+            // The type checks run after Slot1 is chosen, so a missing type can still end selection
+            // at the Slot1 check first.
             if( dictionary.ContainsKey( "Hybrid" ) == false )
             {
                 LogDeckError( "Hybrid" );
