@@ -245,6 +245,12 @@ namespace QuestForBuds
             UpdateAvailableCritters();
             _currentReward = PickReward();
             currentCritter = PickCritter(_currentReward);
+            if (currentCritter == null)
+            {
+                // Nothing can be picked for this level, so another appearance is scheduled.
+                StartCritterAppearTimer();
+                return;
+            }
             // The name is saved so a restart brings back the same critter and reward type.
             CdGameManager.Instance.userData.currentCritterName = currentCritter.name;
             critterActive = true;
@@ -332,6 +338,12 @@ namespace QuestForBuds
                 {
                     weightedMaximum += critters[j].levelOdds[weightedIndex].weight;
                 }
+            }
+
+            // No critter can be picked when the list is empty or every weight is zero.
+            if (weightedMaximum <= 0)
+            {
+                return null;
             }
 
             // roll for a weighted critter
