@@ -21,8 +21,10 @@ namespace QuestForBuds
 
 		public void Initialize(ContraptionBaseInputData contraptionInput, Action<UpgradableCardView, CardData> onCardClickedAction)
 		{
-			// Only the dictionary is cleared here; views already parented under this object are
-			// not destroyed by this call.
+			// Views already parented under this object are destroyed before the dictionary is
+			// cleared.
+			foreach (CardView view in _filteredCardsDictionary.Values)
+				GameObject.Destroy(view.gameObject);
 			_filteredCardsDictionary.Clear();
 
 			this._contraptionInput = contraptionInput;
@@ -45,32 +47,32 @@ namespace QuestForBuds
 			{
 				if (explicitCardInput.explicitCard != null)
 					sourceList.Add(explicitCardInput.explicitCard);
-
-				return;
 			}
+			else
+			{
+				// ++++ Retrieve all cards associated with the input by card type, if it is defined ++++
+                var cardInput = _contraptionInput as ContraptionCardInputData;
+                if (cardInput == null)
+                    return;
 
-			// ++++ Retrieve all cards associated with the input by card type, if it is defined ++++
-            var cardInput = _contraptionInput as ContraptionCardInputData;
-            if (cardInput == null)
-                return;
+                // An Undefined card type acts as a wildcard, so cards of every other type are
+                // gathered.
+                if (cardInput.cardType != CardType.Undefined)
+                    sourceList.AddRange(CdDatabaseDataProvider.Instance.GetAllCards(cardInput.cardType).Values.ConvertAll(x => { return x as CardData; }));
+                else
+                {
+                    foreach (CardType type in Enum.GetValues(typeof(CardType)))
+                        if (type != CardType.Undefined)
+                            sourceList.AddRange(CdDatabaseDataProvider.Instance.GetAllCards(type).Values.ConvertAll(x => { return x as CardData; }));
+                }
 
-            // An Undefined card type acts as a wildcard, so cards of every other type are
-            // gathered.
-            if (cardInput.cardType != CardType.Undefined)
-                sourceList.AddRange(CdDatabaseDataProvider.Instance.GetAllCards(cardInput.cardType).Values.ConvertAll(x => { return x as CardData; }));
-            else
-            {
-                foreach (CardType type in Enum.GetValues(typeof(CardType)))
-                    if (type != CardType.Undefined)
-                        sourceList.AddRange(CdDatabaseDataProvider.Instance.GetAllCards(type).Values.ConvertAll(x => { return x as CardData; }));
-            }
+                // The rarity and strain filters likewise apply only when they are not Undefined.
+                if (cardInput.rarety != Rarety.Undefined)
+                    sourceList.RemoveAll(x => x.Rarety != cardInput.rarety);
 
-            // The rarity and strain filters likewise apply only when they are not Undefined.
-            if (cardInput.rarety != Rarety.Undefined)
-                sourceList.RemoveAll(x => x.Rarety != cardInput.rarety);
-
-            if (cardInput.strainType != StrainType.Undefined)
-                sourceList.RemoveAll(x => x.Strain != cardInput.strainType);
+                if (cardInput.strainType != StrainType.Undefined)
+                    sourceList.RemoveAll(x => x.Strain != cardInput.strainType);
+			}
 
             // ++++ Get all cards that the player own ++++
             sourceList.RemoveAll(x => CdGameManager.Instance.userData.ownedCards.GetCardCount(x.name) < _contraptionInput.requiredAmount
