@@ -20,6 +20,8 @@ namespace QuestForBuds
         /// </summary>
         public void Initialize(StrainData strainData, Action<UpgradableCardView, CardData> onCardClickedAction = null)
         {
+            foreach (CardView cardView in _filteredCardsDictionary.Values)
+                GameObject.Destroy(cardView.gameObject);
             _filteredCardsDictionary.Clear();
             _strainDataToManage = strainData;
             _onCardClickedAction = onCardClickedAction;
