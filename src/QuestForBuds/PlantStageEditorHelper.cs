@@ -128,9 +128,11 @@ public class PlantStageEditorHelper : MonoBehaviour {
                        Debug.Log ("Rename " + g.gameObject.name + " => Branch 04");
                        g.gameObject.name = "Branch 04";
                    }
-                   // Any name holding "bud", in either case, becomes "Sativa Bud", so "Hybrid Bud"
-                   // and "Indica Bud" are renamed as well.
-                   if (g.gameObject.name.Contains ("Bud") || g.gameObject.name.Contains ("bud")) {
+                   // Any name holding "bud", in either case, becomes "Sativa Bud", unless it names
+                   // a hybrid or indica bud, which keeps its name.
+                   if ((g.gameObject.name.Contains ("Bud") || g.gameObject.name.Contains ("bud"))
+                       && !g.gameObject.name.Contains ("Hybrid") && !g.gameObject.name.Contains ("hybrid")
+                       && !g.gameObject.name.Contains ("Indica") && !g.gameObject.name.Contains ("indica")) {
                        Debug.Log ("Rename " + g.gameObject.name + " => Sativa Bud");
                        g.gameObject.name = "Sativa Bud";
                    }
