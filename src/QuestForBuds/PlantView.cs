@@ -198,9 +198,10 @@ namespace QuestForBuds
                 if (_plantAnimationContainer != null)
                 {
                     // clear animationcontainer
-                    for (int i = 0; i < _plantAnimationContainer.childCount; i++)
+                    for (int i = _plantAnimationContainer.childCount - 1; i >= 0; i--)
                     {
                         Transform child = _plantAnimationContainer.GetChild(i);
+                        child.SetParent(null, false);
                         Destroy(child.gameObject);
                     }
 
