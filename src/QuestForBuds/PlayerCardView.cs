@@ -25,7 +25,12 @@ namespace QuestForBuds
 
 		public override void SetData(CardData pCardData, UserCardRecord pCardLevelData)
 		{
+			RemoveSubscriptions();
 			base.SetData(pCardData, pCardLevelData);
+			if (isActiveAndEnabled)
+			{
+				AddSubscriptions();
+			}
 			UpdateData();
 		}
 
@@ -54,7 +59,7 @@ namespace QuestForBuds
 
 		protected virtual void AddSubscriptions() 
 		{
-			// A record set after OnEnable is not subscribed until the next enable.
+			// A record set while disabled is subscribed on the next enable.
 			if (CardLevelData == null)
 			{
 				return;
