@@ -12,11 +12,11 @@ namespace QuestForBuds
 
         /// <summary>
         /// Entries in the array are per level-up starting at level 2, so level N reads index N-2.
-        /// Level 1 and levels past the array length return -1.
+        /// Level 1 and levels above the array length plus one return -1.
         /// </summary>
         public int GetExperienceRequired( int level )
         {
-            if ( level > 1 && level <= _levelUpExperienceRequired.Length )
+            if ( level > 1 && level <= _levelUpExperienceRequired.Length + 1 )
             {
                 return _levelUpExperienceRequired[ level - 2 ];
             }
