@@ -77,7 +77,7 @@ namespace QuestForBuds
                 }
             }
 
-            // This static event is never unsubscribed in this class, so a destroyed HUD stays
+            // This static event is unsubscribed in OnDestroy, so a destroyed HUD is no longer
             // referenced by VideoAdsManager.
             VideoAdsManager.onVideoAdComplete += HandleVideoAdComplete;
 
@@ -124,6 +124,7 @@ namespace QuestForBuds
 
         protected override void OnDestroy()
         {
+            VideoAdsManager.onVideoAdComplete -= HandleVideoAdComplete;
             base.OnDestroy();
         }
 
