@@ -222,6 +222,9 @@ namespace QuestForBuds
 						if (_slotBacking != null)
 							_slotBacking.color = _activeBackingColor;
 
+						if (_hiringStateLabel != null)
+							_hiringStateLabel.text = "ACTIVE";
+
 						if(_button != null)
 							_button.gameObject.SetActive (false);
 
