@@ -104,7 +104,7 @@ public class QuestManager : EtSingletonComponent<QuestManager>
     {
         BaseItem reward = null;
         
-        if( _currentClassicQuest != null )
+        if( _currentClassicQuest != null && CdGameManager.Instance.userData.questRewardsAvailable )
         {
             if ( CdGameManager.Instance.userData.currentQuestRewardIndex < _currentClassicQuest.rewards.Count() )
             {
@@ -396,10 +396,14 @@ public class QuestManager : EtSingletonComponent<QuestManager>
                     }
                     else
                     {
-                        // Characters with no unlock requirement are unlocked implicitly by going
-                        // straight to acquisition; the second null check repeats the outer
-                        // condition.
-                        if( characterData.unlockRequirements == null && characterData.acquisitionRequirements == null )
+                        // Without an unlock requirement a character is unlocked at once, which also
+                        // starts its acquisition quest; with no acquisition requirement either, it
+                        // is acquired at once.
+                        if( characterData.acquisitionRequirements != null )
+                        {
+                            UnlockCharacter( characterData );
+                        }
+                        else
                         {
                             InitializeCharacterAcquisitionQuest( characterData );
                         }
