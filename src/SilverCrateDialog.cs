@@ -85,10 +85,9 @@ public class SilverCrateDialog : DialogBase
     // The discount is applied as a multiplier and the result rounded up. For example, a cost of 50
     // with a 0.85 discount gives 42.5, shown and charged as 43.
     float ascensionDiscount = crateGoalData.GetAscensionCrateMultiplicativeDiscount();
-    // This line dereferences _goldCrate before the null check just below it.
-    _goldCrateCost = Mathf.CeilToInt(_goldCrate.AscensionCost * ascensionDiscount);
     if (_goldCrate != null)
     {
+      _goldCrateCost = Mathf.CeilToInt(_goldCrate.AscensionCost * ascensionDiscount);
       QuestForBuds.CdCrateData.CrateContentDescription cd = _goldCrate.GetCrateContentDescription();
       _goldGuanoAmountRange.text = cd.guanoAmount;
       _goldCardsAmountRange.text = cd.cardsAmount;
