@@ -814,7 +814,7 @@ namespace SoltaVex.Core
             // progress is measured over 3 loads.
             int totalToLoad = _downloadedBundles.Count - _loadedBundles.Count;
             int numLoaded = 0;
-            foreach (var bundle in _downloadedBundles)
+            foreach (var bundle in _downloadedBundles.ToArray())
             {
                 if (!IsBundleLoaded(bundle))
                 {
