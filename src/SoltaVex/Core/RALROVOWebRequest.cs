@@ -294,13 +294,16 @@ namespace SoltaVex.Core
         {
             bool success = false;
 
-            if (isActive)
+            if (isActive || (!_isDone && _task != null && _task.Running))
             {
                 // Resetting the count here has no effect on an attempt already started; the
                 // coroutine exits on its own abort check.
                 _numAttempts = 0;
 
-                _currRequest.Abort();
+                if (_currRequest != null)
+                {
+                    _currRequest.Abort();
+                }
 
                 _timedOut = false;
                 _aborted = true;
@@ -318,8 +321,11 @@ namespace SoltaVex.Core
                     _onComplete(this);
                 }
 
-				_currRequest.Dispose();
-				_currRequest = null;
+                if (_currRequest != null)
+                {
+				    _currRequest.Dispose();
+				    _currRequest = null;
+                }
 
                 success = true;
             }
@@ -431,11 +437,12 @@ namespace SoltaVex.Core
 
                 while(!_currRequest.isDone)
 				{
-                    // On timeout the loop leaves the request running; the retry path below
+                    // On timeout the loop aborts the request; the retry path below
                     // disposes it, and the final attempt keeps it so callers can inspect it.
                     if(DateTime.UtcNow > _endTime)
 					{
                         _timedOut = true;
+                        _currRequest.Abort();
                         break;
 					}
 
@@ -506,6 +513,10 @@ namespace SoltaVex.Core
                 if(_formData != null)
                 {
                     req = UnityWebRequest.Put(_requestUrl, _formData.data);
+                    foreach (var header in _formData.headers)
+                    {
+                        req.SetRequestHeader(header.Key, header.Value);
+                    }
                 }
 			}
 
