@@ -62,8 +62,10 @@ namespace SoltaVex.Core
             if (!IsAssetLoaded)
                 return;
                        
-            // Frees the asset in Unity before dropping the cached reference in the base class.
-            Resources.UnloadAsset(_cachedAsset);
+            // Frees the asset in Unity before dropping the cached reference in the base class;
+            // game objects (prefabs) are skipped, since Unity's UnloadAsset rejects them.
+            if (!(_cachedAsset is GameObject))
+                Resources.UnloadAsset(_cachedAsset);
             
             base.Unload();
         }        
