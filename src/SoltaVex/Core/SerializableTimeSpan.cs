@@ -189,8 +189,13 @@ namespace SoltaVex.Core
         /// <returns>One of the following values: Value Description A negative integer: The value of this instance is less than the value of value. Zero: The value of this instance is equal to the value of value. A positive integer: The value of this instance is greater than the value of value. </returns>
         public int CompareTo(object obj)
         {
-            // Delegates to TimeSpan.CompareTo(object), which accepts only TimeSpan or null and
-            // throws when given a SerializableTimeSpan.
+            // A SerializableTimeSpan is compared by its wrapped value; anything else delegates to
+            // TimeSpan.CompareTo(object), which accepts only TimeSpan or null.
+            if (obj is SerializableTimeSpan)
+            {
+                return CompareTo((SerializableTimeSpan)obj);
+            }
+
             return _timeSpan.CompareTo(obj);
         }
 
