@@ -80,8 +80,8 @@ namespace SoltaVex.Core
                 // thread is blocked waiting on this thread, both wait forever.
                 ActionExecution execution = ActionExecution.Run(action, queue);
 
-                // Blocks until the main thread coroutine has run the action and set the handle; an
-                // exception in the action skips Set and leaves this wait hanging.
+                // Blocks until the main thread coroutine has run the action and set the handle; the
+                // handle is set even when the action throws.
                 execution.completeHandle.WaitOne();
             }
         }
@@ -119,18 +119,23 @@ namespace SoltaVex.Core
 
             private void Run()
             {
-                //Run the action
-                _toRun();
-
-                //Signal the action is done.
-                _completeHandle.Set();
+                try
+                {
+                    //Run the action
+                    _toRun();
+                }
+                finally
+                {
+                    //Signal the action is done.
+                    _completeHandle.Set();
+                }
             }
         }
         /// <summary>
         /// Runs on the main thread at startup, which is why CurrentThread is recorded as the main
         /// thread here.
         /// </summary>
-        [RuntimeInitializeOnLoadMethod]
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         private static void AfterLoad()
         {
             _mainThreadCoroutineRunner = new GameObject("ThreadUtilityProxy", typeof(TaskManager));
@@ -164,7 +169,14 @@ namespace SoltaVex.Core
 
                 foreach (Action a in toRun)
                 {
-                    a();
+                    try
+                    {
+                        a();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
 
                 // Drains the queue at most once per frame.
