@@ -103,6 +103,21 @@ namespace SoltaVex.GenericStore
 	                    object enumObj = Enum.Parse (enumType, enumValue);
 	                    return new ReferenceOrValue { value = enumObj };
 					}
+					else
+					{
+						// Objects without marker keys decode to a dictionary whose entries are
+						// filled in with the queued assignments.
+						Dictionary<string, object> plainDict = new Dictionary<string, object>();
+						foreach (string key in dataDict.Keys)
+						{
+							PropertyAssignment propertyAssignment = new PropertyAssignment ();
+							propertyAssignment.propertyOrField = key;
+							propertyAssignment.target = plainDict;
+							propertyAssignment.value = Deserialize (dataDict [key] as JsonData);
+							_propertiesToSet.Add (propertyAssignment);
+						}
+						return new ReferenceOrValue { value = plainDict };
+					}
 				}
 			}
 
@@ -226,9 +241,9 @@ namespace SoltaVex.GenericStore
 							{
 								objs.Add(SerializeGSObject(objKey as GSObject));
 							}
-							else if (obj == null) 
+							else if (objKey == null) 
 							{
-								objData[key] = new Dictionary<string, object> { {"~null", true} };
+								objs.Add(new Dictionary<string, object> { {"~null", true} });
 							}
 							else if (objKey is ValueType || objKey is string)
 							{
@@ -240,6 +255,10 @@ namespace SoltaVex.GenericStore
 							}
 						}
 						objData[key] = objs;
+					}
+					else if (obj is Dictionary<string, object>)
+					{
+						objData[key] = Serialize(obj as Dictionary<string, object>);
 					}
 					else if (obj is GSObject)
 					{
@@ -309,6 +328,19 @@ namespace SoltaVex.GenericStore
 					{
 						gsTarget.SetProperty<object>(actualValue, propertyOrField);
 					}
+				}
+				else if (target is Dictionary<string, object>)
+				{
+					if (actualValue is List<ReferenceOrValue>)
+					{
+						List<object> actualValues = new List<object>();
+						foreach (ReferenceOrValue val in actualValue as List<ReferenceOrValue>)
+						{
+							actualValues.Add(val.referenceGuid != null ? parser._deserializingObjectReferences[val.referenceGuid] : val.value);
+						}
+						actualValue = actualValues;
+					}
+					(target as Dictionary<string, object>)[propertyOrField] = actualValue;
 				}
 				else
 				{
