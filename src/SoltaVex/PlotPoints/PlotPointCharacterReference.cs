@@ -47,7 +47,7 @@ namespace SoltaVex.PlotPoints
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return _character != null ? _character.GetHashCode() : 0;
 		}
 	}
 }
