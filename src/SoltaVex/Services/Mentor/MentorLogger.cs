@@ -127,17 +127,24 @@ namespace SoltaVex.Services.Mentor
             string savePath = Mentor.Instance.config.cachedEventsFilePath;
             if (File.Exists(savePath))
             {
-                Stream openFileStream = File.Open(savePath, FileMode.Open);
-                BinaryFormatter binFormatter = new BinaryFormatter();
-                binFormatter.Binder = new VersionDeserializationBinder();
+                Stream openFileStream = null;
                 try
                 {
+                    openFileStream = File.Open(savePath, FileMode.Open);
+                    BinaryFormatter binFormatter = new BinaryFormatter();
+                    binFormatter.Binder = new VersionDeserializationBinder();
                     _newlyLoadedEvents = (List<Hashtable>)binFormatter.Deserialize(openFileStream);
                 }
-                catch (SerializationException)
+                catch (Exception)
                 {
                 }
-                openFileStream.Close();
+                finally
+                {
+                    if (openFileStream != null)
+                    {
+                        openFileStream.Close();
+                    }
+                }
             }
             // Cleared even when the file is missing or unreadable, so saving can resume.
             _saveLocked = false;
@@ -148,13 +155,26 @@ namespace SoltaVex.Services.Mentor
         /// </summary>
         static void SaveProcess(object saveInfo)
         {
-            Stream SaveFileStream = File.Create(Mentor.Instance.config.cachedEventsFilePath);
-            BinaryFormatter binFormatter = new BinaryFormatter();
-            binFormatter.Binder = new VersionDeserializationBinder();
-            binFormatter.Serialize(SaveFileStream, _eventsCurrentlySaving);
-            SaveFileStream.Close();
-            _eventsCurrentlySaving.Clear();
-            _saveLocked = false;
+            Stream SaveFileStream = null;
+            try
+            {
+                SaveFileStream = File.Create(Mentor.Instance.config.cachedEventsFilePath);
+                BinaryFormatter binFormatter = new BinaryFormatter();
+                binFormatter.Binder = new VersionDeserializationBinder();
+                binFormatter.Serialize(SaveFileStream, _eventsCurrentlySaving);
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                if (SaveFileStream != null)
+                {
+                    SaveFileStream.Close();
+                }
+                _eventsCurrentlySaving.Clear();
+                _saveLocked = false;
+            }
         }
 
         /// <summary>
@@ -253,7 +273,15 @@ namespace SoltaVex.Services.Mentor
         {
             if (!string.IsNullOrEmpty(response))
             {
-                Hashtable mentorResponse = JsonMapper.ToObject<Hashtable>(response);
+                Hashtable mentorResponse;
+                try
+                {
+                    mentorResponse = JsonMapper.ToObject<Hashtable>(response);
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
                 if (mentorResponse != null)
                 {
                     if (mentorResponse.ContainsKey("authentication") && mentorResponse.ContainsKey("success"))
