@@ -57,7 +57,7 @@ public static class TableExtensions
         }
 
         // Insert more rows
-        while (destination.Count < origRangeY + rangeY) {
+        while (destination.Count < (startRow > origRangeY ? startRow : origRangeY) + rangeY) {
             // Rows are inserted at startRow, pushing existing rows below it down.
             destination.Insert (startRow, new List<string> ());
         }
@@ -69,7 +69,7 @@ public static class TableExtensions
             }
 
             // Insert more columns
-            while (row.Count < origRangeX + rangeX) {
+            while (row.Count < (startColumn > origRangeX ? startColumn : origRangeX) + rangeX) {
                 // Cells are inserted at startColumn, shifting existing cells right in every row.
                 row.Insert (startColumn, string.Empty);
             }
