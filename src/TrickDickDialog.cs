@@ -77,7 +77,7 @@ public class TrickDickDialog : DialogBase
     int ascensionStep = (int)EtSingletonComponent<CdGameManager>.Instance.userData.wallet.GetAmount(CurrencyType.AscensionLevel);
     CrateGoalData crateGoalData = EtSingletonComponent<CdDatabaseDataProvider>.Instance.LevelProgression.GetCrateGoalByLevel(ascensionStep);
     // With no current goal index, the crate fields keep whatever was set on the previous Show. On
-    // the very first Show they are null.
+    // the very first Show they fall back to silver now and gold next, as every goal is reached.
     if (crateGoalData.currentGoalIndex.HasValue)
     {
       // Goal indices 0 and 1 give bronze now and silver next. Later indices give silver now and
@@ -92,6 +92,11 @@ public class TrickDickDialog : DialogBase
         _freeCrateData = _silverCrate;
         _nextCrateData = _goldCrate;
       }
+    }
+    else if (_freeCrateData == null || _nextCrateData == null)
+    {
+      _freeCrateData = _silverCrate;
+      _nextCrateData = _goldCrate;
     }
     _freeCrateImage.sprite = _freeCrateData.Icon;
     _nextCrateImage.sprite = _nextCrateData.Icon;
