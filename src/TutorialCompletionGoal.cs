@@ -4,12 +4,17 @@ using UnityEngine;
 using System.ComponentModel;
 
 /// <summary>
-/// Completes when the tutorial finishes; checked only when the "currentTutorial" property changes.
+/// Completes when the tutorial finishes; checked on initialization and when the "currentTutorial" property changes.
 /// </summary>
 public class TutorialCompletionGoal : Goal
 {
     protected override void Initialize()
     {
+        if (CdGameManager.instance.isTutorialComplete)
+        {
+            Complete();
+            return;
+        }
         CdGameManager.instance.userData.onPropertyChanged += OnUserDataPropertyChangedHandler;
     }
 
