@@ -71,8 +71,8 @@ public class UpgradeNonSpecificIdleSourceGoal : Goal
             {
                 controller.onUpgrade -= HandleUpgrade;
             }
-            // Dropping the map after completing makes GetCurrentProgress fail if called afterward,
-            // as it also would had the goal completed in Initialize.
+            // After the map is dropped, GetCurrentProgress reports the full required count, as it
+            // does when the goal completed in Initialize.
             _idleSourceDatas = null;
             Complete();
         }
@@ -80,6 +80,10 @@ public class UpgradeNonSpecificIdleSourceGoal : Goal
 
     public override int GetCurrentProgress()
     {
+        if(_idleSourceDatas == null)
+        {
+            return _numberToMatch;
+        }
         return _idleSourceDatas.Values.Where(x => _upgradeType.isSatisfied(_upgrades, x.startLevel, x.controller.plantData.progression)).Take(_numberToMatch).Count();
     }
 
