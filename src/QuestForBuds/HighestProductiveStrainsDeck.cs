@@ -31,9 +31,14 @@ namespace QuestForBuds
             Array.Reverse( array );
             foreach( DeckSlot deckSlot in array )
             {
-                // Throws once fewer unlocked strains remain than there are slots; each pass skips
-                // one more, so no card repeats.
-                cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( deckSlot, (CardData)collection.First().card ) );
+                // No deck is built once fewer unlocked strains remain than there are slots; each
+                // pass skips one more, so no card repeats.
+                var entry = collection.FirstOrDefault();
+                if( entry == null )
+                {
+                    return null;
+                }
+                cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( deckSlot, (CardData)entry.card ) );
                 collection = collection.Skip( 1 );
             }
             return cardsForDeck;
