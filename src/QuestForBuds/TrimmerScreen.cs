@@ -34,17 +34,7 @@ namespace QuestForBuds
 
 			// On ascend every icon is destroyed and the map is cleared. Icons for trimmers hired
 			// after that are then created fresh by the hire handler.
-			EtMessenger.AddListener(
-				E_CdEventType.OnAscend.ToString(),
-				() =>
-				{
-					foreach (var pair in _activeTrimmersIcons)
-					{
-						if (pair.Value != null)
-							Destroy(pair.Value.gameObject);
-					}
-					_activeTrimmersIcons.Clear();
-				});
+			EtMessenger.AddListener(E_CdEventType.OnAscend.ToString(), HandleAscend);
 
 			foreach (var controller in CdGameManager.instance.plantControllers) 
             {
@@ -215,6 +205,21 @@ namespace QuestForBuds
 				return _availableTrimmerSlots [index];
 
 			return null;
+		}
+
+		private void HandleAscend ()
+		{
+			foreach (var pair in _activeTrimmersIcons)
+			{
+				if (pair.Value != null)
+					Destroy(pair.Value.gameObject);
+			}
+			_activeTrimmersIcons.Clear();
+		}
+
+		private void OnDestroy ()
+		{
+			EtMessenger.RemoveListener(E_CdEventType.OnAscend.ToString(), HandleAscend);
 		}
     }
 }
