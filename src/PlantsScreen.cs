@@ -107,6 +107,11 @@ public class PlantsScreen : ScreenBase
         _rangerDicksHelicopter.gameObject.SetActive(false);
     }
 
+    private void OnDestroy()
+    {
+        QuestForBuds.VideoAdsManager.onVideoAdComplete -= HandleVideoAdComplete;
+    }
+
     private void HandleVideoAdComplete(VideoAdType videoAdType, SoltaVex.Services.VideoAds.CompletionStatus status)
     {
         if (status == SoltaVex.Services.VideoAds.CompletionStatus.FULL_PLAYBACK_COMPLETION)
