@@ -109,25 +109,9 @@ namespace QuestForBuds
 			
 			// A change seen while another screen is open adds one notification until the Quest
 			// screen is next entered.
-			EtSingletonComponent<QuestManager>.instance.onUnlockedCharacterChanged += (unlockedCharacter) =>
-			{
-				if (EtSingletonComponent<ScreenManager>.instance.currentScreenID != ScreenID.Quest)
-				{
-					_undiscoveredUnlockedCharacter = true;
-				}
-				UpdateFeaturedCharacter();
-				FireNotificationsChangedEvent( GetNotificationValue() );
-			};
+			EtSingletonComponent<QuestManager>.instance.onUnlockedCharacterChanged += HandleUnlockedCharacterChanged;
 			
-			EtSingletonComponent<QuestManager>.instance.onAcquiredCharacterChanged += (acquiredCharacter) =>
-			{
-				if (EtSingletonComponent<ScreenManager>.instance.currentScreenID != ScreenID.Quest)
-				{
-					_undiscoveredAcquiredCharacter = true;
-				}
-				UpdateFeaturedCharacter();
-				FireNotificationsChangedEvent( GetNotificationValue() );
-			};
+			EtSingletonComponent<QuestManager>.instance.onAcquiredCharacterChanged += HandleAcquiredCharacterChanged;
 
 			_classicQuestDisplay.claimButtonClicked += TryClaimNextReward;
 			// Only one of the two displays may be full size. Enlarging one minimizes the other if
@@ -155,6 +139,35 @@ namespace QuestForBuds
 			EtSingletonComponent<CdGameManager>.Instance.userData.onPropertyChanged += OnUserDataPropertyChangedHandler;
 
 			ForceNotificationsRefresh();
+		}
+
+		void HandleUnlockedCharacterChanged(CharacterData unlockedCharacter)
+		{
+			if (EtSingletonComponent<ScreenManager>.instance.currentScreenID != ScreenID.Quest)
+			{
+				_undiscoveredUnlockedCharacter = true;
+			}
+			UpdateFeaturedCharacter();
+			FireNotificationsChangedEvent( GetNotificationValue() );
+		}
+
+		void HandleAcquiredCharacterChanged(CharacterData acquiredCharacter)
+		{
+			if (EtSingletonComponent<ScreenManager>.instance.currentScreenID != ScreenID.Quest)
+			{
+				_undiscoveredAcquiredCharacter = true;
+			}
+			UpdateFeaturedCharacter();
+			FireNotificationsChangedEvent( GetNotificationValue() );
+		}
+
+		void OnDestroy()
+		{
+			// A QuestManager already gone is not created again here.
+			if (!EtSingletonComponent<QuestManager>.isAvailable())
+				return;
+			EtSingletonComponent<QuestManager>.instance.onUnlockedCharacterChanged -= HandleUnlockedCharacterChanged;
+			EtSingletonComponent<QuestManager>.instance.onAcquiredCharacterChanged -= HandleAcquiredCharacterChanged;
 		}
 
 		void UpdateFeaturedCharacter()
