@@ -30,7 +30,7 @@ namespace SoltaVex.PlotPoints
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return typeof(PlotPointRootReference).GetHashCode();
 		}
 
         public override string ToString()
