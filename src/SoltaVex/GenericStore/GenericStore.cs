@@ -306,15 +306,24 @@ namespace SoltaVex.GenericStore
                     // RunOnMainThread must run the action inline or this waits forever.
                     SoltaVex.Core.ThreadUtility.RunOnMainThread(() =>
                     {
-						_remoteServices[i].Load((GSObject obj, GSError err) =>
+						try
 						{
-							// data starts as an empty GSObject with no lastModified, so the first
-							// loaded save always replaces it.
-							data = CompareData(obj, data);
-							// Only the first error is kept; later ones are dropped.
-							remoteError = remoteError == null ? err : remoteError;
+							_remoteServices[i].Load((GSObject obj, GSError err) =>
+							{
+								// data starts as an empty GSObject with no lastModified, so the first
+								// loaded save always replaces it.
+								data = CompareData(obj, data);
+								// Only the first error is kept; later ones are dropped.
+								remoteError = remoteError == null ? err : remoteError;
+								isDone = true;
+							});
+						}
+						catch
+						{
+							// A service that throws never calls back, so this thread stops waiting.
 							isDone = true;
-						});
+							throw;
+						}
                     });
 					while (!isDone) { }
                 }
@@ -329,20 +338,28 @@ namespace SoltaVex.GenericStore
                     bool isDone = false;
                     SoltaVex.Core.ThreadUtility.RunOnMainThread(() =>
 					{
-						_localServices[i].Load((GSObject obj, GSError err) =>
-							{
-								// A tampered local save is left out of the merge so it can't
-								// override a valid one, but its error is still recorded.
-								if (err != null && err.type == GSErrorType.SaveTampered) {
-									localError = err; //will deal with this later
-								}
-								else
+						try
+						{
+							_localServices[i].Load((GSObject obj, GSError err) =>
 								{
-									data = CompareData(obj, data);
-									localError = localError == null ? err : localError;
-								}
-								isDone = true;
-							});							
+									// A tampered local save is left out of the merge so it can't
+									// override a valid one, but its error is still recorded.
+									if (err != null && err.type == GSErrorType.SaveTampered) {
+										localError = err; //will deal with this later
+									}
+									else
+									{
+										data = CompareData(obj, data);
+										localError = localError == null ? err : localError;
+									}
+									isDone = true;
+								});							
+						}
+						catch
+						{
+							isDone = true;
+							throw;
+						}
                     });
 					while (!isDone) { }
                 }
