@@ -66,6 +66,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ABatchAnsweredWithAnHtmlErrorPageIsSentAgain()
+        {
+            StartServer();
+            var logBatch = typeof(ServerStandIn.Analytics).GetMethod("LogBatchEvent", BindingFlags.Instance | BindingFlags.NonPublic);
+            bool refused = false;
+            Server.Route("api/events/logBatchEvent", form =>
+            {
+                if (refused) return (KeyValuePair<int, string>)logBatch.Invoke(Server.analytics, new object[] { form });
+                refused = true;
+                return new KeyValuePair<int, string>(502, "<html><body>Bad Gateway</body></html>");
+            });
+            Boot();
+            WaitFor(() => refused, "no batch was sent");
+            WaitFor(() => Received("sessionBegin").Any(), "the batch refused with an HTML page was not sent again");
+        }
+
+        [Fact]
         public void SessionBeginAtBootReachesTheAnalyticsServerSigned()
         {
             StartServer();

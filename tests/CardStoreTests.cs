@@ -93,12 +93,16 @@ namespace Tests
             Boot();
             ReachLevel(2);
             User.ownedCards.FirstTimeUnlock("Stoner Steve");   // Blue Dream's trimmer
+            PlantController.GetControllerByDeckSlot(DeckSlot.Slot1).Upgrade();   // Blue Dream is planted
             ShowScreen(ScreenID.Strains);
             var screen = (CardScreen)ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Strains);
             var blueDream = F<Transform[]>(screen, "_raretyCategories").SelectMany(r => r.GetComponentsInChildren<UpgradableCardView>()).Single(v => v.CardData.name == "Blue Dream");
             Tap(blueDream, "_infoButton");
             var workers = F<Transform>(Open<StrainDetailedView>(), "_workersContainer").GetComponentsInChildren<TrimmerButtonView>();
             Assert.Equal(new[] { "Stoner Steve" }, workers.Select(w => F<TMPro.TextMeshProUGUI>(w, "_nameLabel").text));
+            User.wallet.SetAmount(CurrencyType.Game, 1000000, null);
+            Tap(workers[0], "_button");   // hires him: the worker shows as active
+            Assert.Equal("ACTIVE", F<TMPro.TextMeshProUGUI>(workers[0], "_hiringStateLabel").text);
         }
 
         [Fact]

@@ -78,6 +78,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ACrateStartedWhileTheCrateScreenFadesOutOpensAndTheScreenStillReturns()
+        {
+            BootPastTutorial();
+            var screen = (CrateOpeningScreen)ScreenManager.Instance.crateOpeningScreen;
+            var view = screen.GetComponentInChildren<AnimatedCrateView>(true);
+            for (int crate = 0; crate < 2; crate++)
+            {
+                CrateManager.Instance.PresetNextCrateContent(new List<BaseItem> { Resources.Load<BaseItem>("Data/Items/Wooden Guano") });
+                CrateManager.Instance.StartOpenCrate(Crate("Wooden Crate"), "test", false, false);
+                Assert.True(RunUntilReal(() => view.isWaitingForInput, 5));
+                ButtonOf(screen, "_continueButton").onClick.Invoke();
+                if (crate == 0) Assert.True(RunUntilReal(() => screen.closing, 10));   // the next crate comes while the screen fades out
+            }
+            Assert.True(RunUntilReal(() => ScreenManager.Instance.currentScreenID == ScreenID.Plants, 10));
+            Assert.False(CrateManager.Instance.isRunningReward);
+        }
+
+        [Fact]
         public void CratesOpenOneAtATimeAndQueuedCratesRunAfterTheCurrentOne()
         {
             BootPastTutorial();
@@ -105,6 +123,18 @@ namespace Tests
             Plants.UpdateScreen();
             Assert.Equal(1200, Wallet.GetAmount(CurrencyType.InvestedCash));
             Assert.True(ButtonOf(wooden, "_freeButton").gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void ReachingTheLastGoalOnAnotherScreenPlaysTheBarsUnlockOnceAndOffersItsCrate()
+        {
+            BootPastTutorial();
+            ScreenManager.Instance.ShowScreen(ScreenID.Quest);   // the Plants screen stays active behind it
+            Game.userData.HandleAscensionLevelProgress(6000);
+            Plants.UpdateScreen();
+            Engine.RunSeconds(4);
+            Assert.False(Readout.animationInProgress);
+            Assert.True(ButtonOf(Readout.GetComponentsInChildren<ProgressBarCrateView>(true)[1], "_freeButton").gameObject.activeSelf);
         }
 
         [Fact]
@@ -239,7 +269,7 @@ namespace Tests
             Assert.Null(Object.FindObjectOfType<LevelUpCelebrationDialog>());
             Engine.RunSeconds(2);
             Assert.Equal(xp, Wallet.GetAmountWithOffset(CurrencyType.PlayerXp));   // still flying
-            Engine.RunSeconds(30);   // the drain time runs out: the stragglers land
+            Engine.RunSeconds(3);   // the drain time (3 s) runs out: the stragglers land
             Assert.Equal(xp + 100000, Wallet.GetAmountWithOffset(CurrencyType.PlayerXp));
             var celebration = Object.FindObjectOfType<LevelUpCelebrationDialog>();
             Engine.RunSeconds(5);   // the star turns to the new level, then the unlocked cards show

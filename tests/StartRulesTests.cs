@@ -24,6 +24,8 @@ namespace Tests
             var progression = CdDatabaseDataProvider.Instance.PlayerProgression;
             Game.userData.wallet.AddAmount(CurrencyType.PlayerXp, progression.GetExperienceRequired(2));
             Assert.Equal(2, Amount(CurrencyType.PlayerLevel));
+            for (int level = 3; level <= 11; level++) Game.userData.wallet.AddAmount(CurrencyType.PlayerXp, progression.GetExperienceRequired(level));
+            Assert.Equal(11, Amount(CurrencyType.PlayerLevel));   // the table's last entry is a level-up too
         }
 
         [Fact]
