@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J61 analytics events, J62 error reports, J10 the player's location, J67 the connection test.</summary>
+    /// <summary>Analytics events, error reports, the player's location, the connection test.</summary>
     public class AnalyticsTests : BootedGameTestBase
     {
         const string AppId = "YOUR_MENTOR_APP_ID", AppSecret = "YOUR_MENTOR_APP_SECRET";

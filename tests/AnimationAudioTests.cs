@@ -23,7 +23,7 @@ namespace Tests
 
         static AudioSource[] Playing(AudioManager manager) { return manager.GetComponents<AudioSource>().Where(s => s.isPlaying).ToArray(); }
 
-        // J72: music plays its intro, then its loop after the loop trigger (real time); StopMusic silences it.
+        // Music plays its intro, then its loop after the loop trigger (real time); StopMusic silences it.
         [Fact]
         public void PlayMusicPlaysIntroThenLoopUntilStopped()
         {
@@ -42,7 +42,7 @@ namespace Tests
             Assert.False(manager.isPlaying("Plants"));
         }
 
-        // J72: an unknown music name throws, after the music that was playing has stopped.
+        // An unknown music name throws, after the music that was playing has stopped.
         [Fact]
         public void PlayMusicOfUnknownNameThrowsAfterStoppingTheMusic()
         {
@@ -54,7 +54,7 @@ namespace Tests
             Assert.False(manager.isPlaying("Plants"));
         }
 
-        // J72: muting sets the mixer's exposed volume to -80 dB; unmuting hands it back to the snapshots.
+        // Muting sets the mixer's exposed volume to -80 dB; unmuting hands it back to the snapshots.
         [Fact]
         public void MuteSetsMixerVolumeToMinus80AndUnMuteClearsIt()
         {
@@ -70,7 +70,7 @@ namespace Tests
             Assert.True(mixer.GetFloat("sfxVolume", out _));
         }
 
-        // J72: a sound starts at most once a frame; its source goes back to the pool, which never shrinks.
+        // A sound starts at most once a frame; its source goes back to the pool, which never shrinks.
         [Fact]
         public void PlaySoundStartsOncePerFrameAndReusesPooledSources()
         {
@@ -86,7 +86,7 @@ namespace Tests
             Assert.Equal("Tap", source.clip.name);
         }
 
-        // L22: a rect expands evenly around its centre and splits into equal pieces left to right.
+        // A rect expands evenly around its centre and splits into equal pieces left to right.
         [Fact]
         public void RectExpandsAroundItsCentreAndSplitsEvenly()
         {

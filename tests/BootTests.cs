@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J01 launch and J02 boot, J03 a new install's starting kit.</summary>
+    /// <summary>Launch and boot, a new install's starting kit.</summary>
     public class BootTests : BootedGameTestBase
     {
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Cards (J20–J24), shop and store (J25–J31), random packs and preset crates (J33, J34) on the booted game.</summary>
+    /// <summary>Cards, shop and store, random packs and preset crates on the booted game.</summary>
     public class CardStoreTests : BootedGameTestBase
     {
         // Reads a serialized field as the prefab holds it.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J32 crate opening, J35–J40 ascension crates and ascending, J41 level-up celebration, J69 loot with held-back balances.</summary>
+    /// <summary>Crate opening, ascension crates and ascending, the level-up celebration, loot with held-back balances.</summary>
     public class CrateTests : BootedGameTestBase
     {
         static UserWallet Wallet { get { return Game.userData.wallet; } }

@@ -12,7 +12,7 @@ using static Tests.QuestTests;
 
 namespace Tests
 {
-    /// <summary>J46, J47 critters; J52, J53 reminder and push notifications. On the shipped critter settings and the Game Controller's notification plugin.</summary>
+    /// <summary>Critters; reminder and push notifications. On the shipped critter settings and the Game Controller's notification plugin.</summary>
     public class CritterNotificationTests : BootedGameTestBase
     {
         static UserData User { get { return Game.userData; } }
@@ -35,7 +35,7 @@ namespace Tests
         static void PlantFirstSlot() { Press(ScreenManager.Instance.plantsScreen.GetPlantView(DeckSlot.Slot1), "_buyButton"); }
 
         [Fact]
-        public void J46_ACritterDueWhileClosedAppearsAtLaunch_AndATapPaysTheDeckEpsForItsSeconds()
+        public void ACritterDueWhileClosedAppearsAtLaunch_AndATapPaysTheDeckEpsForItsSeconds()
         {
             Boot();
             FinishTutorial();
@@ -64,7 +64,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J47_VideoAdCritter_LaterKeepsIt_WatchingGivesTheFreeCrate()
+        public void VideoAdCritter_LaterKeepsIt_WatchingGivesTheFreeCrate()
         {
             Boot();
             FinishTutorial();
@@ -91,7 +91,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J47_DecliningTheAdCritterCoolsTheAdDown_AndTheNextCritterPaysCash()
+        public void DecliningTheAdCritterCoolsTheAdDown_AndTheNextCritterPaysCash()
         {
             Boot();
             FinishTutorial();
@@ -109,7 +109,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J52_LeavingTheAppSchedulesTheRemindersInWakingHours_ComingBackCancelsThem()
+        public void LeavingTheAppSchedulesTheRemindersInWakingHours_ComingBackCancelsThem()
         {
             Boot();
             FinishTutorial();
@@ -130,7 +130,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J52_FireTimesAreMovedIntoTheWakingHours()
+        public void FireTimesAreMovedIntoTheWakingHours()
         {
             Boot();
             var plugin = NotificationPlugin.Instance;
@@ -141,7 +141,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J53_LaunchRegistersTheAlertTypesAndAsksForPush_ClearingOldReminders()
+        public void LaunchRegistersTheAlertTypesAndAsksForPush_ClearingOldReminders()
         {
             Boot();
             Assert.Equal(NotificationType.Alert | NotificationType.Badge | NotificationType.Sound, NPBinding.NotificationService.RegisteredNotificationTypes);

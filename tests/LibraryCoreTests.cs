@@ -13,10 +13,10 @@ using static Tests.LibraryElriNixTests;
 
 namespace Tests
 {
-    /// <summary>The SoltaVex.Core and root utility library jobs (JOBS.md T, L16–L41) that are in the build.</summary>
+    /// <summary>The SoltaVex.Core and root utility library parts that are in the build.</summary>
     public class LibraryCoreTests : GameTestBase
     {
-        #region L16 AssetBundleSave
+        #region AssetBundleSave
 
         [Fact]
         public void AssetBundleSaveWritesBundleAndManifestOnlyWhenBothArePresent()
@@ -34,7 +34,7 @@ namespace Tests
 
         #endregion
 
-        #region L17 ABTestArgs
+        #region ABTestArgs
 
         [Fact]
         public void ABTestArgsRoundTripThroughTextAndMatchByUrlOnly()
@@ -55,7 +55,7 @@ namespace Tests
 
         #endregion
 
-        #region L18 Serializable containers
+        #region Serializable containers
 
         [Fact]
         public void SerializableDictionaryAddsLooksUpAndRemovesKeepingPairsAligned()
@@ -155,7 +155,7 @@ namespace Tests
 
         #endregion
 
-        #region L21 ListExtensions / TimeUtils / Point
+        #region ListExtensions / TimeUtils / Point
 
         [Fact]
         public void ListShuffleReordersInPlaceKeepingEveryItem()
@@ -206,7 +206,7 @@ namespace Tests
 
         #endregion
 
-        #region L22 Geometry / transform / texture / component utilities
+        #region Geometry / transform / texture / component utilities
 
         [Fact]
         public void TransformMatrixRoundTripsPositionRotationAndScale()
@@ -288,7 +288,7 @@ namespace Tests
 
         #endregion
 
-        #region L30 NotificationUtils
+        #region NotificationUtils
 
         [Fact]
         public void NotificationUtilsNeverReportsRemoteRegistration()
@@ -298,7 +298,7 @@ namespace Tests
 
         #endregion
 
-        #region L33 CSVUtility
+        #region CSVUtility
 
         [Fact]
         public void CsvJoinQuotesEveryCellAndSplitHonoursQuotedCommas()
@@ -319,7 +319,7 @@ namespace Tests
 
         #endregion
 
-        #region L35 StringCipher
+        #region StringCipher
 
         [Fact]
         public void StringCipherRoundTripsWithFreshSaltAndIvEachTime()
@@ -355,7 +355,7 @@ namespace Tests
 
         #endregion
 
-        #region L38 DateTimeExtensions
+        #region DateTimeExtensions
 
         [Fact]
         public void DateMathClampsToTheDateTimeLimits()
@@ -372,7 +372,7 @@ namespace Tests
 
         #endregion
 
-        #region L39 TableExtensions
+        #region TableExtensions
 
         static List<List<string>> Table(params string[] rows)
         {
@@ -406,7 +406,7 @@ namespace Tests
 
         #endregion
 
-        #region L40 ImmutableString / GemsForPayingUsersAfterReset
+        #region ImmutableString / GemsForPayingUsersAfterReset
 
         [Fact]
         public void ImmutableStringTakesItsValueFromSerializedData()
@@ -446,7 +446,7 @@ namespace Tests
 
         #endregion
 
-        #region L41 ObjectPositionController / RightPanelController
+        #region ObjectPositionController / RightPanelController
 
         [Fact]
         public void ObjectPositionControllerLeadsItsObjectAndPutsItBackOnDisable()

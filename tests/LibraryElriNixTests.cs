@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The ElriNix library jobs (JOBS.md T, L02–L11) that are in the build.</summary>
+    /// <summary>The ElriNix library parts that are in the build.</summary>
     public class LibraryElriNixTests : GameTestBase
     {
         public class Owner : MonoBehaviour { }
@@ -23,7 +23,7 @@ namespace Tests
             base.Dispose();
         }
 
-        #region L02 EtMessenger
+        #region EtMessenger
 
         [Fact]
         public void MessengerFiresTypedArgsToEveryListenerUntilTheLastIsRemoved()
@@ -31,22 +31,22 @@ namespace Tests
             var got = new List<string>();
             Action<int, string> first = (n, s) => got.Add("1:" + n + s);
             Action<int, string> second = (n, s) => got.Add("2:" + n + s);
-            EtMessenger.AddListener("L02.pair", first);
-            EtMessenger.AddListener("L02.pair", second);
-            EtMessenger.Fire("L02.pair", 3, "x");
+            EtMessenger.AddListener("pair", first);
+            EtMessenger.AddListener("pair", second);
+            EtMessenger.Fire("pair", 3, "x");
             Assert.Equal(new[] { "1:3x", "2:3x" }, got);
 
-            EtMessenger.RemoveListener("L02.pair", first);
-            EtMessenger.RemoveListener("L02.pair", second);
-            EtMessenger.Fire("L02.pair", 4, "y");            // emptied key: no listeners, no error
-            EtMessenger.Fire("L02.never-added");               // unknown key: nothing
-            EtMessenger.AddListener("L02.pair", second);       // the emptied key takes listeners again
-            EtMessenger.Fire("L02.pair", 5, "z");
+            EtMessenger.RemoveListener("pair", first);
+            EtMessenger.RemoveListener("pair", second);
+            EtMessenger.Fire("pair", 4, "y");            // emptied key: no listeners, no error
+            EtMessenger.Fire("never-added");               // unknown key: nothing
+            EtMessenger.AddListener("pair", second);       // the emptied key takes listeners again
+            EtMessenger.Fire("pair", 5, "z");
             Assert.Equal(new[] { "1:3x", "2:3x", "2:5z" }, got);
 
             int sum = 0;
-            EtMessenger.AddListener<int, int, int, int>("L02.four", (a, b, c, d) => sum = a + b + c + d);
-            EtMessenger.Fire("L02.four", 1, 2, 3, 4);
+            EtMessenger.AddListener<int, int, int, int>("four", (a, b, c, d) => sum = a + b + c + d);
+            EtMessenger.Fire("four", 1, 2, 3, 4);
             Assert.Equal(10, sum);
         }
 
@@ -54,16 +54,16 @@ namespace Tests
         public void MessengerSignatureMismatchThrowsOnlyWhenFired()
         {
             int got = 0;
-            EtMessenger.AddListener<int>("L02.int", n => got = n);
-            Assert.ThrowsAny<ArgumentException>(() => EtMessenger.Fire("L02.int", "text"));
-            Assert.Throws<TargetParameterCountException>(() => EtMessenger.Fire("L02.int"));
-            EtMessenger.Fire("L02.int", 7);
+            EtMessenger.AddListener<int>("int", n => got = n);
+            Assert.ThrowsAny<ArgumentException>(() => EtMessenger.Fire("int", "text"));
+            Assert.Throws<TargetParameterCountException>(() => EtMessenger.Fire("int"));
+            EtMessenger.Fire("int", 7);
             Assert.Equal(7, got);
         }
 
         #endregion
 
-        #region L03 EtSafeAction / EtSafeFunc
+        #region EtSafeAction / EtSafeFunc
 
         [Fact]
         public void SafeActionFiresInOrderAndReportsWhetherAnythingWasCalled()
@@ -115,7 +115,7 @@ namespace Tests
 
         #endregion
 
-        #region L04 EtCoroutine / EtTaskManager
+        #region EtCoroutine / EtTaskManager
 
         static IEnumerator Steps(List<int> frames, int count)
         {
@@ -190,7 +190,7 @@ namespace Tests
 
         #endregion
 
-        #region L05 EtGameSaveBase / EtJsonGameSave
+        #region EtGameSaveBase / EtJsonGameSave
 
         [Serializable]
         public class Progress
@@ -247,7 +247,7 @@ namespace Tests
 
         #endregion
 
-        #region L06 UI tweens
+        #region UI tweens
 
         [Fact]
         public void GrowUIScalesByItsCurvesThenRestoresAndSignalsDone()
@@ -335,7 +335,7 @@ namespace Tests
 
         #endregion
 
-        #region L07 EtEnumUtility
+        #region EtEnumUtility
 
         [Fact]
         public void EnumUtilityStepsThroughValuesAndWrapsAround()
@@ -348,7 +348,7 @@ namespace Tests
 
         #endregion
 
-        #region L08 EtPlaylist
+        #region EtPlaylist
 
         [Fact]
         public void PlaylistDrawsEveryItemOnceAndNeverRepeatsAcrossARefill()
@@ -389,7 +389,7 @@ namespace Tests
 
         #endregion
 
-        #region L09 EtRandomComparer
+        #region EtRandomComparer
 
         [Fact]
         public void RandomComparerShufflesAListThroughSortWithoutLosingItems()
@@ -409,7 +409,7 @@ namespace Tests
 
         #endregion
 
-        #region L10 Et2DArray / EtPoint
+        #region Et2DArray / EtPoint
 
         [Fact]
         public void Et2DArrayStoresRowByRowCheckingOnlyTheFlatBounds()
@@ -436,7 +436,7 @@ namespace Tests
 
         #endregion
 
-        #region L11 EtPinchInput / EtMeshExtension
+        #region EtPinchInput / EtMeshExtension
 
         class PinchProbe : EtPinchInput
         {

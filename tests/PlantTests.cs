@@ -10,8 +10,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The idle loop (issue 6): J12 ticks, J13 buying levels, J14 growing, J15 hand harvest, J16 all-plants
-    /// reward, J18/J19 trimmers, J40's plant reset, J51's plant actions, and the TimeService through its callers.</summary>
+    /// <summary>The idle loop: ticks, buying levels, growing, hand harvest, the all-plants reward, trimmers, the plant
+    /// reset on ascending, the plot points' plant actions, and the TimeService through its callers.</summary>
     public class PlantTests : BootedGameTestBase
     {
         static UserWallet Wallet { get { return Game.userData.wallet; } }

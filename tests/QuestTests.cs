@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J42–J45 classic quests, rewards, characters and contraptions; J54 the quest badge. On the shipped campaign and characters.</summary>
+    /// <summary>Classic quests, rewards, characters and contraptions; the quest badge. On the shipped campaign and characters.</summary>
     public class QuestTests : BootedGameTestBase
     {
         // A serialized or private field, as the scene or the object holds it.
@@ -44,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J42_ManualHarvestsCompleteTheFirstClassicQuest_AndItsRewardsWait()
+        public void ManualHarvestsCompleteTheFirstClassicQuest_AndItsRewardsWait()
         {
             Boot();
             Quest first = Quests.currentClassicQuest;
@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J42_GoalProgressIsSavedAndResumesAfterARelaunch()
+        public void GoalProgressIsSavedAndResumesAfterARelaunch()
         {
             Boot();
             HarvestByHand(2);
@@ -78,7 +78,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J43_ClaimButtonGivesTheQuestRewardOnce_ThenTheNextQuestStarts()
+        public void ClaimButtonGivesTheQuestRewardOnce_ThenTheNextQuestStarts()
         {
             Boot();
             User.questRewardsAvailable = true;                        // the first quest done, its reward waiting
@@ -112,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J43_PastTheLastQuestThereIsNoCurrentQuest()
+        public void PastTheLastQuestThereIsNoCurrentQuest()
         {
             Boot();
             User.currentQuestIndex = 1;
@@ -128,7 +128,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J44_SasquatchUnlocksWithGems_IsFeatured_ThenIsAcquiredWithCoins()
+        public void SasquatchUnlocksWithGems_IsFeatured_ThenIsAcquiredWithCoins()
         {
             Boot();
             var floyd = Quests.allCharacters.First(c => c.name == "Floyd");
@@ -153,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J44_AnAcquisitionMetBeforeTheUnlockCountsOnceUnlocked()
+        public void AnAcquisitionMetBeforeTheUnlockCountsOnceUnlocked()
         {
             Boot();
             User.wallet.AddAmount(CurrencyType.Soft, 200 - User.wallet.GetAmount(CurrencyType.Soft));
@@ -166,7 +166,7 @@ namespace Tests
         [Theory]
         [InlineData("Hermit")]
         [InlineData("Sasquatch")]
-        public void J45_TradeAtTheContraptionDialog_TakesTheCards_GivesStrains_AndStartsTheCooldown(string name)
+        public void TradeAtTheContraptionDialog_TakesTheCards_GivesStrains_AndStartsTheCooldown(string name)
         {
             Boot();
             if (name == "Sasquatch") AcquireSasquatch();
@@ -195,7 +195,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J45_UseContraption_IsRefusedForShortOrLockedInputsAndOnCooldown_WithoutSpending()
+        public void UseContraption_IsRefusedForShortOrLockedInputsAndOnCooldown_WithoutSpending()
         {
             Boot();
             var inputs = new List<CardData> { CdDatabaseDataProvider.Instance.GetCard("Rusty Van") };
@@ -218,7 +218,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J54_QuestBadgeCountsWaitingRewardsAndUnseenCharacters_EnteringTheScreenClearsTheCharacters()
+        public void QuestBadgeCountsWaitingRewardsAndUnseenCharacters_EnteringTheScreenClearsTheCharacters()
         {
             Boot();
             var counts = new List<int>();
@@ -236,7 +236,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J54_ToolbarQuestButtonsFloydCallsOutWhileARewardWaits()
+        public void ToolbarQuestButtonsFloydCallsOutWhileARewardWaits()
         {
             Boot();
             var button = (QuestButton)ToolbarView.instance.GetButton(ScreenID.Quest);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Save and load in the booted game: J57 auto-save, J58 load and merge, J59 reset and quit, J60 backend credits.</summary>
+    /// <summary>Save and load in the booted game: auto-save, load and merge, reset and quit, backend credits.</summary>
     public class SaveLoadGameTests : BootedGameTestBase
     {
         string SaveFile { get { return Path.Combine(DataPath, "localUserData.json"); } }

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Saves and loads through GenericStore and its local service (J57, J58, J04).
+    /// Saves and loads through GenericStore and its local service.
     /// </summary>
     public class SaveStoreTests : GameTestBase
     {

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J55/J56 settings, J63 cheats, J65 asset bundles (L23 lazy references), J66 A/B tests.</summary>
+    /// <summary>Settings, cheats, asset bundles (lazy references), A/B tests.</summary>
     public class SettingsContentTests : BootedGameTestBase
     {
         static ScreenBase Settings { get { return ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Settings); } }
@@ -183,7 +183,7 @@ namespace Tests
         }
     }
 
-    /// <summary>J64 the in-game debug console, L36 promise extensions.</summary>
+    /// <summary>The in-game debug console, promise extensions.</summary>
     public class DebugConsolePromiseTests : GameTestBase
     {
         [Fact]

@@ -5,13 +5,13 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J05 level and XP kept consistent, J06 the one-shot puffpuff top-up, J68 localized text.</summary>
+    /// <summary>Level and XP kept consistent, the one-shot puffpuff top-up, localized text.</summary>
     public class StartRulesTests : BootedGameTestBase
     {
         static float Amount(CurrencyType type) { return Game.userData.GetCurrencyAmount(type); }
 
         [Fact]
-        public void J05_ASavedLevelAboveItsXpIsBroughtBackAtStart_AndXpRaisesTheLevel()
+        public void ASavedLevelAboveItsXpIsBroughtBackAtStart_AndXpRaisesTheLevel()
         {
             Boot();
             FinishTutorial();
@@ -29,7 +29,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J06_PuffPuffsAreToppedUpToWhatEarlierAscensionsGave_OnlyOnce()
+        public void PuffPuffsAreToppedUpToWhatEarlierAscensionsGave_OnlyOnce()
         {
             Boot();
             FinishTutorial();
@@ -49,7 +49,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J68_ALocalizableStringResolvesInTheDevicesLanguage_MissingOrEmptyTextIsFlagged()
+        public void ALocalizableStringResolvesInTheDevicesLanguage_MissingOrEmptyTextIsFlagged()
         {
             Assert.Equal("Welcome back, farmer!", (string)JsonUtility.FromJson<LocalizableString>("{\"_guid\":\"welcome.title\"}"));
             Assert.Equal(LocalizableString.DEFAULT_VALUE_IF_LOCALIZATION_IS_MISSING, (string)JsonUtility.FromJson<LocalizableString>("{\"_guid\":\"welcome.empty\"}"));

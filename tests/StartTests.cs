@@ -33,7 +33,7 @@ namespace Tests
             Assert.False(Screens.isDialogOpen);
         }
 
-        // J01: while the game loads a tip from the data set shows; once initialized the tips go.
+        // While the game loads a tip from the data set shows; once initialized the tips go.
         [Fact]
         public void LaunchShowsLoadingTipsUntilTheGameIsInitialized()
         {
@@ -51,7 +51,7 @@ namespace Tests
             Assert.Equal(30, Application.targetFrameRate);
         }
 
-        // J01: an empty tips list disables the tips (no pick from zero tips).
+        // An empty tips list disables the tips (no pick from zero tips).
         [Fact]
         public void LaunchWithAnEmptyTipsListShowsNoTips()
         {
@@ -64,7 +64,7 @@ namespace Tests
             Assert.Equal("", Text(Loader, "_tipsText"));
         }
 
-        // J01 (TipsData): "" for no tips, the only tip for one, never the same tip twice in a row, a null list throws.
+        // TipsData: "" for no tips, the only tip for one, never the same tip twice in a row, a null list throws.
         [Fact]
         public void TipsNeverRepeatThePreviousTip()
         {
@@ -80,7 +80,7 @@ namespace Tests
             Assert.Throws<NullReferenceException>(() => tips.GetRandomTip());
         }
 
-        // J07: a relaunch after two hours away, with a trimmer harvesting, shows the time away and the cash it earned.
+        // A relaunch after two hours away, with a trimmer harvesting, shows the time away and the cash it earned.
         [Fact]
         public void RelaunchWelcomesBackWithTheCashEarnedWhileAway()
         {
@@ -109,7 +109,7 @@ namespace Tests
             Assert.False(F<GameObject>(Loader, "_welcomeScreen").activeInHierarchy);
         }
 
-        // J07: without a running harvest there is nothing to welcome back; the loading screen just goes.
+        // Without a running harvest there is nothing to welcome back; the loading screen just goes.
         [Fact]
         public void LaunchWithoutEarningsSkipsTheWelcomeScreen()
         {
@@ -119,7 +119,7 @@ namespace Tests
             Assert.Equal("", Text(Loader, "_currencyEarnedText"));
         }
 
-        // J07: back from the background: under the minimum away time nothing shows; past it the gain shows.
+        // Back from the background: under the minimum away time nothing shows; past it the gain shows.
         [Fact]
         public void ResumeWelcomesBackOnlyAfterTheMinimumTimeAway()
         {
@@ -141,7 +141,7 @@ namespace Tests
             Assert.Equal(FormattingUtilities.GetFormattedNumber(500f, true, false), Text(Loader, "_currencyEarnedText"));
         }
 
-        // J09: boot starts the main music; a new save has music muted and sound on; a relaunch applies the saved flags.
+        // Boot starts the main music; a new save has music muted and sound on; a relaunch applies the saved flags.
         [Fact]
         public void BootPlaysMusicAndAppliesTheSavedMuteFlags()
         {
@@ -161,7 +161,7 @@ namespace Tests
             Assert.True(mixer.GetFloat("sfxVolume", out var sfx) && sfx == -80f);
         }
 
-        // J11: a toolbar tap shows its screen alone with the full HUD; tapping it again goes back to the Plants screen.
+        // A toolbar tap shows its screen alone with the full HUD; tapping it again goes back to the Plants screen.
         [Fact]
         public void ToolbarTapShowsItsScreenAndASecondTapReturnsToPlants()
         {
@@ -187,7 +187,7 @@ namespace Tests
             Assert.False(TopHudView.instance.extended.activeSelf);
         }
 
-        // J11: the toolbar has a button for each screen; a tap on it shows that screen.
+        // The toolbar has a button for each screen; a tap on it shows that screen.
         [Fact]
         public void ToolbarTapsReachEveryScreen()
         {
@@ -200,7 +200,7 @@ namespace Tests
             }
         }
 
-        // J11: a screen's close button goes back to Plants; the HUD's "more gems" opens the store.
+        // A screen's close button goes back to Plants; the HUD's "more gems" opens the store.
         [Fact]
         public void CloseButtonAndMoreGemsNavigate()
         {
@@ -213,7 +213,7 @@ namespace Tests
             Assert.Equal(ScreenID.Store, Screens.currentScreenID);
         }
 
-        // J11: a smoke or drop-to-earth transition swaps the screen when its overlay's "Transition In" ends, then ends itself.
+        // A smoke or drop-to-earth transition swaps the screen when its overlay's "Transition In" ends, then ends itself.
         [Fact]
         public void AnimatedTransitionsSwapTheScreenWhenTheOverlayCoversItAndThenEnd()
         {
@@ -231,7 +231,7 @@ namespace Tests
             Assert.True(TopHudView.instance.mini.activeSelf);
         }
 
-        // J70: a confirmation opens over the screen; OK runs its callback and closes it, and the overlay goes.
+        // A confirmation opens over the screen; OK runs its callback and closes it, and the overlay goes.
         [Fact]
         public void ConfirmationOkRunsItsCallbackAndClosesTheDialog()
         {
@@ -252,7 +252,7 @@ namespace Tests
             Assert.False(F<GameObject>(Screens, "_overlay").activeSelf);
         }
 
-        // J70: the close button of an image or prefab dialog takes the cancel path; a full-screen dialog hides the screen until it closes.
+        // The close button of an image or prefab dialog takes the cancel path; a full-screen dialog hides the screen until it closes.
         [Fact]
         public void DialogCloseButtonCancelsAndAFullScreenDialogHidesTheScreenUntilClosed()
         {
@@ -276,7 +276,7 @@ namespace Tests
             Assert.False(Screens.isDialogOpen);
         }
 
-        // J71: the HUD shows the wallet (cash with its symbol, gems) and the XP bar, and follows their changes.
+        // The HUD shows the wallet (cash with its symbol, gems) and the XP bar, and follows their changes.
         [Fact]
         public void HudShowsWalletAmountsAndLevelProgress()
         {

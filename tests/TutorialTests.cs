@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J08 terms of service at first run, J49 tutorial sequences, J50 one-shot story sequences, J51 plot point actions.</summary>
+    /// <summary>Terms of service at first run, tutorial sequences, one-shot story sequences, plot point actions.</summary>
     public class TutorialTests : BootedGameTestBase
     {
         static T Find<T>() where T : Component { return Object.FindObjectsOfType<T>().FirstOrDefault(); }

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>L06/L41 widgets: rolling numbers, animated toggles, the tutorial finger and the dimmer.</summary>
+    /// <summary>Widgets: rolling numbers, animated toggles, the tutorial finger and the dimmer.</summary>
     public class UiLibraryTests : GameTestBase
     {
 
@@ -20,7 +20,7 @@ namespace Tests
             return string.Concat(new[] { "_fourthDigitText", "_thirdDigitText", "_secondDigitText", "_firstDigitText" }.Select(n => F<TextMeshProUGUI>(roll, n).text));
         }
 
-        // L06: numbers roll from start to target over the roll time, the tens digit pops as it turns over, the exact target shows, OnDone once.
+        // Numbers roll from start to target over the roll time, the tens digit pops as it turns over, the exact target shows, OnDone once.
         [Fact]
         public void RollNumbersCountsToTheTargetPoppingTurnedDigitsThenSignalsDone()
         {
@@ -44,7 +44,7 @@ namespace Tests
             Assert.Equal("3456", Digits(roll));
         }
 
-        // L06: a toggle keeps its pressed look after a press-and-click until untoggled; a hover between press and click cancels the toggle.
+        // A toggle keeps its pressed look after a press-and-click until untoggled; a hover between press and click cancels the toggle.
         [Fact]
         public void AnimatedToggleKeepsThePressedLookOnceClicked()
         {
@@ -74,7 +74,7 @@ namespace Tests
             Assert.Same(normal, image.sprite);
         }
 
-        // L41: the tutorial finger sits under its target at the given spot, flipped, a layer up, playing its state.
+        // The tutorial finger sits under its target at the given spot, flipped, a layer up, playing its state.
         [Fact]
         public void FloatingFingerAttachesFlipsRaisesItsLayerAndPlaysItsState()
         {
@@ -99,7 +99,7 @@ namespace Tests
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Indicate"));
         }
 
-        // L41: the dimmer lifts an object above itself leaving a stand-in in its place; removeDim puts it back and goes.
+        // The dimmer lifts an object above itself leaving a stand-in in its place; removeDim puts it back and goes.
         [Fact]
         public void DimScreenRaisesAnObjectWithAStandInAndRemoveDimRestoresIt()
         {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The video ad front the boosts and the ad critter rest on (J47, J48), over the registered ad networks.</summary>
+    /// <summary>The video ad front the boosts and the ad critter rest on, over the registered ad networks.</summary>
     public class VideoAdsTests : GameTestBase
     {
         static VideoAdData Data(VideoAdType type) { return DataManager.instance.videoAdSettings.GetVideoAdData(type); }
@@ -26,13 +26,13 @@ namespace Tests
         }
         }
 
-    /// <summary>J48 the TV's 2x speed boost on the plants screen, through VideoAdsManager.</summary>
+    /// <summary>The TV's 2x speed boost on the plants screen, through VideoAdsManager.</summary>
     public class VideoAdBoostTests : BootedGameTestBase
     {
         static VideoAdData Data(VideoAdType type) { return DataManager.instance.videoAdSettings.GetVideoAdData(type); }
 
         [Fact]
-        public void J48_WatchingTheTVAdHalvesGrowTimeForItsActiveWindow()
+        public void WatchingTheTVAdHalvesGrowTimeForItsActiveWindow()
         {
             Boot();
             var tv = Assert.IsType<TVVideoAdDisplay>(F<VideoAdDisplay>(ScreenManager.Instance.plantsScreen, "_videoAdDisplay"));
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J48_TappingThePayoutAdDisplayPlaysItsAdAndStartsTheMultiplier()
+        public void TappingThePayoutAdDisplayPlaysItsAdAndStartsTheMultiplier()
         {
             Boot();
             var display = F<VideoAdDisplay>(ScreenManager.Instance.plantsScreen, "_epsMultiplierVideoAdDisplay");
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J48_BoostIsActiveThenOnCooldown_BothAtTheBoundary_ThenAvailableAgain()
+        public void BoostIsActiveThenOnCooldown_BothAtTheBoundary_ThenAvailableAgain()
         {
             Boot();
             Assert.True(RunUntilReal(() => VideoAds.instance.IsAdvertisementReadyToPlay(), 10));
