@@ -24,32 +24,32 @@ public static class CSVUtility
     /// <returns>Columns in a row.</returns>
     public static string [] SplitCSV (string text)
     {
-        var list = new System.Collections.Generic.List<string> ();
-        string text2 = string.Empty;
-        bool flag = false;
+        var cells = new System.Collections.Generic.List<string> ();
+        string cell = string.Empty;
+        bool inQuotes = false;
         char prev = '\0';
         // A quote character toggles quoted mode, so a comma inside quotes stays part of the cell;
         // a doubled quote inside quotes is copied into the cell as one quote.
         foreach (char c in text) {
             if (c == '"') {
-                if (!flag && prev == '"') {
-                    text2 += c;
+                if (!inQuotes && prev == '"') {
+                    cell += c;
                 }
-                flag = !flag;
+                inQuotes = !inQuotes;
             }
-            else if (c == ',' && !flag) {
-                list.Add (text2);
-                text2 = string.Empty;
+            else if (c == ',' && !inQuotes) {
+                cells.Add (cell);
+                cell = string.Empty;
             }
             else {
-                text2 += c;
+                cell += c;
             }
             prev = c;
         }
         // The last cell is always added, so empty text gives one empty cell and a trailing comma
         // gives a trailing empty cell.
-        list.Add (text2);
-        return list.ToArray ();
+        cells.Add (cell);
+        return cells.ToArray ();
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ public static class FormattingUtilities
 	public static string GetFormattedNumber(double amount, bool isUserValue = false, bool includeSymbol = true, bool longForm = false, bool limitAmount = false, bool limitDigits = false, int maxDigits = 12)
 	{
 		string text = string.Empty;
-		string text2 = string.Empty;
+		string suffix = string.Empty;
 		if (double.IsInfinity(amount))
 		{
 			text = "INF";
@@ -35,32 +35,32 @@ public static class FormattingUtilities
 		{
 			// Player-owned amounts round down so a balance is never overstated; other amounts
 			// round up, so a cost of 1499.2 shows as 1.50K-style 1500.
-			amount = (double)(isUserValue ? Math.Floor(amount) : Math.Ceiling(amount));
+			amount = isUserValue ? Math.Floor(amount) : Math.Ceiling(amount);
 			if (amount < 1000.0)
 			{
 				text = amount.ToString("F0");
 			}
 			else
 			{
-				int num = 0;
+				int suffixIndex = 0;
 				// Divides by 1000 per step to pick the suffix index, e.g. 2,500,000 becomes 2.5 at
 				// index 2.
 				while (amount > 999.0)
 				{
 					amount /= 1000.0;
-					num++;
+					suffixIndex++;
 				}
-				text2 = FormattingUtilities.GetSymbol(num, longForm, false);
+				suffix = FormattingUtilities.GetSymbol(suffixIndex, longForm, false);
 				// Past the last configured suffix, the fixed limit text is shown with the final
 				// suffix instead of a number.
-				if (limitAmount && text2 == null)
+				if (limitAmount && suffix == null)
 				{
 					if (FormattingUtilities._amountLimitedText == null)
 					{
 						FormattingUtilities._amountLimitedText = Singleton<DataManager>.Instance.currencyFormatSettings.amountLimitedText;
 					}
 					text = FormattingUtilities._amountLimitedText;
-					text2 = FormattingUtilities.GetLastSymbol(longForm, true);
+					suffix = FormattingUtilities.GetLastSymbol(longForm, true);
 				}
 				else
 				{
@@ -75,8 +75,8 @@ public static class FormattingUtilities
 				}
 			}
 		}
-		// text2 stays empty below 1000, so small amounts never get a suffix.
-		return includeSymbol ? (text + text2) : text;
+		// suffix stays empty below 1000, so small amounts never get a suffix.
+		return includeSymbol ? (text + suffix) : text;
 	}
 	public static string GetFormattedPercents(double amount)
 	{
@@ -109,8 +109,8 @@ public static class FormattingUtilities
 	{
 		// Whole days switch to a "dd.hh:mm:ss" layout; otherwise hours may exceed 23, e.g. 30
 		// hours prints "30:00:00".
-		bool flag = (int)timeSpan.TotalDays != 0;
-		if (flag)
+		bool hasDays = (int)timeSpan.TotalDays != 0;
+		if (hasDays)
 		{
 			if (showMillisec)
 			{
@@ -148,17 +148,16 @@ public static class FormattingUtilities
 	}
 	public static string GetFormattedDigitalTime(float seconds)
 	{
-		TimeSpan timeSpan = TimeSpan.FromSeconds((double)seconds);
-		return FormattingUtilities.GetFormattedDigitalTime(timeSpan, false);
+		return FormattingUtilities.GetFormattedDigitalTime(TimeSpan.FromSeconds(seconds), false);
 	}
 	public static string GetFormattedFriendlyTime(TimeSpan timeSpan, bool showSeconds = true, bool showDaysIfAvailable = false)
 	{
-		bool flag = showDaysIfAvailable && (int)timeSpan.TotalDays != 0;
-		bool flag2 = (int)timeSpan.TotalHours != 0;
-		bool flag3 = timeSpan.Minutes != 0;
+		bool showDays = showDaysIfAvailable && (int)timeSpan.TotalDays != 0;
+		bool hasHours = (int)timeSpan.TotalHours != 0;
+		bool hasMinutes = timeSpan.Minutes != 0;
 		// Seconds round up, so 59.2 s shows as 60 s and a remaining fraction never reads as 0 s.
-		int value = Mathf.CeilToInt((float)timeSpan.Seconds + (float)timeSpan.Milliseconds * 0.001f);
-		if (flag)
+		int roundedSeconds = Mathf.CeilToInt((float)timeSpan.Seconds + (float)timeSpan.Milliseconds * 0.001f);
+		if (showDays)
 		{
 			if (showSeconds)
 			{
@@ -167,28 +166,28 @@ public static class FormattingUtilities
 					(int)timeSpan.TotalDays,
 					timeSpan.Hours,
 					timeSpan.Minutes,
-					value
+					roundedSeconds
 				});
 			}
 			return string.Format("{0:#0}d {1:#0}h {2:#0}m", (int)timeSpan.TotalDays, timeSpan.Hours, timeSpan.Minutes);
 		}
 		else
 		{
-			if (flag2)
+			if (hasHours)
 			{
 				if (showSeconds)
 				{
-					return string.Format("{0:#0}h {1:#0}m {2:#0}s", (int)timeSpan.TotalHours, timeSpan.Minutes, value);
+					return string.Format("{0:#0}h {1:#0}m {2:#0}s", (int)timeSpan.TotalHours, timeSpan.Minutes, roundedSeconds);
 				}
 				return string.Format("{0:#0}h {1:#0}m", (int)timeSpan.TotalHours, timeSpan.Minutes);
 			}
 			else
 			{
-				if (flag3)
+				if (hasMinutes)
 				{
 					if (showSeconds)
 					{
-						return string.Format("{0:#0}m {1:#0}s", timeSpan.Minutes, value);
+						return string.Format("{0:#0}m {1:#0}s", timeSpan.Minutes, roundedSeconds);
 					}
 					return string.Format("{0:#0}m", timeSpan.Minutes);
 				}
@@ -196,7 +195,7 @@ public static class FormattingUtilities
 				{
 					if (showSeconds)
 					{
-						return string.Format("{0:#0}s", value);
+						return string.Format("{0:#0}s", roundedSeconds);
 					}
 					// With seconds hidden, anything under a minute produces an empty string.
 					return string.Empty;
@@ -206,25 +205,23 @@ public static class FormattingUtilities
 	}
 	public static string GetFormattedFriendlyTime(float seconds)
 	{
-		TimeSpan timeSpan = TimeSpan.FromSeconds((double)seconds);
-		return FormattingUtilities.GetFormattedFriendlyTime(timeSpan, true, false);
+		return FormattingUtilities.GetFormattedFriendlyTime(TimeSpan.FromSeconds(seconds), true, false);
 	}
 	public static string FormatTime(float pSeconds)
 	{
-		TimeSpan totalTime = TimeSpan.FromSeconds((double)pSeconds);
-		return FormattingUtilities.FormatTime(totalTime);
+		return FormattingUtilities.FormatTime(TimeSpan.FromSeconds(pSeconds));
 	}
 	public static string FormatTime(TimeSpan totalTime)
 	{
 		// Any positive minute total is also true when hours are positive, so the first branch
 		// needs only hours; "#0" keeps a zero, e.g. 1 h 0 m prints "1h0m".
-		bool flag = (int)totalTime.TotalHours > 0;
-		bool flag2 = (int)totalTime.TotalMinutes > 0;
-		if (flag && flag2)
+		bool hasHours = (int)totalTime.TotalHours > 0;
+		bool hasMinutes = (int)totalTime.TotalMinutes > 0;
+		if (hasHours && hasMinutes)
 		{
 			return string.Format("{0:#0}h{1:#0}m", (int)totalTime.TotalHours, totalTime.Minutes);
 		}
-		if (flag2)
+		if (hasMinutes)
 		{
 			return string.Format("{0:#0}m{1:#0}s", totalTime.Minutes, Mathf.CeilToInt((float)totalTime.Seconds + (float)totalTime.Milliseconds * 0.001f));
 		}
@@ -239,13 +236,13 @@ public static class FormattingUtilities
 		string text = amount.ToString();
 		// Looks for "." only, so cultures using a comma separator count every character as integer
 		// digits.
-		int num = text.IndexOf(".");
-		int num2 = text.Length;
-		if (num >= 0)
+		int pointIndex = text.IndexOf(".");
+		int integerDigits = text.Length;
+		if (pointIndex >= 0)
 		{
-			num2 = text.Substring(0, num).Length;
+			integerDigits = text.Substring(0, pointIndex).Length;
 		}
-		return amount.ToString("F" + Math.Max(0, maxDigits - num2));
+		return amount.ToString("F" + Math.Max(0, maxDigits - integerDigits));
 	}
 	/// <summary>
 	/// Always returns a suffix by clamping to the last table entry.
@@ -260,13 +257,13 @@ public static class FormattingUtilities
 	}
 	public static string GetSymbol(double amount, bool longForm, bool useLastSymbolIfOver)
 	{
-		int num = 0;
+		int suffixIndex = 0;
 		while (amount > 999.0)
 		{
 			amount /= 1000.0;
-			num++;
+			suffixIndex++;
 		}
-		return FormattingUtilities.GetSymbol(num, longForm, useLastSymbolIfOver);
+		return FormattingUtilities.GetSymbol(suffixIndex, longForm, useLastSymbolIfOver);
 	}
 	public static string GetSymbol(int index, bool longForm, bool useLastSymbolIfOver)
 	{
