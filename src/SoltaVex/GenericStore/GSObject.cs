@@ -53,9 +53,9 @@ namespace SoltaVex.GenericStore
 			if (hashSetForProperty != null)
 			{
 				hashSetForProperty.Clear();
-				foreach (object current in value)
+				foreach (object item in value)
 				{
-					hashSetForProperty.Add(current);
+					hashSetForProperty.Add(item);
 				}
 			}
 		}
@@ -68,9 +68,8 @@ namespace SoltaVex.GenericStore
 			}
 			else
 			{
-				object obj = new List<object>();
-				this.data[listProperty] = obj;
-				list = (obj as List<object>);
+				list = new List<object>();
+				this.data[listProperty] = list;
 			}
 			list.Clear();
 			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
@@ -88,9 +87,8 @@ namespace SoltaVex.GenericStore
 			}
 			else
 			{
-				object obj = new List<object>();
-				this.data[listProperty] = obj;
-				list = (obj as List<object>);
+				list = new List<object>();
+				this.data[listProperty] = list;
 			}
 			list.Add(item);
 			HashSet<object> hashSetForProperty = this.GetHashSetForProperty(listProperty, false);
@@ -122,9 +120,9 @@ namespace SoltaVex.GenericStore
 			if (hashSetForProperty != null)
 			{
 				hashSetForProperty.Clear();
-				foreach (T current in list)
+				foreach (T item in list)
 				{
-					hashSetForProperty.Add(current);
+					hashSetForProperty.Add(item);
 				}
 			}
 		}
@@ -132,26 +130,24 @@ namespace SoltaVex.GenericStore
 		{
 			// Works on a copied typed list, then replaces the stored list and rebuilds the lookup;
 			// index must be in range.
-			List<T> listProperty2 = this.GetListProperty<T>(listProperty);
-			listProperty2[index] = value;
-			this.SetListProperty<T>(listProperty, listProperty2);
+			List<T> items = this.GetListProperty<T>(listProperty);
+			items[index] = value;
+			this.SetListProperty<T>(listProperty, items);
 		}
 		public IEnumerable<T> GetEnumerableForListProperty<T>(string listProperty)
 		{
-			object obj;
+			object storedList;
 			// Reading a missing list property creates and stores an empty list.
 			if (this.data.ContainsKey(listProperty))
 			{
-				obj = this.data[listProperty];
+				storedList = this.data[listProperty];
 			}
 			else
 			{
-				object obj2 = new List<object>();
-				this.data[listProperty] = obj2;
-				obj = obj2;
+				storedList = new List<object>();
+				this.data[listProperty] = storedList;
 			}
-			object list = obj;
-			IEnumerator enumerator = ((IEnumerable)list).GetEnumerator();
+			IEnumerator enumerator = ((IEnumerable)storedList).GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())
@@ -161,13 +157,13 @@ namespace SoltaVex.GenericStore
 					// skipped silently.
 					if (item.GetType().IsValueType)
 					{
-						yield return (T)((object)Convert.ChangeType(item, typeof(T)));
+						yield return (T)Convert.ChangeType(item, typeof(T));
 					}
 					else
 					{
 						if (typeof(T).IsAssignableFrom(item.GetType()))
 						{
-							yield return (T)((object)item);
+							yield return (T)item;
 						}
 					}
 				}
@@ -191,19 +187,17 @@ namespace SoltaVex.GenericStore
 			{
 				if (create)
 				{
-					object obj;
+					object storedList;
 					if (this.data.ContainsKey(listProperty))
 					{
-						obj = this.data[listProperty];
+						storedList = this.data[listProperty];
 					}
 					else
 					{
-						object obj2 = new List<object>();
-						this.data[listProperty] = obj2;
-						obj = obj2;
+						storedList = new List<object>();
+						this.data[listProperty] = storedList;
 					}
-					List<object> range = obj as List<object>;
-					this._listPropertyLookup.Add(listProperty, new HashSet<object>(range));
+					this._listPropertyLookup.Add(listProperty, new HashSet<object>(storedList as List<object>));
 				}
 				else
 				{
@@ -227,7 +221,7 @@ namespace SoltaVex.GenericStore
 			{
 				// Stored values are converted with Convert.ChangeType, so a stored long can be
 				// read as int.
-				return (T)((object)Convert.ChangeType(this.data[key], typeof(T)));
+				return (T)Convert.ChangeType(this.data[key], typeof(T));
 			}
 			// A missing key is written back with the default, which also marks the store dirty.
 			this.SetProperty<T>(default(T), key);
@@ -237,32 +231,32 @@ namespace SoltaVex.GenericStore
 		{
 			if (this.data.ContainsKey(key))
 			{
-				return (T)((object)Convert.ChangeType(this.data[key], typeof(T)));
+				return (T)Convert.ChangeType(this.data[key], typeof(T));
 			}
-			T t = defaultValueConstructor();
-			this.SetProperty<T>(t, key);
-			return t;
+			T defaultValue = defaultValueConstructor();
+			this.SetProperty<T>(defaultValue, key);
+			return defaultValue;
 		}
 		public T GetProperty<T>(T defaultValue, string key)
 		{
 			if (this.data.ContainsKey(key))
 			{
-				return (T)((object)Convert.ChangeType(this.data[key], typeof(T)));
+				return (T)Convert.ChangeType(this.data[key], typeof(T));
 			}
 			this.SetProperty<T>(defaultValue, key);
 			return defaultValue;
 		}
 		public bool SetProperty<T>(T value, string key)
 		{
-			bool result = false;
+			bool markedDirty = false;
 			// The store is marked dirty only when the key is new or the value actually changes.
-			if (!this.data.ContainsKey(key) || !EqualityComparer<T>.Default.Equals((T)((object)Convert.ChangeType(this.data[key], typeof(T))), value))
+			if (!this.data.ContainsKey(key) || !EqualityComparer<T>.Default.Equals((T)Convert.ChangeType(this.data[key], typeof(T)), value))
 			{
 				GenericStore.instance.SetDirty(this);
-				result = true;
+				markedDirty = true;
 			}
 			this.data[key] = value;
-			return result;
+			return markedDirty;
 		}
 		public void RemoveProperty(string key)
 		{
@@ -273,14 +267,14 @@ namespace SoltaVex.GenericStore
 		}
 		public IEnumerable<GSObject> GetAllGSObjects()
 		{
-			IEnumerable<GSObject> enumerable = Enumerable.Empty<GSObject>();
-			this.BuildGSObjectsList(ref enumerable);
+			IEnumerable<GSObject> allObjects = Enumerable.Empty<GSObject>();
+			this.BuildGSObjectsList(ref allObjects);
 			// Resets the visited flags so the next search can walk the graph again.
-			foreach (GSObject current in enumerable)
+			foreach (GSObject gsObject in allObjects)
 			{
-				current._evaluatedForSearch = false;
+				gsObject._evaluatedForSearch = false;
 			}
-			return enumerable;
+			return allObjects;
 		}
 		private void BuildGSObjectsList(ref IEnumerable<GSObject> allGSObjects)
 		{
@@ -289,19 +283,19 @@ namespace SoltaVex.GenericStore
 			allGSObjects = allGSObjects.Concat(Enumerable.Repeat<GSObject>(this, 1));
 			// Direct values plus the items of list values are scanned; deeper nesting is reached
 			// through the recursion.
-			IEnumerable<object> source = this.data.Values.Select((object value) => value).Concat(from value in this.data.Values
+			IEnumerable<object> values = this.data.Values.Select((object value) => value).Concat(from value in this.data.Values
 			where value is List<object>
 			select value as List<object> into list
 			from value in list
 			select value);
-			IEnumerable<GSObject> source2 = from value in source
+			IEnumerable<GSObject> childObjects = from value in values
 			where value is GSObject
 			select value as GSObject;
-			foreach (GSObject current in source2)
+			foreach (GSObject child in childObjects)
 			{
-				if (!current._evaluatedForSearch)
+				if (!child._evaluatedForSearch)
 				{
-					current.BuildGSObjectsList(ref allGSObjects);
+					child.BuildGSObjectsList(ref allGSObjects);
 				}
 			}
 		}
@@ -313,58 +307,56 @@ namespace SoltaVex.GenericStore
 			{
 				// Only the userdata section is encrypted, keyed by the player ID, so another
 				// player's export does not decrypt.
-				string text = jsonData["userdata"].ToJson();
-				text = StringCipher.Encrypt(text, PlayerID.GetPlayerID());
-				jsonData["userdata"].SetString(text);
+				string userData = jsonData["userdata"].ToJson();
+				userData = StringCipher.Encrypt(userData, PlayerID.GetPlayerID());
+				jsonData["userdata"].SetString(userData);
 				// The signature covers the encrypted text, so it is checked before decrypting on
 				// load.
-				string value = GSObject.ComputeHash(text);
-				jsonData["signature"] = new JsonData(value);
+				jsonData["signature"] = new JsonData(GSObject.ComputeHash(userData));
 			}
 			return jsonData.ToJson();
 		}
 		public static KeyValuePair<GSObject, GSError> BuildFromStorage(string storageContent)
 		{
-			GSObject key = null;
-			GSError value = null;
+			GSObject loaded = null;
+			GSError error = null;
 			try
 			{
 				JsonData jsonData = JsonMapper.ToObject(storageContent);
 				if (jsonData.Keys.Contains("userdata"))
 				{
-					JsonData jsonData2 = jsonData["userdata"];
+					JsonData userData = jsonData["userdata"];
 					// A plain object userdata means an unencrypted export and loads without a
 					// signature check.
-					if (jsonData2.IsString)
+					if (userData.IsString)
 					{
-						string @string = jsonData2.GetString();
-						string value2 = GSObject.ComputeHash(@string);
-						string string2 = jsonData["signature"].GetString();
+						string encryptedUserData = userData.GetString();
+						string computedSignature = GSObject.ComputeHash(encryptedUserData);
+						string storedSignature = jsonData["signature"].GetString();
 						// A mismatched signature returns no object and a SaveTampered error.
-						if (value2.CompareTo(string2) != 0)
+						if (computedSignature.CompareTo(storedSignature) != 0)
 						{
-							key = null;
-							value = new GSError(GSErrorType.SaveTampered, "Storage has been tampered with.");
+							loaded = null;
+							error = new GSError(GSErrorType.SaveTampered, "Storage has been tampered with.");
 						}
 						else
 						{
-							string value3 = StringCipher.Decrypt(@string, PlayerID.GetPlayerID());
-							jsonData["userdata"] = JsonMapper.ToObject(value3);
-							key = new JSONParser().RootDeserialize<JsonData>(jsonData);
+							jsonData["userdata"] = JsonMapper.ToObject(StringCipher.Decrypt(encryptedUserData, PlayerID.GetPlayerID()));
+							loaded = new JSONParser().RootDeserialize<JsonData>(jsonData);
 						}
 					}
 					else
 					{
-						key = new JSONParser().RootDeserialize<JsonData>(jsonData);
+						loaded = new JSONParser().RootDeserialize<JsonData>(jsonData);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				value = new GSError(GSErrorType.LoadFailed, "Could not load storage: " + ex.Message);
+				error = new GSError(GSErrorType.LoadFailed, "Could not load storage: " + ex.Message);
 			}
 			// A missing userdata key returns a null object and a null error.
-			return new KeyValuePair<GSObject, GSError>(key, value);
+			return new KeyValuePair<GSObject, GSError>(loaded, error);
 		}
 		/// <summary>
 		/// HMAC-SHA1 over ASCII bytes, returned as Base64; non-ASCII characters become '?' before
@@ -372,13 +364,12 @@ namespace SoltaVex.GenericStore
 		/// </summary>
 		private static string ComputeHash(string value)
 		{
-			ASCIIEncoding aSCIIEncoding = new ASCIIEncoding();
-			byte[] bytes = aSCIIEncoding.GetBytes("STORAGE_SIGNATURE_KEY_PLACEHOLDER");
-			byte[] bytes2 = aSCIIEncoding.GetBytes(value);
-			using (HMACSHA1 hMACSHA = new HMACSHA1(bytes))
+			ASCIIEncoding ascii = new ASCIIEncoding();
+			byte[] keyBytes = ascii.GetBytes("STORAGE_SIGNATURE_KEY_PLACEHOLDER");
+			byte[] valueBytes = ascii.GetBytes(value);
+			using (HMACSHA1 hmac = new HMACSHA1(keyBytes))
 			{
-				byte[] inArray = hMACSHA.ComputeHash(bytes2);
-				return Convert.ToBase64String(inArray);
+				return Convert.ToBase64String(hmac.ComputeHash(valueBytes));
 			}
 		}
 		public virtual void AfterLoad()

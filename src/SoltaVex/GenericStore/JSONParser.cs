@@ -100,8 +100,7 @@ namespace SoltaVex.GenericStore
 					{
 						Type enumType = Type.GetType ((string)(dataDict ["~enum"] as JsonData));
 						string enumValue = (string)(dataDict ["~enumValue"] as JsonData);
-	                    object enumObj = Enum.Parse (enumType, enumValue);
-	                    return new ReferenceOrValue { value = enumObj };
+	                    return new ReferenceOrValue { value = Enum.Parse (enumType, enumValue) };
 					}
 					else
 					{
@@ -210,9 +209,9 @@ namespace SoltaVex.GenericStore
 
 		protected Dictionary<string, object> Serialize(Dictionary<string, object> data)
 		{
-			Dictionary<string, object> objData = new Dictionary<string, object>();
+			Dictionary<string, object> serialized = new Dictionary<string, object>();
 			
-			object obj;
+			object value;
 
 			List<string> keys = data.Keys.ToList();
 			for (int i = 0; i < keys.Count; i++)
@@ -223,74 +222,74 @@ namespace SoltaVex.GenericStore
 				{
 					continue;
 				}
-				if (data.TryGetValue(key, out obj))
+				if (data.TryGetValue(key, out value))
 				{
-					if (obj is System.Collections.IList)
+					if (value is System.Collections.IList)
 					{
-						List<object> objs = new List<object>();
+						List<object> serializedItems = new List<object>();
 
-						System.Collections.IList objList = (System.Collections.IList)obj;
-						for (int j = 0; j < objList.Count; j++)
+						System.Collections.IList list = (System.Collections.IList)value;
+						for (int j = 0; j < list.Count; j++)
 						{
-							object objKey = objList[j];
-							if (objKey is Dictionary<string, object>)
+							object item = list[j];
+							if (item is Dictionary<string, object>)
 							{
-								objs.Add(Serialize(objKey as Dictionary<string, object>));
+								serializedItems.Add(Serialize(item as Dictionary<string, object>));
 							}
-                            else if (objKey is GSObject)
+                            else if (item is GSObject)
 							{
-								objs.Add(SerializeGSObject(objKey as GSObject));
+								serializedItems.Add(SerializeGSObject(item as GSObject));
 							}
-							else if (objKey == null) 
+							else if (item == null) 
 							{
-								objs.Add(new Dictionary<string, object> { {"~null", true} });
+								serializedItems.Add(new Dictionary<string, object> { {"~null", true} });
 							}
-							else if (objKey is ValueType || objKey is string)
+							else if (item is ValueType || item is string)
 							{
-								objs.Add(objKey);
+								serializedItems.Add(item);
 							}
 							else
 							{
-								objs.Add(SerializeObject(objKey));
+								serializedItems.Add(SerializeObject(item));
 							}
 						}
-						objData[key] = objs;
+						serialized[key] = serializedItems;
 					}
-					else if (obj is Dictionary<string, object>)
+					else if (value is Dictionary<string, object>)
 					{
-						objData[key] = Serialize(obj as Dictionary<string, object>);
+						serialized[key] = Serialize(value as Dictionary<string, object>);
 					}
-					else if (obj is GSObject)
+					else if (value is GSObject)
 					{
-						objData[key] = SerializeGSObject(obj as GSObject);
+						serialized[key] = SerializeGSObject(value as GSObject);
 					}
-					else if (obj is Enum)
+					else if (value is Enum)
 					{
 						// Enums are stored by name, so renaming a member breaks loading of older
 						// saves while reordering does not.
-						objData[key] = new Dictionary<string, object> { {"~enum", obj.GetType().AssemblyQualifiedName}, {"~enumValue", Enum.GetName(obj.GetType(), obj)} } ;
+						serialized[key] = new Dictionary<string, object> { {"~enum", value.GetType().AssemblyQualifiedName}, {"~enumValue", Enum.GetName(value.GetType(), value)} } ;
 					}
-					else if (obj is DateTime)
+					else if (value is DateTime)
 					{
 						// DateTime is stored as raw ticks, so its Kind is not kept.
-						objData[key] = new Dictionary<string, object> { {"~dateTicks", ((DateTime)obj).Ticks }} ;
+						serialized[key] = new Dictionary<string, object> { {"~dateTicks", ((DateTime)value).Ticks }} ;
 					}
-					else if (obj == null) 
+					else if (value == null) 
 					{
-						objData[key] = new Dictionary<string, object> { {"~null", true} };
+						serialized[key] = new Dictionary<string, object> { {"~null", true} };
 					}
-					else if (obj.GetType().IsPrimitive || obj is string)
+					else if (value.GetType().IsPrimitive || value is string)
 					{
-						objData[key] = obj;
+						serialized[key] = value;
 					}
 					else
 					{
-						objData[key] = SerializeObject(obj);
+						serialized[key] = SerializeObject(value);
 					}
 				}
 			}
 			
-			return objData;
+			return serialized;
 		}
 
 		private class ReferenceOrValue
@@ -319,8 +318,7 @@ namespace SoltaVex.GenericStore
 						List<object> actualValues = new List<object>();
 						foreach (ReferenceOrValue val in actualValue as List<ReferenceOrValue>)
 						{
-							object subVal = val.referenceGuid != null ? parser._deserializingObjectReferences[val.referenceGuid] : val.value;
-							actualValues.Add(subVal);
+							actualValues.Add(val.referenceGuid != null ? parser._deserializingObjectReferences[val.referenceGuid] : val.value);
 						}
 						gsTarget.SetListProperty(actualValues, propertyOrField);
 					}
