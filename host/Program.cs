@@ -34,7 +34,7 @@ static class Program
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) commands.Enqueue(line); }) { IsBackground = true }.Start();
 
         Engine.Boot();
-        var loader = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Loader"));
+        var loader = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Loader"));
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Controller"), loader.transform);
 
         var clock = Stopwatch.StartNew();

@@ -19,19 +19,19 @@ public class BaseQuest {
     public void Initialize(Action<BaseQuest> onComplete) {
         _completedGoals = new List<Goal>();
 
-        foreach (Goal obj in _goals)
+        foreach (Goal goal in _goals)
         {
-            if (obj != null)
+            if (goal != null)
             {
                 // Goals already met when loading count at once and are never started, so they
                 // raise no callback.
-                if (obj.IsCompleted())
+                if (goal.IsCompleted())
                 {
-                    _completedGoals.Add(obj);
+                    _completedGoals.Add(goal);
                 }
                 else
                 {
-                    obj.StartGoal(HandleCompleteGoal);
+                    goal.StartGoal(HandleCompleteGoal);
                 }
             }
             else

@@ -40,9 +40,9 @@ public sealed class LootExplosion
 
     public static LootExplosion Explode(LootType lootType, float amount, List<Loot> loots, string layer = null, MentorInfo mentorInfo = null, Action onLootsSpawned = null, Action onExplosionCompleted = null, Action onAllItemsCollected = null, bool isOffset = false, int groupId = -1)
     {
-        var e = new LootExplosion();
-        TaskManager.CreateTask(e.SpawnItems(lootType, amount, loots, layer, mentorInfo, onLootsSpawned, onExplosionCompleted, onAllItemsCollected, isOffset, groupId)).Start();
-        return e;
+        var explosion = new LootExplosion();
+        TaskManager.CreateTask(explosion.SpawnItems(lootType, amount, loots, layer, mentorInfo, onLootsSpawned, onExplosionCompleted, onAllItemsCollected, isOffset, groupId)).Start();
+        return explosion;
     }
 
     /// <summary>

@@ -286,10 +286,10 @@ public class ScreenManager : ElriNix.EtSingletonComponent<ScreenManager>, IAnima
 			_nextScreenId = screenId;
 
 			// Set the bottom gradient color
-			var grow_op_plant = ElriNix.EtSingletonComponent<QuestForBuds.CdGameManager>.instance.userData.growop.GetCharacter();
-			if ( grow_op_plant != null )
+			var character = ElriNix.EtSingletonComponent<QuestForBuds.CdGameManager>.instance.userData.growop.GetCharacter();
+			if ( character != null )
 			{
-				_dropToEarthBottomGradient.color = grow_op_plant.growOpTopSkyColor;
+				_dropToEarthBottomGradient.color = character.growOpTopSkyColor;
 			}
 
 			ShowDropToEarthOverlay( true );

@@ -308,8 +308,8 @@ public class TrickDickDialog : DialogBase
     {
       case InterfaceItem.Ascend_with_Silver_Panel:
         // Hides the parent of the free crate button, which takes the whole panel with it.
-        Transform siler = _freeCrateButton.gameObject.transform.parent;
-        siler.gameObject.SetActive(visibility);
+        Transform silverPanel = _freeCrateButton.gameObject.transform.parent;
+        silverPanel.gameObject.SetActive(visibility);
         break;
       case InterfaceItem.Trick_Dick_with_Gems:
         _trickDickWithCurrencyLrgButton.gameObject.SetActive(visibility);

@@ -30,7 +30,7 @@ namespace Tests
             }
             ResetGameStatics();
             Engine.Boot();
-            var loader = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Loader"));
+            var loader = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Loader"));
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Game Controller"), loader.transform);
             if (waitForInitialized) Assert.True(RunUntilReal(() => CdGameManager.isAvailable() && Game.isInitialized), "the game did not finish booting");
             _bootTime = DateTime.Now;

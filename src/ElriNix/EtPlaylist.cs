@@ -76,13 +76,13 @@ namespace 	ElriNix
 					// Reset the playlist.
 					this._playList = new List<T>(this._originalList);
 					// Get the _lastElement.
-					T	tmp = this._lastElement;
+					T	previousElement = this._lastElement;
 					// Remove it from our playList so it won't be return again the next time.
 					this._playList.Remove(this._lastElement);
 					// Get the next element, which is between [0; this._playList.Count[.
 					this._lastElement = Next();
 					// Re-add it, now that all has been done.
-					this._playList.Add(tmp);
+					this._playList.Add(previousElement);
 					
 					// Return the last element.
 					return this._lastElement;

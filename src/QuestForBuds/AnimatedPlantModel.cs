@@ -117,7 +117,7 @@ namespace QuestForBuds
                 _allBudsPerLevel.Add(plantLevel, allBuds);
             }
 
-            var tempList = new List<string>();
+            var newBudKeys = new List<string>();
             // Stages must stay in order: each stage's new buds are found by comparing with the
             // stage before it.
             for (var stageId = (int)PlantStage.GrownUp1; stageId <= (int)PlantStage.GrownUp4; ++stageId)
@@ -148,7 +148,7 @@ namespace QuestForBuds
                     }
 
                     // get the list of all possible locations
-                    tempList.Clear();
+                    newBudKeys.Clear();
                     for (var childId = 0; childId < plantPrefab.transform.childCount; ++childId)
                     {
                         var child = plantPrefab.transform.GetChild(childId);
@@ -165,35 +165,35 @@ namespace QuestForBuds
                                 if (!previousStageBuds.Contains(budKey))
                                 {
                                     stageBudsDiff.Add(budKey);
-                                    tempList.Add(budKey);
+                                    newBudKeys.Add(budKey);
                                 }
                             }
                             else
                             {
                                 stageBudsDiff.Add(budKey);
-                                tempList.Add(budKey);
+                                newBudKeys.Add(budKey);
                             }
                         }
                     }
 
-                    if (tempList.Count > 0)
+                    if (newBudKeys.Count > 0)
                     {
-                        int floatValue = tempList.Count;
+                        int newBudCount = newBudKeys.Count;
                         // Always shows at least one new bud, for example 5 new spots at ratio 0.4
                         // gives 2.
-                        int valueToCompute = Mathf.Max((int)(floatValue * computedRatio), 1);
+                        int budsToShow = Mathf.Max((int)(newBudCount * computedRatio), 1);
 
-                        for (int budId = 0; budId < valueToCompute; ++budId)
+                        for (int budId = 0; budId < budsToShow; ++budId)
                         {
-                            if (tempList.Count == 0)
+                            if (newBudKeys.Count == 0)
                             {
                                 break;
                             }
 
-                            var randomIndex = UnityEngine.Random.Range(0, tempList.Count);
-                            var budKey = tempList[randomIndex];
+                            var randomIndex = UnityEngine.Random.Range(0, newBudKeys.Count);
+                            var budKey = newBudKeys[randomIndex];
 
-                            tempList.RemoveAt(randomIndex);
+                            newBudKeys.RemoveAt(randomIndex);
                             neverAppearedBuds.Add(budKey);
                             allBuds.Add(budKey);
                         }

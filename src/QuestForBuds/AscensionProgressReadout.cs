@@ -118,12 +118,12 @@ public class AscensionProgressReadout : EtSingletonComponent<AscensionProgressRe
         bool isTrickDickMoment = CdGameManager.Instance.userData.isTrickDickMoment(goalData);
         if (isTrickDickMoment)
         {
-            int? savedIndex1 = null;
+            int? savedIndex = null;
             // A missing or unreadable index is treated as -1, meaning every goal of this level has
             // been reached.
-            try { if (goalData.currentGoalIndex.HasValue) savedIndex1 = goalData.currentGoalIndex.Value; }
+            try { if (goalData.currentGoalIndex.HasValue) savedIndex = goalData.currentGoalIndex.Value; }
             catch (Exception) { }
-            int currentGoalIndex = savedIndex1 ?? (-1);
+            int currentGoalIndex = savedIndex ?? (-1);
             if (currentGoalIndex != -1)
             {
                 // Trick Dick Moment

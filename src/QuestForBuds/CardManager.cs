@@ -562,9 +562,9 @@ namespace QuestForBuds {
             // If every manager in the fallback is unlocked, the loop ends on the most expensive
             // one. With none for the strain it returns null.
             PlantManagerData featured = null;
-            foreach (PlantManagerData featured2 in orderedManagersOfType) {
-                featured = featured2;
-                if (!featured2.record.isUnlocked) {
+            foreach (PlantManagerData manager in orderedManagersOfType) {
+                featured = manager;
+                if (!manager.record.isUnlocked) {
                     break;
                 }
             }

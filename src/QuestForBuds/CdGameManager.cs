@@ -529,8 +529,8 @@ namespace QuestForBuds
             // below relies on this count.
             for (int i = 0; i < System.Enum.GetValues(typeof(DeckSlot)).Length; i++)
             {
-                GameObject obj = (GameObject)GameObject.Instantiate(_plantControllerPrefab);
-                PlantController plantController = obj.GetComponent<PlantController>();
+                GameObject controllerObject = GameObject.Instantiate(_plantControllerPrefab);
+                PlantController plantController = controllerObject.GetComponent<PlantController>();
                 _plantControllerList.Add(plantController);
             }
             
@@ -981,24 +981,24 @@ namespace QuestForBuds
         /// </summary>
         public int RequiredDurationInSecondsToReachBudsTarget(float budsAmount)
         {
-            int deckCritterWaitTimeInSeconds = 0;
+            int plantGrowSeconds = 0;
             int deckDurationInSeconds = 0;
 
-            float bytesPerSecondAuto = 0;
-            float bytesPerSecondManual = 0;
+            float budsPerSecondWithAd = 0;
+            float budsPerSecondWithoutAd = 0;
 
             foreach (var pc in plantControllers)
             {
                 if (pc.plantData.hasAutoCollect)
                 {
-                    bytesPerSecondAuto += pc.plantData.GetEffectiveEps(pc.plantData.progression, pc.levelData.level);
-                    bytesPerSecondManual += pc.plantData.GetEffectiveEps(pc.plantData.progression, pc.levelData.level, false);
+                    budsPerSecondWithAd += pc.plantData.GetEffectiveEps(pc.plantData.progression, pc.levelData.level);
+                    budsPerSecondWithoutAd += pc.plantData.GetEffectiveEps(pc.plantData.progression, pc.levelData.level, false);
 
-                    deckCritterWaitTimeInSeconds = Mathf.CeilToInt(pc.growDurationWithoutVideoAdSpeedUp);
+                    plantGrowSeconds = Mathf.CeilToInt(pc.growDurationWithoutVideoAdSpeedUp);
 
-                    if (deckCritterWaitTimeInSeconds > deckDurationInSeconds)
+                    if (plantGrowSeconds > deckDurationInSeconds)
                     {
-                        deckDurationInSeconds = deckCritterWaitTimeInSeconds;
+                        deckDurationInSeconds = plantGrowSeconds;
                     }
                 }
             }
@@ -1007,13 +1007,13 @@ namespace QuestForBuds
             deckDurationInSeconds *= 2;
 
             // This guard also prevents division by zero below.
-            if (bytesPerSecondAuto == 0 || bytesPerSecondManual == 0)
+            if (budsPerSecondWithAd == 0 || budsPerSecondWithoutAd == 0)
             {
                 return -1;
             }
 
             
-            int reqSeconds = Mathf.CeilToInt(budsAmount / bytesPerSecondAuto);
+            int reqSeconds = Mathf.CeilToInt(budsAmount / budsPerSecondWithAd);
 
             if(ElriNix.EtSingletonComponent<VideoAdsManager>.instance.isGrowDurationMultiplierActive)
             {
@@ -1027,11 +1027,11 @@ namespace QuestForBuds
                     // the rate computed without the boost.
                     if(reqSeconds > adSeconds)
                     {
-                        float budsWithAd = bytesPerSecondAuto * (float)adSeconds;
+                        float budsWithAd = budsPerSecondWithAd * adSeconds;
 
                         float remainingBuds = budsAmount - budsWithAd;
 
-                        int otherSeconds = Mathf.CeilToInt(remainingBuds / bytesPerSecondManual);
+                        int otherSeconds = Mathf.CeilToInt(remainingBuds / budsPerSecondWithoutAd);
 
                         reqSeconds = adSeconds + otherSeconds;
                     }
@@ -1040,22 +1040,22 @@ namespace QuestForBuds
             }
 
 
-            int modulo = 0;
+            int padding = 0;
             
             if (reqSeconds >= deckDurationInSeconds)
             {
-                modulo = (deckDurationInSeconds - reqSeconds % deckDurationInSeconds) % deckDurationInSeconds;
+                padding = (deckDurationInSeconds - reqSeconds % deckDurationInSeconds) % deckDurationInSeconds;
             }
             else
             {
-                modulo = deckDurationInSeconds - reqSeconds;
+                padding = deckDurationInSeconds - reqSeconds;
             }
 
             
 
-            Debug.Log("RequiredDurationInSecondsToReachBudsTarget: reqSeconds=" + reqSeconds + " longestPlants=" + deckDurationInSeconds + " modulo=" + modulo);
+            Debug.Log("RequiredDurationInSecondsToReachBudsTarget: reqSeconds=" + reqSeconds + " longestPlants=" + deckDurationInSeconds + " modulo=" + padding);
 
-            return reqSeconds + modulo;
+            return reqSeconds + padding;
         }
 
         void Update()

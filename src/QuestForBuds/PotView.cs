@@ -23,13 +23,13 @@ namespace QuestForBuds
                 return;
             }
 
-            CharacterData pc = CdGameManager.instance.userData.growop.GetCharacter();
-            if (pc != null)
+            CharacterData character = CdGameManager.instance.userData.growop.GetCharacter();
+            if (character != null)
             {
                 // For the Sasquatch character the swamp layer is always on and the first (bronze) slot
                 // hides its regular pot; other characters and no character use the regular pot
                 // alone.
-                if (pc.characterName == "Sasquatch")
+                if (character.characterName == "Sasquatch")
                 {
                     if (slot == DeckSlot.Slot1)
                     {

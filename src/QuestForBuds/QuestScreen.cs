@@ -449,11 +449,11 @@ namespace QuestForBuds
 				{
 					if (_foregroundItems != null)
 					{
-						foreach (Transform item2 in _foregroundItems)
+						foreach (Transform foregroundItem in _foregroundItems)
 						{
-							if (item2 != null)
+							if (foregroundItem != null)
 							{
-								item2.gameObject.SetActive(visibility);
+								foregroundItem.gameObject.SetActive(visibility);
 							}
 						}
 

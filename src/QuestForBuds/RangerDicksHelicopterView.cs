@@ -91,7 +91,7 @@ namespace QuestForBuds
     /// </summary>
     private float GetProgress(CrateGoalData crateGoalData)
     {
-      float ic = EtSingletonComponent<CdGameManager>.Instance.userData.wallet.GetAmount(CurrencyType.InvestedCash);
+      float investedCash = EtSingletonComponent<CdGameManager>.Instance.userData.wallet.GetAmount(CurrencyType.InvestedCash);
 
       float lastGoal = 0f;
       if (crateGoalData.currentGoalIndex.Value > 0)
@@ -101,7 +101,7 @@ namespace QuestForBuds
 
       // If two goals are equal, goalRange is 0 and the division gives infinity or NaN.
       float goalRange = crateGoalData.GetGoal(crateGoalData.currentGoalIndex.Value) - lastGoal;
-      float progress = ic - lastGoal;
+      float progress = investedCash - lastGoal;
       return progress / goalRange;
     }
 

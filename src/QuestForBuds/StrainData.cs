@@ -110,11 +110,11 @@ namespace QuestForBuds{
 		/// </summary>
 		public float GetBasePayout()
 		{
-            var cash = BaseValue * CdGameManager.Instance.AscensionPowerMultiplier;
+            var ascensionPayout = BaseValue * CdGameManager.Instance.AscensionPowerMultiplier;
 
-			var cash2 = BaseValue * CardManager.instance.GetGlobalHydroBonusMultiplier(Strain);
+			var hydroPayout = BaseValue * CardManager.instance.GetGlobalHydroBonusMultiplier(Strain);
 
-			return cash + cash2;
+			return ascensionPayout + hydroPayout;
 		}
 
         public float GetPayout(int plantProgressLevel)
@@ -147,18 +147,18 @@ namespace QuestForBuds{
 			// counted.
 			float totalCost = GetCost(pCurrentCount);
             
-            float currentCostMultiplier = totalCost;
+            float levelCost = totalCost;
 			for(int i = pCurrentCount + 1; i <= pDestinationCount; ++i)
             {
-                currentCostMultiplier *= _costMultiplier;
-                totalCost += currentCostMultiplier;
+                levelCost *= _costMultiplier;
+                totalCost += levelCost;
             }
 
             float managerCostMultiplier = 1f;
-            var pcs = System.Linq.Enumerable.ToList(CdGameManager.instance.plantControllers);
-            for(int i=0; i<pcs.Count; i++)
+            var plantControllers = System.Linq.Enumerable.ToList(CdGameManager.instance.plantControllers);
+            for(int i=0; i<plantControllers.Count; i++)
             {
-                PlantController plantController = pcs[i];
+                PlantController plantController = plantControllers[i];
                 if(plantController.plantData.strainCardData == this)
                 {
                     // Only the first controller using this strain sets the manager discount.

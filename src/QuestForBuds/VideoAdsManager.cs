@@ -271,10 +271,10 @@ namespace QuestForBuds
 		/// </summary>
 		public void CooldownAd(VideoAdType videoAdType)
 		{
-			VideoAdData vad = Singleton<DataManager>.Instance.videoAdSettings.GetVideoAdData(videoAdType);
-			VideoAdRecord var = CdGameManager.Instance.userData.GetVideoAdRecord(videoAdType);
-			var.startTime = DateTime.Now.AddSeconds(-vad.activeSeconds);
-			CdGameManager.Instance.userData.AddVideoAdRecord(var);
+			VideoAdData videoAdData = Singleton<DataManager>.Instance.videoAdSettings.GetVideoAdData(videoAdType);
+			VideoAdRecord record = CdGameManager.Instance.userData.GetVideoAdRecord(videoAdType);
+			record.startTime = DateTime.Now.AddSeconds(-videoAdData.activeSeconds);
+			CdGameManager.Instance.userData.AddVideoAdRecord(record);
 		}
 
 		/// <summary>
@@ -283,11 +283,11 @@ namespace QuestForBuds
 		/// </summary>
 		public void ActivateVideoAdReward()
 		{
-			VideoAdRecord var = CdGameManager.Instance.userData.GetVideoAdRecord(_currentVideoAdData.videoAdType);
+			VideoAdRecord record = CdGameManager.Instance.userData.GetVideoAdRecord(_currentVideoAdData.videoAdType);
 
-			var.startTime = DateTime.Now;
+			record.startTime = DateTime.Now;
 
-			CdGameManager.Instance.userData.AddVideoAdRecord(var);
+			CdGameManager.Instance.userData.AddVideoAdRecord(record);
 
 			// The critter ad types grant an item; the multiplier types only report an event, and
 			// their effect comes from the start time.

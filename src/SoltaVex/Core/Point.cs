@@ -16,17 +16,17 @@ namespace SoltaVex.Core {
         /// </summary>
         public int DistanceTo(Point coord) {
             int distance = 0;
-            Point dummy = new Point(this.x,y);
-            while (dummy != coord) {
-                if (dummy.x > coord.x) {
-                    dummy.x--;
-                } else if (dummy.x < coord.x) {
-                    dummy.x++;
+            Point walker = new Point(this.x,y);
+            while (walker != coord) {
+                if (walker.x > coord.x) {
+                    walker.x--;
+                } else if (walker.x < coord.x) {
+                    walker.x++;
                 }
-                if (dummy.y > coord.y) {
-                    dummy.y--;
-                } else if (dummy.y < coord.y) {
-                    dummy.y++;
+                if (walker.y > coord.y) {
+                    walker.y--;
+                } else if (walker.y < coord.y) {
+                    walker.y++;
                 }
                 distance++;
             }

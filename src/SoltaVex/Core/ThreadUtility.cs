@@ -136,7 +136,7 @@ namespace SoltaVex.Core
         /// thread here.
         /// </summary>
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-        private static void AfterLoad()
+        private static void BeforeSceneLoad()
         {
             _mainThreadCoroutineRunner = new GameObject("ThreadUtilityProxy", typeof(TaskManager));
                     

@@ -32,10 +32,10 @@ namespace SoltaVex.Services.ABTests{
 			// A url containing the separator splits wrongly, and a line without it throws on
 			// split[1].
 			String[] split = line.Split(new String[]{SEPARATOR }, StringSplitOptions.None);
-			Int64 num = 0;
+			Int64 timeout = 0;
 			// An unparsable timeout leaves 0.
-			Int64.TryParse(split[1], out num);
-			return new ABTestArgs(split[0],num);
+			Int64.TryParse(split[1], out timeout);
+			return new ABTestArgs(split[0],timeout);
 		}
 
 		//Equality Comparer methods
