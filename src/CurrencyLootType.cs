@@ -25,7 +25,7 @@ public class CurrencyLootType : LootType
     /// <summary>
     /// Settles an offset in the wallet instead of adding currency directly.
     /// </summary>
-    public override void RemoveOffset(object amountOrData, int groupId = -1)
+    public override void RemoveOffset(object amountOrData, int groupId = CurrencyOffset.NO_GROUP_ID)
     {
         var amount = (float)amountOrData;
         CdGameManager.Instance.userData.wallet.AddCurrencyOffset(_currency, amount, groupId);

@@ -27,7 +27,7 @@ public sealed class LootExplosion
     /// Returns null when the type name is not found, so callers must null-check before using the
     /// handle.
     /// </summary>
-    public static LootExplosion Explode(string type, float amount, List<Loot> loots, string layer = null, MentorInfo mentorInfo = null, Action onLootsSpawned = null, Action onExplosionCompleted = null, Action onAllItemsCollected = null, bool isOffset = false, int groupId = -1)
+    public static LootExplosion Explode(string type, float amount, List<Loot> loots, string layer = null, MentorInfo mentorInfo = null, Action onLootsSpawned = null, Action onExplosionCompleted = null, Action onAllItemsCollected = null, bool isOffset = false, int groupId = QuestForBuds.CurrencyOffset.NO_GROUP_ID)
     {
         var lootType = LootType.GetLootType(type);
         if (lootType == null)
@@ -38,7 +38,7 @@ public sealed class LootExplosion
         return Explode(lootType, amount, loots, layer, mentorInfo, onLootsSpawned, onExplosionCompleted, onAllItemsCollected, isOffset, groupId);
     }
 
-    public static LootExplosion Explode(LootType lootType, float amount, List<Loot> loots, string layer = null, MentorInfo mentorInfo = null, Action onLootsSpawned = null, Action onExplosionCompleted = null, Action onAllItemsCollected = null, bool isOffset = false, int groupId = -1)
+    public static LootExplosion Explode(LootType lootType, float amount, List<Loot> loots, string layer = null, MentorInfo mentorInfo = null, Action onLootsSpawned = null, Action onExplosionCompleted = null, Action onAllItemsCollected = null, bool isOffset = false, int groupId = QuestForBuds.CurrencyOffset.NO_GROUP_ID)
     {
         var explosion = new LootExplosion();
         TaskManager.CreateTask(explosion.SpawnItems(lootType, amount, loots, layer, mentorInfo, onLootsSpawned, onExplosionCompleted, onAllItemsCollected, isOffset, groupId)).Start();
@@ -49,7 +49,7 @@ public sealed class LootExplosion
     /// Splits the amount across sprites, spawns them, then waits in two phases: until every sprite
     /// has exploded, then until every sprite has been credited.
     /// </summary>
-    private IEnumerator SpawnItems(LootType lootType, float amount, List<Loot> loots, string layer, MentorInfo mentorInfo, Action onLootsSpawned, Action onExplosionCompleted, Action onAllItemsCollected, bool isOffset, int groupId = -1)
+    private IEnumerator SpawnItems(LootType lootType, float amount, List<Loot> loots, string layer, MentorInfo mentorInfo, Action onLootsSpawned, Action onExplosionCompleted, Action onAllItemsCollected, bool isOffset, int groupId = QuestForBuds.CurrencyOffset.NO_GROUP_ID)
     {
         float remainingAmout = amount;
         // Stays a float so the division below is floating point; a spriteCount of zero or less
@@ -177,7 +177,7 @@ public sealed class LootExplosion
     /// Credits one sprite's share when it reaches its target; the offset path is used only when
     /// isOffset is set.
     /// </summary>
-    private Action GetHandleSpriteCollectedHandler(LootSprite lootSprite, List<LootSprite> currentExplosion, bool isOffset, int groupId = -1)
+    private Action GetHandleSpriteCollectedHandler(LootSprite lootSprite, List<LootSprite> currentExplosion, bool isOffset, int groupId = QuestForBuds.CurrencyOffset.NO_GROUP_ID)
     {
         return () =>
         {

@@ -80,7 +80,7 @@ public abstract class LootType : ScriptableObject
 
 	public abstract void Give(object amountOrData);
 
-    public abstract void RemoveOffset(object amountOrData, int groupId = -1);
+    public abstract void RemoveOffset(object amountOrData, int groupId = QuestForBuds.CurrencyOffset.NO_GROUP_ID);
 
     /// <summary>
     /// Looks up the HUD target by this asset's name, so the name must match an entry in

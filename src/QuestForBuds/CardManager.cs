@@ -610,7 +610,7 @@ namespace QuestForBuds {
             loots.Add(xpLoot);
             // A negative offset holds back the XP amount so the shown total does not jump before
             // the animation. The returned group id ties this offset to this loot.
-            int lootGroupId = EtSingletonComponent<CdGameManager>.Instance.userData.wallet.AddCurrencyOffset(CurrencyType.PlayerXp, -lootAmount, -1);
+            int lootGroupId = EtSingletonComponent<CdGameManager>.Instance.userData.wallet.AddCurrencyOffset(CurrencyType.PlayerXp, -lootAmount, CurrencyOffset.NO_GROUP_ID);
             LootExplosion.Explode(CurrencyType.PlayerXp.ToString(), lootAmount, loots, "Xp loot", null, null, null,
                 ()=> {
                     // The held-back XP is released only when all loots are collected. Skipping

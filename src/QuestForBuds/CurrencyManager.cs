@@ -156,7 +156,7 @@ namespace QuestForBuds
         /// <summary>
         /// Reuses a pooled object when one is free so frequent offsets do not allocate.
         /// </summary>
-        private CurrencyOffset SpawnCurrencyOffsetObject(CurrencyType currencyType, float amount, int existingGroupId = -1)
+        private CurrencyOffset SpawnCurrencyOffsetObject(CurrencyType currencyType, float amount, int existingGroupId = CurrencyOffset.NO_GROUP_ID)
         {
             CurrencyOffset offset = null;
 
@@ -180,7 +180,7 @@ namespace QuestForBuds
         {
             // The currency type is left as is; Spawn overwrites it on reuse.
             offset.amount = 0f;
-            offset.groupId = -1;
+            offset.groupId = CurrencyOffset.NO_GROUP_ID;
 
             _currencyOffsetPool.Enqueue(offset);
         }
@@ -192,10 +192,10 @@ namespace QuestForBuds
         /// amount accumulates into that group and currencyType is ignored if the group already
         /// exists.
         /// </summary>
-        public int AddCurrencyOffset(CurrencyType currencyType, float amount, int existingGroupId = -1)
+        public int AddCurrencyOffset(CurrencyType currencyType, float amount, int existingGroupId = CurrencyOffset.NO_GROUP_ID)
         {
             CurrencyOffset offset = null;
-            if (existingGroupId != -1)
+            if (existingGroupId != CurrencyOffset.NO_GROUP_ID)
             {
                 // Modify existing CurrencyOffset amount
                 if (_currencyOffsets.ContainsKey(existingGroupId))
@@ -220,9 +220,9 @@ namespace QuestForBuds
 
                 // Auto ids wrap from 65535 back to 0; an offset still held under a reused id makes
                 // the following Add throw.
-                if (_currencyOffsetsGroupId >= 65536)
+                if (_currencyOffsetsGroupId >= CurrencyOffset.MAX_GROUP_ID)
                 {
-                    _currencyOffsetsGroupId = 0;
+                    _currencyOffsetsGroupId = CurrencyOffset.MIN_GROUP_ID;
                 }
             }
 
