@@ -73,9 +73,9 @@ namespace QuestForBuds
                 LogDeckError( "Indica" );
                 return null;
             }
-            cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( DeckSlot.Slot2, (CardData)dictionary["Sativa"].card ) );
-            cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( DeckSlot.Slot3, (CardData)dictionary["Hybrid"].card ) );
-            cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( DeckSlot.Slot4, (CardData)dictionary["Indica"].card ) );
+            cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( DeckSlot.Slot2, dictionary["Sativa"].card ) );
+            cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( DeckSlot.Slot3, dictionary["Hybrid"].card ) );
+            cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( DeckSlot.Slot4, dictionary["Indica"].card ) );
 
             return cardsForDeck;
         }

@@ -38,7 +38,7 @@ namespace QuestForBuds
                 {
                     return null;
                 }
-                cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( deckSlot, (CardData)entry.card ) );
+                cardsForDeck.Add( new KeyValuePair<DeckSlot, CardData>( deckSlot, entry.card ) );
                 collection = collection.Skip( 1 );
             }
             return cardsForDeck;

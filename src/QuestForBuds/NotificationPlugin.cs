@@ -278,13 +278,13 @@ namespace QuestForBuds {
             {
                 // start at the next level
                 int bestprogression = plantController.plantData.progression + 1;
-                float totalCost = plantController.plantData.strainCardData.GetTotalCost((int)plantController.plantData.progression, bestprogression);
+                float totalCost = plantController.plantData.strainCardData.GetTotalCost(plantController.plantData.progression, bestprogression);
 
                 // move progression up until the cost covers the remaining buds
                 while (totalCost < budsRequiredToGo)
                 {
                     bestprogression++;
-                    totalCost = plantController.plantData.strainCardData.GetTotalCost((int)plantController.plantData.progression, bestprogression);
+                    totalCost = plantController.plantData.strainCardData.GetTotalCost(plantController.plantData.progression, bestprogression);
                 }
 
                 // best possible solution, completion time for this plant

@@ -46,7 +46,7 @@ namespace SoltaVex.Services.Mentor
             using (UnityWebRequest request = UnityWebRequest.Post(_url, form))
             {
                 //send the request
-                DateTime end = DateTime.UtcNow.AddSeconds((double)Mentor.Instance.config.requestTimeOut);
+                DateTime end = DateTime.UtcNow.AddSeconds(Mentor.Instance.config.requestTimeOut);
                 request.Send();
 
                 //pause the function while we are waiting for a response or error
