@@ -160,7 +160,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WithTheServerDownAtStartTheGameBootsOnDeviceDataAndRemoteSavesFail()
+        public void WithTheServerDownAtStartTheGameBootsOnDeviceDataAndRemoteSavesFail_AndAChangedDeviceSaveIsReported()
         {
             Boot();
             Game.userData.wallet.AddAmount(CurrencyType.Premium, 7);
@@ -176,6 +176,20 @@ namespace Tests
             GenericStore.instance.SaveSync(e => error = e, StoreServiceType.Remote);
             Assert.Equal(GSErrorType.SaveFailed, error.type);
             Assert.Contains("No backend session", error.message);
+
+            // With a changed device save too, nothing loads, and the player is told before the game goes on.
+            WaitForLocalSave();
+            Engine.Quit();
+            string file = File.ReadAllText(SaveFile);
+            int i = file.IndexOf("\"userdata\":\"") + 12;
+            File.WriteAllText(SaveFile, file.Substring(0, i) + (file[i] == 'A' ? 'B' : 'A') + file.Substring(i + 1));
+            Engine.Reset();
+            Boot(false);
+            BasicDialog sorry = null;
+            Assert.True(RunUntilReal(() => (sorry = UnityEngine.Object.FindObjectOfType<BasicDialog>()) != null));
+            Assert.StartsWith("We could not load your saved data", Label(sorry, "_content"));
+            sorry.HandleOkButtonPress();
+            Assert.True(RunUntilReal(() => Game.isInitialized));
         }
     }
 }

@@ -285,7 +285,8 @@ namespace SoltaVex.GenericStore
 
 		/// <summary>
 		/// Loads remote services first, then local ones, folding each result into one object with
-		/// CompareData; with no service selected the result is an empty GSObject, not null.
+		/// CompareData; with no service selected the result is an empty GSObject, not null, as it is
+		/// when both the remote and the local loads failed, which is reported as LoadFailed.
 		/// </summary>
 		private void Load(Action<GSError> onComplete, StoreServiceType type)
 		{
@@ -366,7 +367,9 @@ namespace SoltaVex.GenericStore
             }
 
             _data = data;
-			if (_data != null) 
+			// When the remote and the local services both failed, nothing was loaded: the store
+			// stays empty and the load reports their errors.
+			if (remoteError == null || localError == null || _data.data.Count > 0) 
 			{
 				TransformData ();
 
