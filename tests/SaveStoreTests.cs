@@ -107,6 +107,32 @@ namespace Tests
             Assert.Equal(7, Launch(new LocalStoreService(added)).Get<UserData>("userdata").GetProperty<int>("crates"));
         }
 
+        /// <summary>A device service that holds each save until the test lets it go.</summary>
+        class HeldStoreService : IStoreService
+        {
+            public readonly System.Threading.ManualResetEventSlim release = new System.Threading.ManualResetEventSlim();
+            public bool isRemote { get { return false; } }
+            public void Load(Action<GSObject, GSError> onComplete) { onComplete(null, null); }
+            public void Save(GSObject data, Action<GSError> onComplete) { release.Wait(); onComplete(null); }
+        }
+
+        [Fact]
+        public void BackgroundSaveWritesTheDataAsItWasWhenTheSaveStarted()
+        {
+            var held = new HeldStoreService();
+            GenericStore store = Launch(held, new LocalStoreService());
+            store.Get<UserData>(() => new UserData(), "userdata").SetProperty(7, "crates");
+            bool saved = false;
+            store.SaveAsync(e => saved = true, StoreServiceType.Local);
+            store.Set("later", new GSObject());   // the game goes on while the save runs
+            held.release.Set();
+            Assert.True(RunUntilReal(() => saved));
+
+            GenericStore next = Launch(new LocalStoreService());
+            Assert.Equal(7, next.Get<UserData>("userdata").GetProperty<int>("crates"));
+            Assert.False(next.data.HasProperty("later"));
+        }
+
         [Fact]
         public void ItemAddedToAListSetFromATypedListIsListed()
         {

@@ -567,13 +567,13 @@ namespace SoltaVex.GenericStore
 			GSError localError = null;
 			if ((type & StoreServiceType.Local) == StoreServiceType.Local) 
 			{
-				localError = SaveLocal ();
+				localError = SaveLocal (data);
 			}
 			
 			GSError remoteError = null;
 			if ((type & StoreServiceType.Remote) == StoreServiceType.Remote) 
 			{
-				remoteError = SaveRemote ();
+				remoteError = SaveRemote (data);
 			}
 
 			if (onComplete != null) 
@@ -587,13 +587,13 @@ namespace SoltaVex.GenericStore
 			}
 		}
 
-		private GSError SaveRemote()
+		private GSError SaveRemote(GSObject data)
 		{
             GSError error = null;
             for (int i = 0; i < _remoteServices.Count; i++)
             {
                 bool isDone = false;
-                _remoteServices[i].Save(_data, (GSError err) =>
+                _remoteServices[i].Save(data, (GSError err) =>
                 {
                     error = error == null ? err : error;
                     isDone = true;
@@ -605,13 +605,13 @@ namespace SoltaVex.GenericStore
             return error;
 		}
 
-		private GSError SaveLocal()
+		private GSError SaveLocal(GSObject data)
 		{
             GSError error = null;
             for (int i = 0; i < _localServices.Count; i++)
             {
                 bool isDone = false;
-                _localServices[i].Save(_data, (GSError err) =>
+                _localServices[i].Save(data, (GSError err) =>
                 {
                     error = error == null ? err : error;
                     isDone = true;
