@@ -177,6 +177,14 @@ namespace Tests
             Assert.Equal(GSErrorType.SaveFailed, error.type);
             Assert.Contains("No backend session", error.message);
 
+            // A background save waits for the backend's answer, so it reports the failure too.
+            Game.userData.wallet.AddAmount(CurrencyType.Premium, 1);
+            error = null;
+            bool saved = false;
+            GenericStore.instance.SaveAsync(e => { error = e; saved = true; }, StoreServiceType.Remote);
+            Assert.True(RunUntilReal(() => saved));
+            Assert.Equal(GSErrorType.SaveFailed, error.type);
+
             // With a changed device save too, nothing loads, and the player is told before the game goes on.
             WaitForLocalSave();
             Engine.Quit();

@@ -89,10 +89,10 @@ public class RemoteStoreService : IStoreService
             error = new GSError(GSErrorType.SaveFailed, "Could not save to remote storage: " + e.Message);
         }
 
-		// This call runs even when the backend has already reported back, so onComplete can be
-		// called more than once, the first time possibly with a null error before the backend
-		// answers.
-		if (onComplete != null) 
+		// The backend's callbacks answer a save made off the main thread. On the main thread a
+		// caller that waits for the answer would block it, so that caller is told at once, as is
+		// any caller when the save threw.
+		if (onComplete != null && (error != null || SoltaVex.Core.ThreadUtility.onMainThread)) 
 		{
 			onComplete(error);
 		}
