@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using QuestForBuds;
 using SoltaVex.Core;
 using SoltaVex.GenericStore;
@@ -143,7 +144,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TwoCreditBatchesGiveEachBatchsItemsOnce()
+        public void TwoCreditBatchesGiveEachBatchsItemsOnce_AndShowThemOneBatchAfterTheOther()
         {
             Boot();
             FinishTutorial();
@@ -157,6 +158,18 @@ namespace Tests
             Assert.True(RunUntilReal(() => Server.backend.IsCreditClaimed(player, 42)), "the credits were not reported claimed");
             Assert.InRange(Game.userData.wallet.GetAmount(CurrencyType.Soft), guano + 250, guano + 400);
             Assert.InRange(Gems, gems + 5, gems + 10);
+
+            // The second batch's popup waits for the first batch's dialogs; each shows its own items.
+            foreach (var gift in new[] { new[] { "Guano", "You got 400x " }, new[] { "Gems", "You got 10x " } })
+            {
+                BasicDialog popup = null;
+                Assert.True(RunUntilReal(() => (popup = UnityEngine.Object.FindObjectsOfType<BasicDialog>().FirstOrDefault(d => Label(d, "_content") == gift[0])) != null));
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<BasicDialog>());
+                popup.HandleOkButtonPress();
+                ImageDialog item = UnityEngine.Object.FindObjectOfType<ImageDialog>();
+                Assert.StartsWith(gift[1], Label(item, "_content"));
+                item.HandleOkButtonPress();
+            }
         }
 
         [Fact]

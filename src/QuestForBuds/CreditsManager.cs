@@ -162,9 +162,10 @@ namespace QuestForBuds
 			if (creditBatch == null)
 				yield break;
 
-			// Waits frame by frame, but only while every one of these conditions holds at once.
-			while (!ScreenManager.instance.isInitialized && ScreenManager.instance.inTransition &&
-				ScreenManager.instance.currentScreenID == ScreenID.OpenCrate && ScreenManager.instance.isDialogOpen &&
+			// Waits frame by frame while any of these holds, so the popup opens on a settled
+			// screen and after the dialogs before it, another batch's popups among them.
+			while (!ScreenManager.instance.isInitialized || ScreenManager.instance.inTransition ||
+				ScreenManager.instance.currentScreenID == ScreenID.OpenCrate || ScreenManager.instance.isDialogOpen ||
 				PlotPointDialog.isPlotPointSequenceRunning)
 			{
 				yield return null;
