@@ -35,8 +35,8 @@ namespace SoltaVex.PlotPoints.Actions.Overlay {
             if (this._plotPoint != null)
                 this._plotPoint.ignoreTaps = false;
 
-            // The reward is granted for every status except PLAYBACK_FAILED (no ad was shown).
-            if (status != CompletionStatus.PLAYBACK_FAILED)
+            // Only an ad watched to the end earns the reward.
+            if (status == CompletionStatus.FULL_PLAYBACK_COMPLETION)
                 EtSingletonComponent<QuestForBuds.VideoAdsManager>.instance.ActivateVideoAdReward();
 
             this._completed = true;
