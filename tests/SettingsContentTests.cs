@@ -138,6 +138,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AssetsOfANewerVersionTheServerLacks_AreAnErrorAndNotTheCachedManifest()
+        {
+            Boot();   // the manifest of the current version is on the device
+            Exception error = null;
+            bool ready = false;
+            SoltaVex.ThirdParty.TaskManager.TaskManager.CreateTask(AssetManager.Instance.Initialize(() => ready = true, e => error = e, "9.0.0")).Start();
+            Assert.True(RunUntilReal(() => ready || error != null));
+            Assert.IsType<AssetSourceException>(error);
+        }
+
+        [Fact]
         public void ABTest_IsDownloadedAndItsDiffChangesTheAsset_AndIsKeptForTheNextStart()
         {
             Boot();

@@ -198,10 +198,10 @@ namespace SoltaVex.Core {
             System.Version currentVersion = new System.Version(cachedAssetVersion);
             System.Version overrideVersion = string.IsNullOrEmpty(assetVersionOverride) ? VERSION_ZERO : new System.Version(assetVersionOverride); 
             // The override wins only when it is strictly newer. With cached 1.2.0, an override of
-            // 1.3.0 is used and stored. An override of 1.1.0 is ignored, and 1.2.0 is used.
+            // 1.3.0 is used, and stored once its manifest has loaded. An override of 1.1.0 is
+            // ignored, and 1.2.0 is used.
             if (overrideVersion > currentVersion) {
                 version = assetVersionOverride;
-                cachedAssetVersion = assetVersionOverride;
             }
             else if(currentVersion != VERSION_ZERO) // only use the cached version if it's been set and we aren't overriding it
                 version = cachedAssetVersion;
