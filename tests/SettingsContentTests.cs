@@ -192,6 +192,26 @@ namespace Tests
             Assert.False(File.Exists(saved) || File.Exists(saved + ".manifest"));
             Assert.Equal("MAX", AssetManager.Instance.GetAsset<CurrencyFormatSettings>(SettingsAsset, e => throw e).amountLimitedText);
         }
+
+        [Fact]
+        public void ABTestsStartedAgainAfterAFailure_ReportTheFailureAgain()
+        {
+            Boot();
+            long end = TimeUtils.GetUnixTimeStampInSeconds() + 3600;
+            // The first test is still to download; the second is on the device, and its manifest can't be fetched.
+            var args = new[] { new ABTestArgs(Network.serverRedirect + "/ABTests/limit_text", end), new ABTestArgs(Network.serverRedirect + "/ABTests/kept", end) };
+            Directory.CreateDirectory(ABTestManager.LOCAL_ABTEST_DIR);
+            File.WriteAllText(Path.Combine(ABTestManager.LOCAL_ABTEST_DIR, "kept.manifest"), "");
+            string server = Network.serverRedirect;
+            Network.serverRedirect = "http://localhost:1";
+            int errors = 0;
+            for (int attempt = 1; attempt <= 2; attempt++)
+            {
+                ABTestManager.instance.InitializeRemote(args, null, e => errors++);
+                Assert.True(RunUntilReal(() => errors == attempt), "attempt " + attempt + " reported no failure");
+            }
+            Network.serverRedirect = server;
+        }
     }
 
     /// <summary>The in-game debug console, promise extensions.</summary>

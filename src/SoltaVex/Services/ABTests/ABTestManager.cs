@@ -320,12 +320,12 @@ namespace SoltaVex.Services.ABTests
                     }
                     else
                     {
-                        _requiredDownloads.Add(testArgs, 0L);
+                        _requiredDownloads[testArgs] = 0L;
                     }
                 }
                 else
                 {
-                    _requiredDownloads.Add(testArgs, 0L);
+                    _requiredDownloads[testArgs] = 0L;
                 }
             }
             DeleteLocalTests(localManifests);
