@@ -106,6 +106,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEmptyOwnSlotShowsNoCard_AlsoAfterBrowsingAnotherCharactersDeck()
+        {
+            Boot();
+            User.PlantBySlot(DeckSlot.Slot4).strainCardName = "";   // nothing planted there
+            ShowScreen(ScreenID.Strains);
+            var screen = ScreenManager.Instance.GetScreenFromScreenID(ScreenID.Strains);
+            GameObject slot4 = F<Transform>(screen, "_deckSlotsPanel").GetChild((int)DeckSlot.Slot4).gameObject;
+            Assert.False(slot4.activeSelf);
+
+            Tap(screen, "_switchToNextDeckButton");   // Hermit's deck, by its rules
+            Assert.True(slot4.activeSelf);
+            Assert.Equal("Granddaddy Purple", slot4.GetComponent<StrainCardView>().CardData.name);
+            Tap(screen, "_switchToCurrentDeckButton");
+            Assert.False(slot4.activeSelf);
+        }
+
+        [Fact]
         public void UpgradeCard_TakesCostAndCopiesRaisesLevelAndGivesXp_RefusedWhenShortOrAtTheTableEnd()
         {
             Boot();

@@ -174,9 +174,11 @@ namespace QuestForBuds
 
                 foreach (DeckSlot deckSlot in System.Enum.GetValues(typeof(DeckSlot))) {
                     PlantData p = CdGameManager.instance.userData.PlantBySlot(deckSlot);
-                    // Empty slots are skipped and keep their previous card view.
+                    // An empty slot hides its view, which may still show another character's card.
                     if (p != null && p.strainCardData != null) {
                         SetData(p.strainCardData, deckSlot);
+                    } else {
+                        _deckSlotsPanel.GetChild((int)deckSlot).gameObject.SetActive(false);
                     }
                 }
             } else {
@@ -265,6 +267,7 @@ namespace QuestForBuds
 
             UserCardRecord cardLevelData = CdGameManager.Instance.userData.ownedCards.GetData(pCard.name);
             view.SetData(this, pCard, cardLevelData);
+            view.gameObject.SetActive(true);
         }
 
         /// <summary>
