@@ -392,10 +392,10 @@ namespace Tests
         #region EtRandomComparer
 
         [Fact]
-        public void RandomComparerShufflesAListThroughSortWithoutLosingItems()
+        public void RandomComparerShufflesAListThroughSortWithoutLosingItems_AndPutsEachItemFirstAlike()
         {
             var original = Enumerable.Range(0, 20).ToList();
-            UnityEngine.Random.InitState(20);   // the comparer is inconsistent by design: fix its draws
+            UnityEngine.Random.InitState(20);
             bool reordered = false;
             for (int i = 0; i < 5; i++)
             {
@@ -405,6 +405,15 @@ namespace Tests
                 reordered |= !list.SequenceEqual(original);
             }
             Assert.True(reordered);
+
+            var firsts = new int[3];
+            for (int i = 0; i < 3000; i++)
+            {
+                var three = new List<int> { 0, 1, 2 };
+                three.Sort(new EtRandomComparer<int>());
+                firsts[three[0]]++;
+            }
+            Assert.All(firsts, count => Assert.InRange(count, 900, 1100));
         }
 
         #endregion
