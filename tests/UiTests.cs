@@ -47,6 +47,12 @@ namespace Tests
         }
 
         [Fact]
+        public void CurrencyReadoutInitializedBeforeTheGameHasLoaded_DoesNotFail()
+        {
+            new GameObject("readout").AddComponent<CurrencyReadout>().Initialize();   // no user data to show yet
+        }
+
+        [Fact]
         public void GlowUI_PlayRunsDelayThenAttackAndFiresOnDone()
         {
             var go = new GameObject("glow");

@@ -45,14 +45,12 @@ public class CurrencyReadout : MonoBehaviour
 
     public void Initialize()
     {
-        // Subscribes before the null checks below, so a missing game manager or user data throws
-        // here rather than being skipped.
-        CdGameManager.Instance.userData.wallet.onAmountChanged += OnAmountChanged;
-        CdGameManager.Instance.userData.wallet.onCurrencyOffsetChanged += OnCurrencyOffsetChanged;
         if (CdGameManager.Instance != null)
         {
             if (CdGameManager.Instance.userData != null)
             {
+                CdGameManager.Instance.userData.wallet.onAmountChanged += OnAmountChanged;
+                CdGameManager.Instance.userData.wallet.onCurrencyOffsetChanged += OnCurrencyOffsetChanged;
                 Refresh(_currencyType, CdGameManager.Instance.userData.wallet.GetAmountWithOffset(_currencyType));
             }
         }
