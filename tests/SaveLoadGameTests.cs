@@ -31,6 +31,14 @@ namespace Tests
             Assert.True(RunUntilReal(() => ServerGems() == gems), "no remote auto-save");
         }
 
+        /// <summary>Changes one character of the device save's encrypted user data, so its signature no longer matches.</summary>
+        void ChangeDeviceSave()
+        {
+            string file = File.ReadAllText(SaveFile);
+            int i = file.IndexOf("\"userdata\":\"") + 12;
+            File.WriteAllText(SaveFile, file.Substring(0, i) + (file[i] == 'A' ? 'B' : 'A') + file.Substring(i + 1));
+        }
+
         static string Label(UnityEngine.Component dialog, string field) { return dialog.transform.Find(field).GetComponent<TMPro.TextMeshProUGUI>().text; }
 
         [Fact]
@@ -90,9 +98,7 @@ namespace Tests
             float gems = Gems;
             WaitForRemoteAutoSave();
             Engine.Quit();
-            string file = File.ReadAllText(SaveFile);
-            int i = file.IndexOf("\"userdata\":\"") + 12;
-            File.WriteAllText(SaveFile, file.Substring(0, i) + (file[i] == 'A' ? 'B' : 'A') + file.Substring(i + 1));
+            ChangeDeviceSave();
 
             Relaunch();
             Assert.Equal(gems, Gems);
@@ -201,9 +207,7 @@ namespace Tests
             // With a changed device save too, nothing loads, and the player is told before the game goes on.
             WaitForLocalSave();
             Engine.Quit();
-            string file = File.ReadAllText(SaveFile);
-            int i = file.IndexOf("\"userdata\":\"") + 12;
-            File.WriteAllText(SaveFile, file.Substring(0, i) + (file[i] == 'A' ? 'B' : 'A') + file.Substring(i + 1));
+            ChangeDeviceSave();
             Engine.Reset();
             Boot(false);
             BasicDialog sorry = null;
