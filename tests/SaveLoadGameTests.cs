@@ -23,12 +23,18 @@ namespace Tests
         }
 
 
-        /// <summary>Runs the remote auto-save period and waits for the server to hold the current gems.</summary>
+        /// <summary>Runs the remote auto-save period and waits until the game has its answer (a save thread left waiting
+        /// would spin on after the test), then checks that the server holds the current gems.</summary>
         void WaitForRemoteAutoSave()
         {
             float gems = Gems;
+            bool saved = false;
+            UnityEngine.Application.LogCallback onLog = (message, stackTrace, type) => saved |= message == "User data saved remotely.";
+            UnityEngine.Application.logMessageReceived += onLog;
             Engine.RunSeconds(Game.remoteSaveFrequencyInSeconds);
-            Assert.True(RunUntilReal(() => ServerGems() == gems), "no remote auto-save");
+            Assert.True(RunUntilReal(() => saved), "no remote auto-save");
+            UnityEngine.Application.logMessageReceived -= onLog;
+            Assert.Equal(gems, ServerGems());
         }
 
         /// <summary>Changes one character of the device save's encrypted user data, so its signature no longer matches.</summary>
